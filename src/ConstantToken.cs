@@ -1,0 +1,14 @@
+public class ConstantToken : Token
+{
+    public string Data;
+
+    public ConstantToken(string newData)
+    {
+        Data = newData;
+    }
+
+    public string printToken()
+    {
+        return Data;
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CutsceneReference : MonoBehaviour
+{
+    public GameObject[] cutsceneObjects;
+}

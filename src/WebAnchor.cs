@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class WebAnchor : MonoBehaviour
+{
+	public Vector3 offset;
+}

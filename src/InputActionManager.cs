@@ -23,14 +23,14 @@ public class InputActionManager : MonoBehaviour
     void OnEnable()
     {
         bindings = ROMBindings.CreateWithDefaultBindings();
-        InputManager.OnUpdate += HandleInputUpdate;
+        InControl.InputManager.OnUpdate += HandleInputUpdate;
         singleton = this;
         Debug.Log("Bindings Created");
     }
 
     void OnDisable()
     {
-        InputManager.OnUpdate -= HandleInputUpdate;
+        InControl.InputManager.OnUpdate -= HandleInputUpdate;
         bindings.Destroy();
         singleton = null;
     }

@@ -1,5 +1,5 @@
 using InControl;
-using ROMBindings;
+using static ROMBindings;
 using System.Collections.Generic;
 using UnityEngine;
 

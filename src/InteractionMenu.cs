@@ -346,7 +346,7 @@ public class InteractionMenu : SetMenu {
     /// reach HandleInput.
     /// </summary>
     public override int GetInputFlags() {
-        return InputFlag.RELEASE | base.GetInputFlags(); 
+        return (int)InputFlag.RELEASE | base.GetInputFlags(); 
     }
     
     /// <summary>

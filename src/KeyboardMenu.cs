@@ -329,14 +329,14 @@ public class KeyboardMenu : SetMenu {
             {
                 if (SceneManager.Instance.flipGUI)
                 {
-                    if (CheckMenuLinks(new InputEvent(InputFlag.LEFT)))
+                    if (CheckMenuLinks(new InputEvent((int)InputFlag.LEFT)))
                     {
                         Selected = null;
                     }
                 }
                 else
                 {
-                    if (CheckMenuLinks(new InputEvent(InputFlag.RIGHT)))
+                    if (CheckMenuLinks(new InputEvent((int)InputFlag.RIGHT)))
                     {
                         Selected = null;
                     }

@@ -317,7 +317,7 @@ public abstract class Menu : InputHandler {
 		}
 		
 		if (fields.Evaluated.ContainsKey("path")) {
-			SceneManager.Instance.LoadSet(fields.Evaluated["path"], forceReload : false, clearDialog : true, showedTitleCard: showedTitleCard);
+			SceneManager.Instance.LoadSet(fields.Evaluated["path"], fromTitleCard: showedTitleCard, clearLocals: true);
 		}
 	}
 	

@@ -26,7 +26,7 @@ public class PlatformScriptLoader : MonoBehaviour {
     yield return StartCoroutine(LoadAndParse("Setup/text", "setup"));
     yield return StartCoroutine(LoadAndParse("Setup/objects", "setup"));
 
-    SceneManager.LoadScene("Main");
+    UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
     yield return new WaitForSeconds(2f);
 
     Debug.Log("--- PlatformScriptLoad Start Completed");

@@ -165,21 +165,21 @@ public class ROMBindings : PlayerActionSet
             Debug.Log("Binding rejected... " + reason);
         };
 
-        InputManager.OnDeviceAttached += (inputDevice) =>
+        InControl.InputManager.OnDeviceAttached += (inputDevice) =>
         {
             newBindings.CurrentInputDevice = inputDevice;
             Debug.Log("Attached: " + inputDevice.Name);
 
         };
 
-        InputManager.OnDeviceDetached += (inputDevice) =>
+        InControl.InputManager.OnDeviceDetached += (inputDevice) =>
         {
             newBindings.CurrentInputDevice = null;
             Debug.Log("Detached: " + inputDevice.Name);
 
         };
 
-        InputManager.OnActiveDeviceChanged += (inputDevice) =>
+        InControl.InputManager.OnActiveDeviceChanged += (inputDevice) =>
         {
             newBindings.CurrentInputDevice = inputDevice;
             Debug.Log("Active device changed to: " + inputDevice.Name);

@@ -144,7 +144,7 @@ public class SceneManager : Manager
 		
 		if (!PlayingCutscene && !playingTransition)
 		{
-			Memory.FlushToStorage();
+			Memory.FlushToStorage().MoveNext();
 		}
 		
 		if (!Application.runInBackground)
@@ -193,7 +193,7 @@ public class SceneManager : Manager
 
 
 			// make sure not to overwrite story-based options @ next game load!
-			Memory.FlushToStorage(true);
+			Memory.FlushToStorage(true).MoveNext();
 		}
 	}
 
@@ -558,7 +558,7 @@ public class SceneManager : Manager
 
 	private static IEnumerator LoadGameRoutine(SaveSlotType slotType, int saveSlot, Action betaDemoErrorCall, Action finalizeCall)
 	{
-		IEnumerator memLoadRoutine = Memory.LoadGame (slotType, saveSlot, betaDemoErrorCall, finalizeCall);
+		IEnumerator memLoadRoutine = Memory.LoadGame (slotType, saveSlot, betaDemoErrorCall, finalizeCall, false);
 
 		while (memLoadRoutine.MoveNext())
 		{
@@ -585,7 +585,7 @@ public class SceneManager : Manager
 	{
 		if (!fromTitlescreen) 
 		{
-			Memory.FlushToStorage();
+			Memory.FlushToStorage().MoveNext();
 		}
 
 		if (clear)
@@ -841,7 +841,7 @@ public class SceneManager : Manager
 			clipDelay = cardComponent.clipDelay;
 		}
 		
-		int loadClip = AudioManager.Instance.PlaySound(clipName, (music == null ? 1f : 0), clipDelay: clipDelay);
+		int loadClip = AudioManager.Instance.PlaySound(clipName, (music == null ? 1f : 0), delay: clipDelay);
 		
 		if (music != null)
 		{
@@ -1119,7 +1119,7 @@ public class SceneManager : Manager
 		}
 		
 		yield return new WaitForSeconds(0.2f);
-		Memory.FlushToStorage();
+		Memory.FlushToStorage().MoveNext();
 		
 		yield return StartCoroutine(FadeOverlay(titleCardFade ? TitleCardFadeTime : TransitionsFadeTime, true));
 		

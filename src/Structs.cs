@@ -28,6 +28,9 @@ public enum InputFlag
     RIGHT_TRIGGER = 1 << 20,
     RIGHT_TRIGGER_HOLD = 1 << 21,
     BACK_NO_KB      = 1 << 22,
+    SPECIAL         = 1 << 23,
+    NO_KB_MOUSE     = 1 << 24,
+    CON_MOUSE       = 1 << 25,
 
     ALL = (1 << 24) - 1
 }

@@ -508,7 +508,7 @@ public class Typewriter : InputHandler
 
     public void Quit(TagCheckResult result)
     {
-        Memory.FlushToStorage();
+        Memory.FlushToStorage().MoveNext();
         Application.Quit();
     }
 
@@ -770,7 +770,7 @@ public class Typewriter : InputHandler
                 }
             }
 
-            SceneManager.Instance.LoadSet(fields.Evaluated["path"], continuePath: continuePath, continueNode: continueNode, additional: extraSetup, startX: startX, startY: startY, cardExplicitlyOn: cardLoad);
+            SceneManager.Instance.LoadSet(fields.Evaluated["path"], setupPath: continuePath, setupNode: continueNode, additionalSetup: extraSetup, x: startX, y: startY, fromTitleCard: cardLoad);
         }
     }
 
@@ -845,7 +845,7 @@ public class Typewriter : InputHandler
         // refresh sets to enable new interactions
         if (null != SceneManager.Instance.setMenu)
         {
-            SceneManager.Instance.setMenu.Reload(doorsAreOpen: false);
+            SceneManager.Instance.setMenu.Reload(false);
         }
 
         ClearText(ignoreSetText: false);
@@ -2246,7 +2246,7 @@ public class Typewriter : InputHandler
 
     public void GoToMainMenu(TagCheckResult result)
     {
-        SceneManager.Instance.FadeToMainMenu(LanguageManager.Localization == LocalizationCode.JP ? "JPMainMenu" : "MainMenu" , !result.Fields.Components.Contains("continueMusic"), keepMemory:true, keepAudio: true, mute: false);
+        SceneManager.Instance.FadeToMainMenu(LanguageManager.Localization == LocalizationCode.JP ? "JPMainMenu" : "MainMenu" , !result.Fields.Components.Contains("continueMusic"));
     }
 
     public void GoToSplashIntro(TagCheckResult result)

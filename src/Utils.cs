@@ -3,7 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 
-public class Utils {
+public static class Utils {
 	public const string DEFAULT_ASSET_PATH = "/app0/";
 
 	public static object InvokeToTarget(string methodName, object target, object[] parameters, BindingFlags binding) {
@@ -567,7 +567,7 @@ public class Utils {
 		return entry;
 	}
 	
-	public static string ReplaceFirst(string text, string search, string replace) {
+	public static string ReplaceFirst(this string text, string search, string replace) {
 		int num = text.IndexOf(search, System.StringComparison.Ordinal);
 		if (num < 0) {
 			return text;
@@ -575,11 +575,11 @@ public class Utils {
 		return text.Substring(0, num) + replace + text.Substring(num + search.Length);
 	}
 
-	public static Vector3 SnapToInt(Vector3 pos) {
+	public static Vector3 SnapToInt(this Vector3 pos) {
 		return new Vector3((int)pos.x, (int)pos.y, (int)pos.z);
 	}
 	
-	public static string FastSubstring(string text, int startIndex, int length = -1)
+	public static string FastSubstring(this string text, int startIndex, int length = -1)
 	{
 		StringBuilder stringBuilder = new StringBuilder();
 		stringBuilder.Append(text, startIndex, (length <= 0) ? (text.Length - startIndex) : length);

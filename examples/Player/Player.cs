@@ -1,0 +1,122 @@
+// The start: does Unity's part for the game's scripts. It builds the boot scene and, when the
+// scripts load "Main", that scene's root objects; it runs frames and feeds key presses and clicks
+// read from standard input, one command a line.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+public static class Player
+{
+	static readonly Dictionary<string, bool> flags = new Dictionary<string, bool>();
+
+	public static int Main(string[] args)
+	{
+		Start(args);
+		string line;
+		while (!Engine.QuitRequested && (line = Console.ReadLine()) != null && line.Trim() != "quit")
+			Console.Write(Command(line));
+		if (!Engine.QuitRequested)
+			Application.Quit();
+		return 0;
+	}
+
+	/// <summary>Reads the command line and builds the boot scene.</summary>
+	public static void Start(string[] args)
+	{
+		flags.Clear();
+		for (int i = 0; i < args.Length; i++)
+		{
+			if (args[i] == "--data" && i + 1 < args.Length)
+				Application.persistentDataPath = System.IO.Path.GetFullPath(args[++i]);
+			else if (args[i].StartsWith("--"))
+				flags[args[i].Substring(2)] = true;
+		}
+		UnityEngine.SceneManagement.SceneManager.sceneBuilder = BuildScene;
+		new GameObject("PlatformScriptLoader").AddComponent<PlatformScriptLoader>();
+	}
+
+	static bool Flag(string name)
+	{
+		return flags.ContainsKey(name);
+	}
+
+	/// <summary>Builds the named scene's root objects, as the engine would load them.</summary>
+	public static void BuildScene(string name)
+	{
+		if (name != "Main")
+			return;
+		GameObject camera = new GameObject("Main Camera");
+		camera.transform.position = new Vector3(0, 0, -10);
+		camera.AddComponent<Camera>();
+		new GameObject("SceneRoot").transform.parent = camera.transform;
+		GameObject overlayRoot = new GameObject("OverlayRoot");
+		overlayRoot.transform.parent = camera.transform;
+		GameObject overlay = new GameObject("TransitionOverlay");
+		overlay.transform.parent = overlayRoot.transform;
+		overlay.AddComponent<RagePixelSprite>();
+
+		SceneManager sceneManager = new GameObject("SceneManager").AddComponent<SceneManager>();
+		sceneManager.TitleCardReadTime = 2f;
+		sceneManager.TimeCardReadTime = 1.5f;
+		sceneManager.WaitBeforeMenuTime = 0.5f;
+		sceneManager.TransitionsFadeTime = 0.5f;
+		sceneManager.TitleCardFadeTime = 1f;
+		sceneManager.TimeCardFadeTime = 0.5f;
+
+		Startup startup = new GameObject("Startup").AddComponent<Startup>();
+		startup.Version = "1.0";
+		startup.VersionValue = 1;
+		startup.MaxDemoChapter = 1;
+		startup.MaxBetaChapter = 2;
+		startup.JpLocalization = Flag("jp");
+		startup.Demo = Flag("demo");
+		startup.Beta = Flag("beta");
+		startup.ClearAll = Flag("clear");
+		startup.WarpEnabled = Flag("warp");
+	}
+
+	/// <summary>Runs one command: a key name, click X Y, wait S or screen. Returns what it prints.</summary>
+	public static string Command(string line)
+	{
+		string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0)
+			return string.Empty;
+		switch (words[0])
+		{
+			case "wait":
+				Engine.Run(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture));
+				return string.Empty;
+			case "screen":
+				return Screen();
+			case "click":
+				Input.SetMousePosition(new Vector3(float.Parse(words[1]), float.Parse(words[2]), 0));
+				Input.Click(0);
+				Engine.Step();
+				Engine.Step();
+				return string.Empty;
+		}
+		KeyCode key;
+		if (!Enum.TryParse(words[0], true, out key))
+			return "unknown command: " + line + "\n";
+		Input.PressKey(key);
+		Engine.Step();
+		return string.Empty;
+	}
+
+	/// <summary>What is on screen, as text: the active menu, active texts and active sprites.</summary>
+	public static string Screen()
+	{
+		StringBuilder text = new StringBuilder("--- screen\n");
+		Menu menu = MenuManager.ActiveMenu();
+		text.AppendLine("menu: " + (menu == null ? "(none)" : menu.name));
+		foreach (RagePixelText t in UnityEngine.Object.FindObjectsOfType<RagePixelText>())
+			if (t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.text))
+				text.AppendLine("text " + t.name + ": " + t.text.Replace("\n", " / "));
+		foreach (RagePixelSprite s in UnityEngine.Object.FindObjectsOfType<RagePixelSprite>())
+			if (s.gameObject.activeInHierarchy && s.name != "TransitionOverlay")
+				text.AppendLine("sprite " + s.name + ": " + s.currentAnimation);
+		return text.ToString();
+	}
+}

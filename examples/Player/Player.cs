@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using UnityEngine;
+using Cerulean.SpawnSystem;
 
 public static class Player
 {
@@ -56,6 +57,14 @@ public static class Player
 		GameObject overlay = new GameObject("TransitionOverlay");
 		overlay.transform.parent = overlayRoot.transform;
 		overlay.AddComponent<RagePixelSprite>();
+
+		GameObject pools = new GameObject("SpawnPools");
+		CeruleanSpawnPool pool = pools.AddComponent<CeruleanSpawnPool>();
+		pool.poolId = "audio";
+		pool.entryArray = new[] { new CeruleanSpawnPoolEntry { myPrefab = Resources.Load("Audio/falloffPrefab") as GameObject, prefabId = "falloffPrefab", generationLimit = 64 } };
+		pools.AddComponent<CeruleanSpawnPoolOverlord>().masterPoolList.Add(pool);
+
+		new GameObject("InputActionManager").AddComponent<InputActionManager>();
 
 		SceneManager sceneManager = new GameObject("SceneManager").AddComponent<SceneManager>();
 		sceneManager.TitleCardReadTime = 2f;
@@ -112,8 +121,8 @@ public static class Player
 		Menu menu = MenuManager.ActiveMenu();
 		text.AppendLine("menu: " + (menu == null ? "(none)" : menu.name));
 		foreach (RagePixelText t in UnityEngine.Object.FindObjectsOfType<RagePixelText>())
-			if (t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.text))
-				text.AppendLine("text " + t.name + ": " + t.text.Replace("\n", " / "));
+			if (t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.displayText))
+				text.AppendLine("text " + t.name + ": " + t.displayText.Replace("\n", " / "));
 		foreach (RagePixelSprite s in UnityEngine.Object.FindObjectsOfType<RagePixelSprite>())
 			if (s.gameObject.activeInHierarchy && s.name != "TransitionOverlay")
 				text.AppendLine("sprite " + s.name + ": " + s.currentAnimation);

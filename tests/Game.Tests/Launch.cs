@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+// Starts the game the way the Player does, on a fresh engine and a data folder of the test's own.
+public static class Launch
+{
+	public static string NewDataFolder()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(folder);
+		return folder;
+	}
+
+	public static void Start(string dataFolder, params string[] flags)
+	{
+		Engine.Reset();
+		// A new process starts with empty memory and the default configuration.
+		Memory.DoNotClearTheseVariables.Clear();
+		Memory.ClearAll(true);
+		string[] args = new string[flags.Length + 2];
+		args[0] = "--data";
+		args[1] = dataFolder;
+		flags.CopyTo(args, 2);
+		Player.Start(args);
+	}
+
+	/// <summary>Launches and presses through the start menu to the main menu.</summary>
+	public static void ToMainMenu(string dataFolder, params string[] flags)
+	{
+		Start(dataFolder, flags);
+		Engine.Run(18f);
+		Player.Command("Return");
+		Engine.Run(5f);
+	}
+}

@@ -1,6 +1,6 @@
 /*
  * Runs once at launch as a coroutine. It restores the configuration, settles the demo and beta
- * flags, sets the language, records the date and launch count, copies its inspector settings onto
+ * flags, records the date and launch count, sets the language, copies its inspector settings onto
  * SceneManager and AudioManager, and can wipe saves. It then waits for the platform script to load
  * before starting the splash intro, so everything set here is in place first.
  */
@@ -39,8 +39,6 @@ public class Startup : MonoBehaviour
             Demo = false;
 
         Utils.SetUpPlatform();
-        LanguageManager.Localization = (JpLocalization) ? LocalizationCode.JP : LocalizationCode.EN;
-        Debug.Log("LANGUAGE: " + LanguageManager.Localization);
         DateTime date = DateTime.Today;
         Memory.Set("$currMonth", date.Month.ToString(), false, false);
         Memory.Set("$currDay", date.Day.ToString(), false, false);
@@ -49,6 +47,9 @@ public class Startup : MonoBehaviour
         if ((int)Memory.Get ("launch_count", "[Memory Value Not Defined]") < 1)  // first launch
             Configuration.Current.SetDefaults();
         Memory.Set("launch_count", (float)((int)Memory.Get ("launch_count", "[Memory Value Not Defined]") +1), false, false);
+        // Set after the first-launch defaults, which would otherwise put the language back to EN.
+        LanguageManager.Localization = (JpLocalization) ? LocalizationCode.JP : LocalizationCode.EN;
+        Debug.Log("LANGUAGE: " + LanguageManager.Localization);
 		SceneManager.Instance.LastActiveObjectString = (string)Memory.Get ("LAST_ACTIVE_OBJECT_STRING", "[Memory Value Not Defined]");
 		SceneManager.Instance.Beta = Beta;
 		SceneManager.Instance.Demo = Demo;

@@ -130,7 +130,7 @@ namespace UnityEngine
         }
 
         // The method a message or SendMessage calls: declared on the type or a base (private too), the most derived
-        // first; with 0 or 1 parameters, preferring argCount.
+        // first; with argCount parameters, or none when given an argument (the receiver may ignore it).
         internal static MethodInfo FindMethod(Type type, string name, int argCount)
         {
             MethodInfo found;
@@ -141,7 +141,7 @@ namespace UnityEngine
                 foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     int n = m.GetParameters().Length;
-                    if (m.Name == name && n <= 1 && (found == null || n == argCount))
+                    if (m.Name == name && (n == argCount || (n == 0 && argCount == 1)) && (found == null || n == argCount))
                         found = m;
                 }
             }

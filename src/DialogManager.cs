@@ -67,6 +67,12 @@ public class DialogManager : Manager
 	{
 	}
 
+	// The dialog manager comes with each GUI; the one loaded last is the instance.
+	void Awake()
+	{
+		_instance = this;
+	}
+
 	public void ShowInfo(string infoString)
 	{
 		dialogTypewriter.SetText(infoString);

@@ -51,13 +51,13 @@ public class Tag
         }
     }
 
-    public object Open(object target, TagCheckResult result, BindingFlags binding = (BindingFlags.Instance | BindingFlags.Public))
+    public object Open(object target, TagCheckResult result, BindingFlags binding = (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
     {
         return Utils.InvokeToTarget(OnOpen, target, new object[] {result}, binding);
 
     }
 
-    public object Close(object target, BindingFlags binding = (BindingFlags.Instance | BindingFlags.Public))
+    public object Close(object target, BindingFlags binding = (BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
     {
         return Utils.InvokeToTarget(OnClose, target, null, binding);
     }

@@ -51,12 +51,9 @@ public static class Player
 		GameObject camera = new GameObject("Main Camera");
 		camera.transform.position = new Vector3(0, 0, -10);
 		camera.AddComponent<Camera>();
-		new GameObject("SceneRoot").transform.parent = camera.transform;
-		GameObject overlayRoot = new GameObject("OverlayRoot");
-		overlayRoot.transform.parent = camera.transform;
-		GameObject overlay = new GameObject("TransitionOverlay");
-		overlay.transform.parent = overlayRoot.transform;
-		overlay.AddComponent<RagePixelSprite>();
+		Child(camera, "SceneRoot");
+		GameObject overlayRoot = Child(camera, "OverlayRoot");
+		Child(overlayRoot, "TransitionOverlay").AddComponent<RagePixelSprite>();
 
 		GameObject pools = new GameObject("SpawnPools");
 		CeruleanSpawnPool pool = pools.AddComponent<CeruleanSpawnPool>();
@@ -65,6 +62,7 @@ public static class Player
 		pools.AddComponent<CeruleanSpawnPoolOverlord>().masterPoolList.Add(pool);
 
 		new GameObject("InputActionManager").AddComponent<InputActionManager>();
+		new GameObject("ContainerObject").AddComponent<ContainerObject>().HighlightMaterial = new Material((Shader)null);
 
 		SceneManager sceneManager = new GameObject("SceneManager").AddComponent<SceneManager>();
 		sceneManager.TitleCardReadTime = 2f;
@@ -73,6 +71,14 @@ public static class Player
 		sceneManager.TransitionsFadeTime = 0.5f;
 		sceneManager.TitleCardFadeTime = 1f;
 		sceneManager.TimeCardFadeTime = 0.5f;
+		sceneManager.profileBox = Child(overlayRoot, "ProfileBox").AddComponent<ProfileBox>();
+		GameObject box = Child(sceneManager.profileBox.gameObject, "Box");
+		box.SetActive(false);
+		sceneManager.profileBox.box = box;
+		sceneManager.profileBox.portrait = Child(box, "Portrait").AddComponent<RagePixelSprite>();
+		sceneManager.profileBox.frame = Child(box, "Frame").AddComponent<RagePixelSprite>();
+		sceneManager.profileBox.pattern = Child(box, "Pattern").AddComponent<RagePixelSprite>();
+		sceneManager.profileBox.nameLabel = Child(box, "Name").AddComponent<RagePixelText>();
 
 		Startup startup = new GameObject("Startup").AddComponent<Startup>();
 		startup.Version = "1.0";
@@ -86,7 +92,14 @@ public static class Player
 		startup.WarpEnabled = Flag("warp");
 	}
 
-	/// <summary>Runs one command: a key name, click X Y, wait S or screen. Returns what it prints.</summary>
+	static GameObject Child(GameObject parent, string name)
+	{
+		GameObject child = new GameObject(name);
+		child.transform.parent = parent.transform;
+		return child;
+	}
+
+	/// <summary>Runs one command: a key name, click X Y, wait S, screen, audio or listen ACTION. Returns what it prints.</summary>
 	public static string Command(string line)
 	{
 		string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -101,17 +114,38 @@ public static class Player
 				return Screen();
 			case "click":
 				Input.SetMousePosition(new Vector3(float.Parse(words[1]), float.Parse(words[2]), 0));
+				// The pointer reaches the spot a frame before the button goes down, as a hand moves a mouse.
+				Engine.Step();
 				Input.Click(0);
 				Engine.Step();
-				Engine.Step();
+				Engine.Run(0.1f);
 				return string.Empty;
+			case "listen":
+				// What a rebinding screen does: the named action takes the next key pressed as a new binding.
+				InputActionManager.singleton.bindings.Actions.First(a => a.Name == words[1]).ListenForBinding();
+				return string.Empty;
+			case "audio":
+				return Audio();
 		}
 		KeyCode key;
 		if (!Enum.TryParse(words[0], true, out key))
 			return "unknown command: " + line + "\n";
 		Input.PressKey(key);
 		Engine.Step();
+		// A person's key presses are some frames apart; the game ignores presses closer than that.
+		Engine.Run(0.1f);
 		return string.Empty;
+	}
+
+	/// <summary>What is heard: each playing audio channel with its clip and volume.</summary>
+	public static string Audio()
+	{
+		StringBuilder text = new StringBuilder("--- audio\n");
+		AudioManager.ClipObject[] channels = AudioManager.Instance.audioChannels;
+		for (int i = 0; i < channels.Length; i++)
+			if (channels[i] != null && channels[i].audio.isPlaying)
+				text.AppendLine("channel " + i + ": " + channels[i].audio.clip.name + " volume " + channels[i].audio.volume.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) + (channels[i].reserved ? " (reserved)" : ""));
+		return text.ToString();
 	}
 
 	/// <summary>What is on screen, as text: the active menu, active texts and active sprites.</summary>
@@ -120,6 +154,8 @@ public static class Player
 		StringBuilder text = new StringBuilder("--- screen\n");
 		Menu menu = MenuManager.ActiveMenu();
 		text.AppendLine("menu: " + (menu == null ? "(none)" : menu.name));
+		if (menu is TextMenu && ((TextMenu)menu).HighlightedText() != string.Empty)
+			text.AppendLine("highlighted: " + LanguageManager.Check(((TextMenu)menu).HighlightedText()));
 		foreach (RagePixelText t in UnityEngine.Object.FindObjectsOfType<RagePixelText>())
 			if (t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.displayText))
 				text.AppendLine("text " + t.name + ": " + t.displayText.Replace("\n", " / "));

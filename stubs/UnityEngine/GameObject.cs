@@ -79,6 +79,7 @@ namespace UnityEngine
                     AddComponent(require.m_Type0);
             }
             Component component = (Component)Activator.CreateInstance(type, true);
+            FillDefaults(component, type, 0);
             Attach(component);
             if (inScene)
             {

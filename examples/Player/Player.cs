@@ -155,12 +155,12 @@ public static class Player
 		Menu menu = MenuManager.ActiveMenu();
 		text.AppendLine("menu: " + (menu == null ? "(none)" : menu.name));
 		if (menu is TextMenu && ((TextMenu)menu).HighlightedText() != string.Empty)
-			text.AppendLine("highlighted: " + LanguageManager.Check(((TextMenu)menu).HighlightedText()));
+			text.AppendLine("highlighted: " + LanguageManager.Check(((TextMenu)menu).HighlightedText()).Split('|')[0]);
 		foreach (RagePixelText t in UnityEngine.Object.FindObjectsOfType<RagePixelText>())
 			if (t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.displayText))
 				text.AppendLine("text " + t.name + ": " + t.displayText.Replace("\n", " / "));
 		foreach (RagePixelSprite s in UnityEngine.Object.FindObjectsOfType<RagePixelSprite>())
-			if (s.gameObject.activeInHierarchy && s.name != "TransitionOverlay")
+			if (s.gameObject.activeInHierarchy && s.name != "TransitionOverlay" && !s.name.Contains("__Highlight"))
 				text.AppendLine("sprite " + s.name + ": " + s.currentAnimation);
 		return text.ToString();
 	}

@@ -181,6 +181,7 @@ namespace UnityEngine
             object plain = type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                 ? Activator.CreateInstance(type, true)
                 : RuntimeHelpers.GetUninitializedObject(type);
+            Object.FillDefaults(plain, type, 1);
             foreach (JsonProperty property in value.EnumerateObject())
                 Set(plain, property, root, file);
             return plain;

@@ -33,4 +33,13 @@ public static class Launch
 		Player.Command("Return");
 		Engine.Run(5f);
 	}
+
+	/// <summary>Launches, starts a new game from the main menu and waits in the first set until its description is typed.</summary>
+	public static void ToFirstSet(string dataFolder, params string[] flags)
+	{
+		ToMainMenu(dataFolder, flags);
+		Player.Command("DownArrow");
+		Player.Command("Return");
+		Engine.Run(32f);
+	}
 }

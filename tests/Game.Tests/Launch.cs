@@ -34,6 +34,18 @@ public static class Launch
 		Engine.Run(5f);
 	}
 
+	/// <summary>Runs frames until the condition holds or the time is up; tells which.</summary>
+	public static bool RunUntil(Func<bool> condition, float maxSeconds)
+	{
+		for (float t = 0; t < maxSeconds; t += Engine.FrameTime)
+		{
+			if (condition())
+				return true;
+			Engine.Step();
+		}
+		return condition();
+	}
+
 	/// <summary>Launches, starts a new game from the main menu and waits in the first set until its description is typed.</summary>
 	public static void ToFirstSet(string dataFolder, params string[] flags)
 	{

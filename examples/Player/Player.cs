@@ -49,7 +49,7 @@ public static class Player
 		if (name != "Main")
 			return;
 		GameObject camera = new GameObject("Main Camera");
-		camera.transform.position = new Vector3(0, 0, -10);
+		camera.transform.position = new Vector3(160, 90, -10);
 		camera.AddComponent<Camera>();
 		Child(camera, "SceneRoot");
 		GameObject overlayRoot = Child(camera, "OverlayRoot");

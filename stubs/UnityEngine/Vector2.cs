@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Vector2, a 2D point or direction.
 using System;
+using System.Globalization;
 
 namespace UnityEngine
 {
@@ -53,6 +54,9 @@ namespace UnityEngine
         {
             return other is Vector2 v && x.Equals(v.x) && y.Equals(v.y);
         }
+
+        // As Unity prints vectors: "(1.0, 2.0)".
+        public override string ToString() { return "(" + x.ToString("F1", CultureInfo.InvariantCulture) + ", " + y.ToString("F1", CultureInfo.InvariantCulture) + ")"; }
 
         public override int GetHashCode() { return HashCode.Combine(x, y); }
     }

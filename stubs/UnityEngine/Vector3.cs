@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Vector3, a 3D point or direction.
 using System;
+using System.Globalization;
 
 namespace UnityEngine
 {
@@ -53,6 +54,9 @@ namespace UnityEngine
         {
             return other is Vector3 v && x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z);
         }
+
+        // As Unity prints vectors: "(1.0, 2.0)".
+        public override string ToString() { return "(" + x.ToString("F1", CultureInfo.InvariantCulture) + ", " + y.ToString("F1", CultureInfo.InvariantCulture) + ", " + z.ToString("F1", CultureInfo.InvariantCulture) + ")"; }
 
         public override int GetHashCode() { return HashCode.Combine(x, y, z); }
     }

@@ -150,7 +150,7 @@ public class AnimationManager : Manager {
 
             if (mode != -1)
             {
-                sprite.animationMode = RagePixelSprite.AnimationMode.Loop;
+                sprite.animationMode = (RagePixelSprite.AnimationMode)mode;
             }
 		}
 	}

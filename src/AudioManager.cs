@@ -188,6 +188,12 @@ public class AudioManager : Manager
 	public int createAudioSource()
 	{
 		_lastChannel++;
+		if(_lastChannel >= audioChannels.Length)
+		{
+			--_lastChannel;
+			return -1;
+		}
+
 		GameObject fallOffObj = Cerulean.SpawnSystem.CeruleanSpawnPoolOverlord.singleton.getObjectFromPool("falloffPrefab");
 		fallOffObj.name = "Audio Channel " + _lastChannel;
 		Transform fallOffTrans = fallOffObj.transform;
@@ -199,12 +205,6 @@ public class AudioManager : Manager
 		newSource.playOnAwake = false;
 
 		ClipObject newObject = new ClipObject{audio = newSource};
-
-		if(_lastChannel >= audioChannels.Length)
-		{
-			--_lastChannel;
-			return -1;
-		}
 
 		audioChannels[_lastChannel] = newObject;
 

@@ -23,6 +23,8 @@ public class InputActionManager : MonoBehaviour
     void OnEnable()
     {
         bindings = ROMBindings.CreateWithDefaultBindings();
+        LoadBindings();
+        bindings.ListenOptions.OnBindingAdded += (action, binding) => SaveBindings();
         InControl.InputManager.OnUpdate += HandleInputUpdate;
         singleton = this;
         Debug.Log("Bindings Created");

@@ -18,6 +18,7 @@ public static class Launch
 		// A new process starts with empty memory and the default configuration.
 		Memory.DoNotClearTheseVariables.Clear();
 		Memory.ClearAll(true);
+		Input.SetMousePosition(Vector3.zero);
 		string[] args = new string[flags.Length + 2];
 		args[0] = "--data";
 		args[1] = dataFolder;

@@ -29,6 +29,7 @@ public class Startup : MonoBehaviour
 	IEnumerator Start () 
 	{
         Memory.RestoreConfiguration();
+        Configuration.UpdateManagers(Configuration.Get(Configuration.MUSIC_UNLOCKS), Configuration.Get(Configuration.ACH_PERSIST));
 
         Cursor.visible = false;
         Memory.Set("windowed",Screen.fullScreen);

@@ -1303,6 +1303,7 @@ public class TextMenu : Menu
 
     public void UnlockGame(TagCheckResult result)
     {
+        IAPManager.Instance.RequestUnlock();
         StartCoroutine(UnlockRoutine(result));
     }
 

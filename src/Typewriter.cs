@@ -2675,7 +2675,7 @@ public class Typewriter : InputHandler
 
     public void UnlockGame(TagCheckResult result)
     {
-        IAPManager.instance.RequestUnlock();
+        IAPManager.Instance.RequestUnlock();
     }
 
     public void MusicTuner(TagCheckResult result)

@@ -14,6 +14,7 @@ public static class AchievementService
         if (!Unlocked.Contains(id))
         {
             Unlocked.Add(id);
+            UnityEngine.Debug.Log("Achievement unlocked: " + id);
         }
     }
 

@@ -79,7 +79,7 @@ public class LanguageManager
             {
                 Memory.Set(LANGUAGE_NAME, _languageRef[(i + 1) % _languageRef.Count], false, false);
                 Memory.Set("changedLanguage", true, false, false);
-                return;
+                break;
             }
         }
         DrinkManager.Instance.Reload();

@@ -21,18 +21,21 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone { get; internal set; }
+        internal int doneFrame;
+
+        // Done from the frame after the request, as an asynchronous load in Unity takes at least a frame.
+        public bool isDone { get { return Time.frameCount >= doneFrame; } }
 
         public float progress { get { return isDone ? 1f : 0f; } }
     }
 
-    // Resources.LoadAsync: loaded at once.
+    // Resources.LoadAsync: loaded at once, reported done a frame later.
     public class ResourceRequest : AsyncOperation
     {
         internal ResourceRequest(Object asset)
         {
             this.asset = asset;
-            isDone = true;
+            doneFrame = Time.frameCount + 1;
         }
 
         public Object asset { get; private set; }

@@ -5,7 +5,7 @@ using Xunit;
 // J20: keys, clicks and rebound keys reach the menus through InputActionManager and InputManager.
 public class InputTests
 {
-	// Clicks the centre of a main menu line (2 is QUIT), then moves the mouse away again
+	// Clicks the centre of a main menu line (the last is QUIT), then moves the mouse away again
 	// (the mouse stays where it is through a restart, and later tests expect it off the menu).
 	static void Click(int line)
 	{
@@ -13,6 +13,15 @@ public class InputTests
 		Vector3 point = Camera.main.WorldToScreenPoint(box.transform.position + new Vector3(box.offset.x, box.offset.y, 0f));
 		Player.Command("click " + (int)point.x + " " + (int)point.y);
 		Input.SetMousePosition(Away);
+	}
+
+	// The main menu's last line is QUIT.
+	static int QuitLine { get { return MenuManager.ActiveMenu().GetComponent<RagePixelText>().textColliders.Count - 1; } }
+
+	static void DownToQuit()
+	{
+		while (!Player.Screen().Contains("highlighted: QUIT"))
+			Player.Command("DownArrow");
 	}
 
 	static readonly Vector3 Away = new Vector3(Screen.width - 1, Screen.height - 1, 0);
@@ -33,19 +42,18 @@ public class InputTests
 		Assert.Contains("highlighted: NEW GAME", Player.Screen());
 		Player.Command("listen KeyboardUse");
 		Player.Command("E");
-		Player.Command("DownArrow");
+		DownToQuit();
 		Player.Command("E");
 		Assert.True(Engine.QuitRequested);
 
 		// The binding is kept in PlayerPrefs and loaded at the next launch.
 		ToMainMenu(data);
-		Player.Command("DownArrow");
-		Player.Command("DownArrow");
+		DownToQuit();
 		Player.Command("E");
 		Assert.True(Engine.QuitRequested);
 
 		ToMainMenu(data);
-		Click(2);
+		Click(QuitLine);
 		Assert.True(Engine.QuitRequested);
 	}
 
@@ -57,7 +65,7 @@ public class InputTests
 		{
 			InputManager.Blocked = true;
 			Player.Command("DownArrow");
-			Click(2);
+			Click(QuitLine);
 			Assert.Contains("highlighted: CONTINUE", Player.Screen());
 			Assert.False(Engine.QuitRequested);
 		}
@@ -74,8 +82,7 @@ public class InputTests
 	{
 		string data = Launch.NewDataFolder();
 		ToMainMenu(data);
-		Player.Command("DownArrow");
-		Player.Command("DownArrow");
+		DownToQuit();
 		Player.Command("listen KeyboardUse");
 		Player.Command("Escape");
 		Player.Command("E");

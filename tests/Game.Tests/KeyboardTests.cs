@@ -1,0 +1,93 @@
+using UnityEngine;
+using Xunit;
+
+// J9: the <keyboard> and <jpKeyboard> tags open the name-entry keyboard (BetterKeyboardMenu); typed keys
+// or the arrows and Return build the name, done stores it and the dialog prints it back.
+// Dialogs: Dialogs/en/SunsetApartment/bar.txt, nodes sign (English, up to 8) and signjp (hiragana, up to 6).
+public class KeyboardTests
+{
+	static Typewriter Writer { get { return DialogManager.Instance.dialogTypewriter; } }
+
+	static void Keys(params string[] keys)
+	{
+		foreach (string key in keys)
+		{
+			Player.Command(key);
+			// The keyboard takes one move every 0.15 seconds.
+			Engine.Run(0.1f);
+		}
+	}
+
+	static void Open(string node)
+	{
+		Launch.ToFirstSet(Launch.NewDataFolder());
+		Keys("Return", "wait 1");
+		DialogManager.Instance.LoadDialog("SunsetApartment/bar", node);
+		// Keys pressed in the keyboard's first second are ignored.
+		Assert.True(Launch.RunUntil(() => GameObject.Find("Done") != null || GameObject.Find("おわり") != null, 10f));
+		Engine.Run(1.1f);
+	}
+
+	static string Entered()
+	{
+		return GameObject.Find("User Entered Text").GetComponent<RagePixelText>().displayText;
+	}
+
+	static bool Says(string text)
+	{
+		return Launch.RunUntil(() => Writer.portraitTextObject.displayText.Contains(text), 10f);
+	}
+
+	[Fact]
+	public void TheKeyboardTagTakesATypedNameAndTheDialogPrintsIt()
+	{
+		Open("sign");
+		Keys("R", "O", "O", "K", "Space", "I");
+		Assert.Equal("Name:rook i", Entered());
+		// From the first key, left wraps round to Done.
+		Keys("LeftArrow", "Return");
+		Assert.True(Says("Signed: rook i."));
+		Assert.Equal("rook i", (string)Memory.Get("$player_name"));
+		Assert.Null(GameObject.Find("Done"));
+	}
+
+	[Fact]
+	public void TheJapaneseKeyboardTakesKanaPickedWithTheArrows()
+	{
+		Open("signjp");
+		Keys("Return", "RightArrow", "Return");
+		Assert.Equal("なまえ:あい", Entered());
+		// Left from the first column wraps round to おわり (done).
+		Keys("LeftArrow", "LeftArrow", "Return");
+		Assert.True(Says("Signed: あい."));
+		Assert.Equal("あい", (string)Memory.Get("$jp_name"));
+	}
+
+	[Fact]
+	public void DeleteStopsAtThePromptAndTypingStopsAtTheLimit()
+	{
+		Open("sign");
+		Keys("Backspace");
+		Assert.Equal("Name:", Entered());
+		Keys("A", "B", "C", "D", "E", "F", "G", "H", "I");
+		Assert.Equal("Name:abcdefgh", Entered());
+		Assert.Equal("8/8", GameObject.Find("Typed Character Count").GetComponent<RagePixelText>().displayText);
+		Keys("Backspace", "LeftArrow", "Return");
+		Assert.True(Says("Signed: abcdefg."));
+	}
+
+	[Fact]
+	public void TheLastColumnSwitchesFromHiraganaToKatakanaToLettersAndBack()
+	{
+		Open("signjp");
+		// Left from あ to おわり, down past けす to カナ; each page leaves the next page's key highlighted.
+		Keys("LeftArrow", "DownArrow", "DownArrow", "Return");
+		Assert.NotNull(GameObject.Find("ア"));
+		Assert.Null(GameObject.Find("あ"));
+		Keys("Return", "K");
+		Assert.Null(GameObject.Find("ア"));
+		Assert.Equal("なまえ:k", Entered());
+		Keys("Return");
+		Assert.NotNull(GameObject.Find("あ"));
+	}
+}

@@ -524,7 +524,7 @@ public static class Memory
 
         foreach (FileInfo file in files)
         {
-            if (file.Name.Contains(SaveFormat.EXTENSION))
+            if (file.Name.Contains(SaveFormat.EXTENSION) && !file.Name.Contains(SaveFormat.RESERVED_CHAR))
             {
                 numSaves++;
             }

@@ -1,9 +1,10 @@
 /*
  * A panel of menus opened over another menu, such as the save/load slots (LoadMenu). Run shows
- * it, wires its menus (Trigger) and hands the input to firstMenu; Back, from any menu inside
- * the panel, closes it and gives the input back to the menu it was opened from, unless
- * canExit is off (LoadMenu turns it off while a save or load is under way). A panel is run by
- * a SingleButton whose panel it is, or opens itself when pushed as a menu (loadAndPush).
+ * it, wires its menus (Trigger) and hands the input to firstMenu; Back (on a keyboard, which
+ * has no Back binding, Escape), from any menu inside the panel, closes it and gives the input
+ * back to the menu it was opened from, unless canExit is off (LoadMenu turns it off while a
+ * save or load is under way). A panel is run by a SingleButton whose panel it is, or opens
+ * itself when pushed as a menu (loadAndPush).
  */
 using System.Collections;
 using UnityEngine;
@@ -47,12 +48,12 @@ public class Panel : Menu
     // While open, the panel listens for Back whichever of its menus is active.
     public override int GetInputFlags()
     {
-        return running ? (int)(InputFlag.BACK | InputFlag.BACK_NO_KB) : 0;
+        return running ? (int)(InputFlag.BACK | InputFlag.BACK_NO_KB | InputFlag.PAUSE) : 0;
     }
 
     public override void HandleInput(InputEvent inputEvent)
     {
-        if ((inputEvent.HasFlag(InputFlag.BACK) || inputEvent.HasFlag(InputFlag.BACK_NO_KB)) && canExit && running && Owns(MenuManager.ActiveMenu()))
+        if ((inputEvent.HasFlag(InputFlag.BACK) || inputEvent.HasFlag(InputFlag.BACK_NO_KB) || inputEvent.HasFlag(InputFlag.PAUSE)) && canExit && running && Owns(MenuManager.ActiveMenu()))
         {
             StartCoroutine(Close());
         }

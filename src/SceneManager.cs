@@ -394,6 +394,7 @@ public class SceneManager : Manager
 			}
 		}
 		PauseMenu.Run();
+		inOptions = true;
 		while (!PauseMenu.ran)
 		{
 			yield return new WaitForEndOfFrame();
@@ -446,6 +447,7 @@ public class SceneManager : Manager
 		guiObjects.dialogMenu.gameObject.SetActive(true);
 		InputManager.Blocked = false;
 		Paused = false;
+		inOptions = false;
 
 	}
 		
@@ -617,6 +619,8 @@ public class SceneManager : Manager
 		Memory.Set("$expodemo", ExpoDemo);
 		Memory.Set("$warp_enabled", WarpEnabled);
 		Memory.Set ("$use_warp", false);
+		// The menu's conditional parts (its warp button) follow the flags just set.
+		BuildSetLists(_loadedGo);
 	}
 	
 	public void ScrollScene(Vector2 scroll, bool instant = false, float time = 1)
@@ -1635,7 +1639,7 @@ public class SceneManager : Manager
 
 	public void Continue()
 	{
-		if (!(bool)Memory.Get("started_game", "[Memory Value Not Defined]"))
+		if (!(bool)Memory.Get("started_game", "[Memory Value Not Defined]") || Memory.SaveFiles().Length == 0)
 		{
 			NewGame();
 		}

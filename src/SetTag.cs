@@ -349,7 +349,7 @@ public class SetTag : MonoBehaviour
 			string node = null;
 			if (fields.Evaluated.ContainsKey("node"))
 				node = fields.Evaluated["node"];
-			SceneManager.Instance.LoadDialog(fields.Evaluated["path"],node, noUpdate:true);
+			SceneManager.Instance.LoadDialog(fields.Evaluated["path"],node);
 		}
 	}
 	#endregion

@@ -1,0 +1,39 @@
+using UnityEngine;
+using Xunit;
+
+// J17: advanceAct moves $chapter on and shows the next act's title card before its set.
+public class ActTests
+{
+	[Fact]
+	public void NextActShowsItsTitleCardThenTheSet()
+	{
+		Launch.ToFirstSet(Launch.NewDataFolder());
+		Radio.Tune(2);
+		Engine.Run(3f);
+		Player.Command("Return");
+		Assert.True(Launch.RunUntil(() => GameObject.Find("Chapter 1") != null, 10f));
+		Assert.Equal(1, SceneManager.Act);
+		Assert.Null(GameObject.Find("SunsetApartment"));
+		Assert.True(Launch.RunUntil(() => GameObject.Find("SunsetApartment") != null, 20f));
+		Assert.Null(GameObject.Find("Chapter 1"));
+	}
+
+	[Fact]
+	public void TheEXCardPlaysItsBannerThenTheDateBeforeTheSet()
+	{
+		Launch.ToFirstSet(Launch.NewDataFolder());
+		Radio.Tune(3);
+		Engine.Run(3f);
+		Player.Command("Return");
+		Assert.True(Launch.RunUntil(() => GameObject.Find("Endless") != null, 10f));
+		Assert.Equal(8, SceneManager.Act);
+		EXTitleCard card = GameObject.Find("Endless").GetComponent<EXTitleCard>();
+		Assert.False(card.exDate.activeSelf);
+		Assert.True(Launch.RunUntil(() => card.banner.currentAnimation == "open", 6f));
+		Assert.False(card.Finished);
+		Assert.True(Launch.RunUntil(() => card.Finished, 2f));
+		Assert.True(card.exDate.activeSelf);
+		Assert.Equal("close", card.banner.currentAnimation);
+		Assert.True(Launch.RunUntil(() => GameObject.Find("SunsetApartment") != null, 20f));
+	}
+}

@@ -35,6 +35,7 @@ public static class Player
 				flags[args[i].Substring(2)] = true;
 		}
 		UnityEngine.SceneManagement.SceneManager.sceneBuilder = BuildScene;
+		new GameObject("Camera").AddComponent<Camera>();
 		new GameObject("PlatformScriptLoader").AddComponent<PlatformScriptLoader>();
 	}
 

@@ -342,8 +342,7 @@ public class SetTag : MonoBehaviour
 	/// </param>
 	public void LoadDialog(TagCheckResult result) {
 		// Reads the fields again from the raw tag text rather than from result.Fields. path is
-		// required, node is passed as null when absent, and the save at the end of the dialog is
-		// suppressed.
+		// required and node is passed as null when absent.
 		TagFieldResult fields = result.CheckedTag.GetFieldsFromTag(result.TagString);
 		if (fields.Evaluated.ContainsKey("path")) {
 			string node = null;

@@ -162,7 +162,7 @@ public static class Player
 				text.AppendLine("text " + t.name + ": " + t.displayText.Replace("\n", " / "));
 		foreach (RagePixelSprite s in UnityEngine.Object.FindObjectsOfType<RagePixelSprite>())
 			if (s.gameObject.activeInHierarchy && s.name != "TransitionOverlay" && !s.name.Contains("__Highlight"))
-				text.AppendLine("sprite " + s.name + ": " + s.currentAnimation);
+				text.AppendLine("sprite " + s.name + ": " + s.currentAnimation + (s.GetCurrentCellIndex() != 0 ? " frame " + s.GetCurrentCellIndex() : ""));
 		return text.ToString();
 	}
 }

@@ -5,7 +5,7 @@ using Xunit;
 // J5: saves from the bed's <save> tag and the save screen (Menus/SlotPanel, LoadMenu), loading, continue, delete.
 public class SaveTests
 {
-	public static void Keys(params string[] keys)
+	internal static void Keys(params string[] keys)
 	{
 		foreach (string key in keys)
 		{
@@ -20,7 +20,7 @@ public class SaveTests
 	}
 
 	/// <summary>Presses Return until the held page is gone: the first press after a choice is ignored.</summary>
-	public static void Close()
+	internal static void Close()
 	{
 		Launch.RunUntil(() => DialogManager.Instance.dialogTypewriter.holding, 5f);
 		for (int i = 0; i < 3 && DialogManager.Instance.dialogTypewriter.holding; i++)
@@ -31,7 +31,7 @@ public class SaveTests
 	}
 
 	/// <summary>Uses the bed in the first set and picks the choice at that index.</summary>
-	public static void Bed(int choice)
+	internal static void Bed(int choice)
 	{
 		GameObject.Find("Bed").GetComponent<SetTag>().Trigger("use");
 		Assert.True(Launch.RunUntil(() => DialogManager.Instance.DialogMenu.HighlightedText() != string.Empty, 10f));

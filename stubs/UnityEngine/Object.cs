@@ -169,12 +169,19 @@ namespace UnityEngine
         // the others keep the new instance's initialisers.
         static void CopyFields(object source, object target, Type type, Dictionary<object, object> map, int depth)
         {
+            foreach (FieldInfo f in SerializedFields(type))
+                f.SetValue(target, CopyValue(f.GetValue(source), map, depth));
+        }
+
+        // The fields Unity's serializer keeps, declared on the type and its bases below the engine's own.
+        static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
             for (Type t = type; t != null && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly && Serializable(f.FieldType))
-                        f.SetValue(target, CopyValue(f.GetValue(source), map, depth));
+                        yield return f;
                 }
             }
         }
@@ -183,25 +190,21 @@ namespace UnityEngine
         // plain [Serializable] classes new instances (nested up to depth 7).
         internal static void FillDefaults(object target, Type type, int depth)
         {
-            for (Type t = type; t != null && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+            foreach (FieldInfo f in SerializedFields(type))
             {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (f.GetValue(target) != null || typeof(Object).IsAssignableFrom(f.FieldType) || f.FieldType.IsValueType)
+                    continue;
+                if (f.FieldType == typeof(string))
+                    f.SetValue(target, string.Empty);
+                else if (f.FieldType.IsArray)
+                    f.SetValue(target, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                else if (typeof(IList).IsAssignableFrom(f.FieldType))
+                    f.SetValue(target, Activator.CreateInstance(f.FieldType));
+                else if (depth < 7 && f.FieldType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
                 {
-                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly
-                        || !Serializable(f.FieldType) || f.GetValue(target) != null || typeof(Object).IsAssignableFrom(f.FieldType) || f.FieldType.IsValueType)
-                        continue;
-                    if (f.FieldType == typeof(string))
-                        f.SetValue(target, string.Empty);
-                    else if (f.FieldType.IsArray)
-                        f.SetValue(target, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-                    else if (typeof(IList).IsAssignableFrom(f.FieldType))
-                        f.SetValue(target, Activator.CreateInstance(f.FieldType));
-                    else if (depth < 7 && f.FieldType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
-                    {
-                        object plain = Activator.CreateInstance(f.FieldType, true);
-                        FillDefaults(plain, f.FieldType, depth + 1);
-                        f.SetValue(target, plain);
-                    }
+                    object plain = Activator.CreateInstance(f.FieldType, true);
+                    FillDefaults(plain, f.FieldType, depth + 1);
+                    f.SetValue(target, plain);
                 }
             }
         }

@@ -48,6 +48,7 @@ public class InventoryTests
 	{
 		Launch.ToFirstSet(Launch.NewDataFolder());
 		Keys("Return", "wait 1", "UpArrow", "UpArrow", "UpArrow", "Return", "wait 0.5", "Return");
+		Next();
 		Assert.True(Launch.RunUntil(() => DialogManager.Instance.DialogMenu.HighlightedText().StartsWith("Take them"), 10f));
 		Player.Command("Return");
 		Notice("Brass key added to items");

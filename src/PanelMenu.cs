@@ -3,7 +3,8 @@
  * SceneManager when the game pauses, or on its first push (pushOnAwake in the main menu).
  * Opening starts from the links set in the prefab, lets others add theirs again through
  * onClearLinkages (the EX button links itself above the main menu), takes the input the next
- * frame and only then accepts input (takeInput) and reports it has run (ran).
+ * frame and only then accepts input (takeInput) and reports it has run (ran). It also takes BACK,
+ * which runs its onExit (the pause menu's <unpause>).
  */
 using System;
 using System.Collections;
@@ -58,6 +59,11 @@ public class PanelMenu : TextMenu
         {
             Run();
         }
+    }
+
+    protected override int InputFlags()
+    {
+        return base.InputFlags() | (int)InputFlag.BACK | (int)InputFlag.BACK_NO_KB;
     }
 
     public override void HandleInput(InputEvent inputEvent)

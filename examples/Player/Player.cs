@@ -100,7 +100,7 @@ public static class Player
 		return child;
 	}
 
-	/// <summary>Runs one command: a key name, click X Y, wait S, screen, audio or listen ACTION. Returns what it prints.</summary>
+	/// <summary>Runs one command: a key name, click X Y, swipe X1 Y1 X2 Y2, wait S, screen, audio or listen ACTION. Returns what it prints.</summary>
 	public static string Command(string line)
 	{
 		string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -114,16 +114,31 @@ public static class Player
 			case "screen":
 				return Screen();
 			case "click":
-				Input.SetMousePosition(new Vector3(float.Parse(words[1]), float.Parse(words[2]), 0));
+				Input.SetMousePosition(Point(words, 1));
 				// The pointer reaches the spot a frame before the button goes down, as a hand moves a mouse.
 				Engine.Step();
 				Input.Click(0);
 				Engine.Step();
 				Engine.Run(0.1f);
 				return string.Empty;
+			case "swipe":
+				// Press at the first point, move to the second and release, within the tap time: a swipe, which also means BACK.
+				Input.SetMousePosition(Point(words, 1));
+				Engine.Step();
+				Input.SetMouseButton(0, true);
+				Engine.Step();
+				Input.SetMousePosition(Point(words, 3));
+				Engine.Step();
+				Input.SetMouseButton(0, false);
+				Engine.Step();
+				Engine.Run(0.1f);
+				return string.Empty;
 			case "listen":
 				// What a rebinding screen does: the named action takes the next key pressed as a new binding.
-				InputActionManager.singleton.bindings.Actions.First(a => a.Name == words[1]).ListenForBinding();
+				InControl.PlayerAction action = InputActionManager.singleton.bindings.Actions.FirstOrDefault(a => a.Name == words[1]);
+				if (action == null)
+					return "unknown command: " + line + "\n";
+				action.ListenForBinding();
 				return string.Empty;
 			case "audio":
 				return Audio();
@@ -136,6 +151,11 @@ public static class Player
 		// A person's key presses are some frames apart; the game ignores presses closer than that.
 		Engine.Run(0.1f);
 		return string.Empty;
+	}
+
+	static Vector3 Point(string[] words, int at)
+	{
+		return new Vector3(float.Parse(words[at]), float.Parse(words[at + 1]), 0);
 	}
 
 	/// <summary>What is heard: each playing audio channel with its clip and volume.</summary>

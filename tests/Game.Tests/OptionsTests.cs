@@ -39,9 +39,8 @@ public class OptionsTests
 		Engine.Run(0.5f);
 		Assert.Equal(!fullScreen, Screen.fullScreen);
 		Assert.True((bool)Memory.Get("flipGUI"));
-		for (int i = 0; i < 8; i++)
-			SaveTests.Keys("UpArrow");
-		SaveTests.Keys("Return");
+		// A swipe is BACK: the pause menu's exit unpauses.
+		Player.Command("swipe 700 300 100 300");
 		Assert.True(Launch.RunUntil(() => !SceneManager.Instance.Paused && SceneManager.Instance.PauseMenu == null, 10f));
 		Application.Quit();
 

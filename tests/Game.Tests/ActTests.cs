@@ -1,23 +1,9 @@
 using UnityEngine;
 using Xunit;
 
-// J17: advanceAct moves $chapter on and shows the next act's title card before its set.
+// J17: advanceAct to the EX act shows its own title card before the set (the next act's card: PlayTests).
 public class ActTests
 {
-	[Fact]
-	public void NextActShowsItsTitleCardThenTheSet()
-	{
-		Launch.ToFirstSet(Launch.NewDataFolder());
-		Radio.Tune(2);
-		Engine.Run(3f);
-		Player.Command("Return");
-		Assert.True(Launch.RunUntil(() => GameObject.Find("Chapter 1") != null, 10f));
-		Assert.Equal(1, SceneManager.Act);
-		Assert.Null(GameObject.Find("SunsetApartment"));
-		Assert.True(Launch.RunUntil(() => GameObject.Find("SunsetApartment") != null, 20f));
-		Assert.Null(GameObject.Find("Chapter 1"));
-	}
-
 	[Fact]
 	public void TheEXCardPlaysItsBannerThenTheDateBeforeTheSet()
 	{

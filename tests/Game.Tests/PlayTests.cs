@@ -1,13 +1,13 @@
 using UnityEngine;
 using Xunit;
 
-// J3 dialog and tags, J4 sets and interaction, J17 the act's title card: the new-game path.
+// J3 dialog and tags, J4 sets and interaction, J17 the acts' title cards: the new-game path.
 public class PlayTests
 {
 	static Typewriter Writer { get { return DialogManager.Instance.dialogTypewriter; } }
 
 	[Fact]
-	public void NewGameShowsTheActTitleCardThenHandsOnToTheSet()
+	public void NewGameAndTheNextActShowTheirTitleCardsThenHandOnToTheSet()
 	{
 		Launch.ToMainMenu(Launch.NewDataFolder());
 		Player.Command("DownArrow");
@@ -17,6 +17,16 @@ public class PlayTests
 		Assert.True(Launch.RunUntil(() => GameObject.Find("SunsetApartment") != null, 20f));
 		Assert.Null(GameObject.Find("Prologue"));
 		Assert.Equal("SunsetApartment", (string)Memory.Get("currentSet"));
+
+		// The radio's next act from act 1: the second act's card, then the set again.
+		Engine.Run(11f);
+		SceneManager.Act = 1;
+		Radio.Tune(2);
+		Engine.Run(3f);
+		Player.Command("Return");
+		Assert.True(Launch.RunUntil(() => GameObject.Find("Chapter 2") != null, 10f));
+		Assert.Equal(2, SceneManager.Act);
+		Assert.True(Launch.RunUntil(() => GameObject.Find("SunsetApartment") != null && GameObject.Find("Chapter 2") == null, 20f));
 	}
 
 	[Fact]

@@ -73,6 +73,7 @@ public class SaveTests
 		Keys("Return");
 		Assert.True(Says("lands on the desk."));
 		Close();
+		Memory.Set("$player_name", "Ace");
 
 		// Pause, open the save screen, move to the empty slot 1 and save under a typed name.
 		Keys("Escape");
@@ -107,9 +108,13 @@ public class SaveTests
 		Assert.True(Active("PauseMenu"));
 		Keys(Enumerable.Repeat("DownArrow", 10).Concat(new[] { "Return" }).ToArray());
 		Assert.True(Active("MainMenu"));
+		Application.Quit();
+
+		// Continue in the next run takes the most recent save, slot 1, with its story: the note on the desk, the name.
+		Launch.ToMainMenu(data);
 		Keys("Return");
-		// Continue takes the most recent save, slot 1, where the note lies on the desk.
 		Assert.True(Launch.RunUntil(() => GameObject.Find("Note") != null, 15f));
+		Assert.Equal("Ace", (string)Memory.Get("$player_name"));
 	}
 
 	[Fact]

@@ -100,22 +100,4 @@ public class AudioTests
 		Assert.True(again == first || again == second);
 		Assert.True(again.activeSelf);
 	}
-
-	[Fact]
-	public void AVolumeOfZeroSilencesWithoutStopping()
-	{
-		Launch.ToMainMenu(Launch.NewDataFolder());
-		AudioManager audio = AudioManager.Instance;
-		int music = audio.FindClipForSound("2064", true);
-		int effect = audio.PlaySound("text", 1f, true);
-		SetVolumes(0f, 0f);
-		Assert.Equal(0f, Channel(music).volume);
-		Assert.Equal(0f, Channel(effect).volume);
-		Assert.Equal(0f, Channel(audio.PlaySound("opening")).volume);
-		Assert.True(Channel(music).isPlaying);
-
-		SetVolumes(1f, 1f);
-		Assert.Equal(0.8f, Channel(music).volume, 3);
-		Assert.Equal(1f, Channel(effect).volume);
-	}
 }

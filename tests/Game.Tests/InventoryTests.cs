@@ -1,37 +1,18 @@
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // J8: items and drinks come and go through the dialog tags, the item menu lists them, an item used on
 // an object runs that object's item dialog. Dialogs: Dialogs/en/SunsetApartment/bar.txt.
 public class InventoryTests
 {
-	static Typewriter Writer { get { return DialogManager.Instance.dialogTypewriter; } }
 	static InventoryPopup Popup { get { return SceneManager.Instance.inventoryPopup; } }
-
-	static void Keys(params string[] keys)
-	{
-		foreach (string key in keys)
-			Player.Command(key);
-	}
-
-	static bool Says(string text)
-	{
-		return Launch.RunUntil(() => Writer.portraitTextObject.displayText.Contains(text), 10f);
-	}
 
 	// The notice holds the dialog until it has been up a second and the player presses a key.
 	static void Notice(string message)
 	{
 		Assert.True(Launch.RunUntil(() => MenuManager.ActiveMenu() == Popup && Popup.text.text == message, 10f));
 		Engine.Run(1.1f);
-		Player.Command("Return");
-	}
-
-	// Past a page held for the player: once it is held, the press counts after half a second.
-	static void Next()
-	{
-		Assert.True(Launch.RunUntil(() => Writer.holding, 10f));
-		Engine.Run(0.6f);
 		Player.Command("Return");
 	}
 
@@ -48,13 +29,13 @@ public class InventoryTests
 	{
 		Launch.ToFirstSet(Launch.NewDataFolder());
 		Keys("Return", "wait 1", "UpArrow", "UpArrow", "UpArrow", "Return", "wait 0.5", "Return");
-		Next();
+		Advance();
 		Assert.True(Launch.RunUntil(() => DialogManager.Instance.DialogMenu.HighlightedText().StartsWith("Take them"), 10f));
 		Player.Command("Return");
 		Notice("Brass key added to items");
 		Notice("Empty glass added to items");
 		Assert.True(Says("You pocket the key"));
-		Next();
+		Advance();
 		Assert.True((bool)Memory.Get("$item_key") && (bool)Memory.Get("$item_glass"));
 		Assert.True(Launch.RunUntil(() => MenuManager.ActiveMenu() == SceneManager.Instance.setMenu, 5f));
 
@@ -96,7 +77,7 @@ public class InventoryTests
 		Keys("Return", "wait 1");
 		Memory.Set("$item_glass", true);
 		DialogManager.Instance.LoadDialog("SunsetApartment/bar", "glass");
-		Next();
+		Advance();
 		Assert.True(Launch.RunUntil(() => DialogManager.Instance.DialogMenu.HighlightedText() != string.Empty, 10f));
 
 		// "Something else" turns the menu on by two, so the third drink comes first.
@@ -107,13 +88,13 @@ public class InventoryTests
 		Notice("Empty glass removed from items");
 		float sweet = third == "Sunset Fizz" ? 3 : third == "Old Anchor" ? 1 : 2;
 		Assert.True(Says("You mix the " + third + ": sweet " + sweet + ","));
-		Next();
+		Advance();
 		Notice(third + " served");
 		Assert.True((bool)Memory.Get("$inventory_drink"));
 		Assert.False((bool)Memory.Get("$item_glass"));
 
 		// The drink's own menu in the item list drinks it.
-		Next();
+		Advance();
 		Assert.True(Launch.RunUntil(() => MenuManager.ActiveMenu() == SceneManager.Instance.setMenu, 5f));
 		SceneManager.Instance.LoadInventory();
 		Keys("wait 1", "Return", "wait 1");

@@ -1,23 +1,12 @@
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // J9: the <keyboard> and <jpKeyboard> tags open the name-entry keyboard (BetterKeyboardMenu); typed keys
 // or the arrows and Return build the name, done stores it and the dialog prints it back.
 // Dialogs: Dialogs/en/SunsetApartment/bar.txt, nodes sign (English, up to 8) and signjp (hiragana, up to 6).
 public class KeyboardTests
 {
-	static Typewriter Writer { get { return DialogManager.Instance.dialogTypewriter; } }
-
-	static void Keys(params string[] keys)
-	{
-		foreach (string key in keys)
-		{
-			Player.Command(key);
-			// The keyboard takes one move every 0.15 seconds.
-			Engine.Run(0.1f);
-		}
-	}
-
 	static void Open(string node)
 	{
 		Launch.ToFirstSet(Launch.NewDataFolder());
@@ -31,11 +20,6 @@ public class KeyboardTests
 	static string Entered()
 	{
 		return GameObject.Find("User Entered Text").GetComponent<RagePixelText>().displayText;
-	}
-
-	static bool Says(string text)
-	{
-		return Launch.RunUntil(() => Writer.portraitTextObject.displayText.Contains(text), 10f);
 	}
 
 	[Fact]

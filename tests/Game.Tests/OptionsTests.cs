@@ -1,5 +1,6 @@
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // J6 pause menu and options, J7 language: Menus/PauseMenu (JPPauseMenu), the language sheet and the jp dialogs.
 public class OptionsTests
@@ -11,15 +12,15 @@ public class OptionsTests
 
 	static void Pause()
 	{
-		SaveTests.Keys("Escape");
-		Assert.True(SaveTests.Active("PauseMenu"));
+		Keys("Escape");
+		Assert.True(Active("PauseMenu"));
 		Assert.True(SceneManager.Instance.Paused);
 	}
 
 	static void Down(int times)
 	{
 		for (int i = 0; i < times; i++)
-			SaveTests.Keys("DownArrow");
+			Keys("DownArrow");
 	}
 
 	[Fact]
@@ -27,15 +28,15 @@ public class OptionsTests
 	{
 		string data = Launch.NewDataFolder();
 		Launch.ToFirstSet(data);
-		SaveTests.Keys("Return");
+		Keys("Return");
 		Pause();
 		Down(3);
-		SaveTests.Keys("LeftArrow");
+		Keys("LeftArrow");
 		Assert.Equal(0.75f, AudioManager.Instance.MusicVolume);
 		Assert.Contains("MUSIC ####-", PauseText());
 		bool fullScreen = Screen.fullScreen;
 		Down(4);
-		SaveTests.Keys("Return", "DownArrow", "Return");
+		Keys("Return", "DownArrow", "Return");
 		Engine.Run(0.5f);
 		Assert.Equal(!fullScreen, Screen.fullScreen);
 		Assert.True((bool)Memory.Get("flipGUI"));
@@ -46,7 +47,7 @@ public class OptionsTests
 
 		Launch.ToMainMenu(data);
 		Assert.Equal(0.75f, (float)Memory.Get("musicVolume"));
-		SaveTests.Keys("DownArrow", "Return");
+		Keys("DownArrow", "Return");
 		Assert.True(Launch.RunUntil(() => GameObject.Find("DefaultGUIRight") != null, 40f));
 	}
 
@@ -55,22 +56,22 @@ public class OptionsTests
 	{
 		Launch.ToFirstSet(Launch.NewDataFolder(), "--jp");
 		Assert.NotNull(GameObject.Find("JPGUILeft"));
-		Assert.True(SaveTests.Says("やっと家に帰ってきた。"));
-		SaveTests.Keys("Return");
+		Assert.True(Says("やっと家に帰ってきた。"));
+		Keys("Return");
 		Pause();
 		Assert.StartsWith("つづける / セーブ & ロード", PauseText().Replace("\n", " / "));
 
 		// The language option moves to the sheet's next column, English, and the dialog folder follows.
 		Down(9);
-		SaveTests.Keys("Return");
+		Keys("Return");
 		Assert.Equal(LocalizationCode.EN, LanguageManager.Localization);
 		Assert.Contains("LANGUAGE en", PauseText());
 		for (int i = 0; i < 9; i++)
-			SaveTests.Keys("UpArrow");
-		SaveTests.Keys("Return");
+			Keys("UpArrow");
+		Keys("Return");
 		Assert.True(Launch.RunUntil(() => !SceneManager.Instance.Paused, 10f));
 		GameObject.Find("Window").GetComponent<SetTag>().Trigger("look");
-		Assert.True(SaveTests.Says("Rain streaks the glass."));
+		Assert.True(Says("Rain streaks the glass."));
 	}
 
 	[Fact]

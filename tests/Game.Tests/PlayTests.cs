@@ -1,11 +1,10 @@
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // J3 dialog and tags, J4 sets and interaction, J17 the acts' title cards: the new-game path.
 public class PlayTests
 {
-	static Typewriter Writer { get { return DialogManager.Instance.dialogTypewriter; } }
-
 	[Fact]
 	public void NewGameAndTheNextActShowTheirTitleCardsThenHandOnToTheSet()
 	{
@@ -37,7 +36,7 @@ public class PlayTests
 		Assert.Null(GameObject.Find("Note"));
 
 		GameObject.Find("Window").GetComponent<SetTag>().Trigger("look");
-		Assert.True(Launch.RunUntil(() => Writer.portraitTextObject.displayText.Contains("Rain streaks the glass."), 5f));
+		Assert.True(Says("Rain streaks the glass."));
 
 		// The note's conditional follows its variable when the set is loaded again.
 		Memory.Set("$window_open", true);
@@ -54,12 +53,12 @@ public class PlayTests
 		Assert.Equal("Rookie", SceneManager.Instance.profileBox.nameLabel.text);
 
 		Player.Command("Return");
-		Assert.True(Launch.RunUntil(() => Writer.portraitTextObject.displayText.Contains("lands on the desk."), 10f));
+		Assert.True(Says("lands on the desk."));
 		Assert.True((bool)Memory.Get("$window_open"));
 		Assert.NotNull(GameObject.Find("Note"));
 
 		DialogManager.Instance.LoadDialog("SunsetApartment/window", "look");
-		Assert.True(Launch.RunUntil(() => Writer.portraitTextObject.displayText.Contains("The window is open."), 10f));
+		Assert.True(Says("The window is open."));
 	}
 
 	[Fact]

@@ -3,6 +3,7 @@ using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // J26: the bed's <quit> and <gameOver> tags; quitting flushes memory (unlocked to its locked state) to storage.
 public class QuitTests
@@ -12,11 +13,11 @@ public class QuitTests
 	{
 		string data = Launch.NewDataFolder();
 		Launch.ToFirstSet(data);
-		SaveTests.Keys("Return");
+		Keys("Return");
 		SceneManager.Instance.ParseString("<set $mood=calm><lock><set $mood=angry>");
 		SaveTests.Bed(3);
-		Assert.True(SaveTests.Says("You turn in for the night."));
-		SaveTests.Close();
+		Assert.True(Says("You turn in for the night."));
+		Close();
 		Assert.True(Launch.RunUntil(() => Engine.QuitRequested, 5f));
 
 		Dictionary<string, string> stored;
@@ -34,12 +35,12 @@ public class QuitTests
 	public void GameOverShowsItsScreenThenTheMainMenu()
 	{
 		Launch.ToFirstSet(Launch.NewDataFolder());
-		SaveTests.Keys("Return");
+		Keys("Return");
 		SaveTests.Bed(2);
-		Assert.True(SaveTests.Says("never get up."));
-		SaveTests.Close();
-		Assert.True(SaveTests.Says("GAME OVER"));
-		SaveTests.Close();
+		Assert.True(Says("never get up."));
+		Close();
+		Assert.True(Says("GAME OVER"));
+		Close();
 		Assert.True(Launch.RunUntil(() => MenuManager.ActiveMenu() != null && MenuManager.ActiveMenu().name == "MainMenu", 20f));
 	}
 }

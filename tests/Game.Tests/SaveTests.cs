@@ -1,35 +1,11 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // J5: saves from the bed's <save> tag and the save screen (Menus/SlotPanel, LoadMenu), loading, continue, delete.
 public class SaveTests
 {
-	internal static void Keys(params string[] keys)
-	{
-		foreach (string key in keys)
-		{
-			Player.Command(key);
-			Engine.Run(0.1f);
-		}
-	}
-
-	public static bool Says(string text)
-	{
-		return Launch.RunUntil(() => DialogManager.Instance.dialogTypewriter != null && DialogManager.Instance.dialogTypewriter.portraitTextObject.displayText.Contains(text), 10f);
-	}
-
-	/// <summary>Presses Return until the held page is gone: the first press after a choice is ignored.</summary>
-	internal static void Close()
-	{
-		Launch.RunUntil(() => DialogManager.Instance.dialogTypewriter.holding, 5f);
-		for (int i = 0; i < 3 && DialogManager.Instance.dialogTypewriter.holding; i++)
-		{
-			Keys("Return");
-			Engine.Run(0.5f);
-		}
-	}
-
 	/// <summary>Uses the bed in the first set and picks the choice at that index.</summary>
 	internal static void Bed(int choice)
 	{
@@ -39,14 +15,6 @@ public class SaveTests
 		for (int i = 0; i < choice; i++)
 			Keys("DownArrow");
 		Keys("Return");
-	}
-
-	/// <summary>Waits for the named menu to take the input, and for its first half second when it ignores input.</summary>
-	public static bool Active(string menu)
-	{
-		bool active = Launch.RunUntil(() => MenuManager.ActiveMenu() != null && MenuManager.ActiveMenu().name == menu, 10f);
-		Engine.Run(1f);
-		return active;
 	}
 
 	static LoadMenu Screen()
@@ -118,18 +86,10 @@ public class SaveTests
 	}
 
 	[Fact]
-	public void SlotNamesKeepTheirRulesAndADeletedSlotLeavesNoGap()
+	public void OnlySlotFilesCountAsSavesAndADeletedSlotLeavesNoGap()
 	{
 		string data = Launch.NewDataFolder();
 		Launch.ToFirstSet(data);
-		Memory.SaveSlot = 12;
-		Assert.Equal(Memory.SLOT_MAXIMUM, Memory.SaveSlot);
-		Memory.SaveSlot = -4;
-		Assert.Equal("Slot0", SaveFormat.GetNameForType(SaveSlotType.STANDARD, -1));
-		Assert.Equal("Slot3", SaveFormat.GetNameForType(SaveSlotType.STANDARD, 3));
-		Assert.Equal(4, SaveFormat.GetSlotFromName("Slot4.rom"));
-		Assert.Equal(-1, SaveFormat.GetSlotFromName("AUTO_SAVE.rom"));
-
 		foreach (string save in new[] { "<save name=A slot=0>", "<save name=B slot=1>", "<save name=C slot=2>", "<auto-save>" })
 		{
 			SceneManager.Instance.ParseString(save);

@@ -1,13 +1,10 @@
-// Stand-in for the platform achievement service (Steam, PSN, Xbox): records what is reported and holds the unlocked achievements.
+// Stand-in for the platform achievement service (Steam, PSN, Xbox): holds the achievements reported unlocked; progress reports are dropped.
 using System.Collections.Generic;
 
 public static class AchievementService
 {
     // The achievements the platform holds as unlocked, in the order they were first unlocked.
     public static readonly List<string> Unlocked = new List<string>();
-
-    // The last progress value reported for each achievement.
-    public static readonly Dictionary<string, float> Progress = new Dictionary<string, float>();
 
     public static void Report(string id)
     {
@@ -18,8 +15,8 @@ public static class AchievementService
         }
     }
 
+    // The platform holds the thresholds; the stand-in keeps no progress.
     public static void ReportProgress(string id, float progress)
     {
-        Progress[id] = progress;
     }
 }

@@ -3,7 +3,7 @@ using UnityEngine;
 
 [RequireComponent(typeof(MeshRenderer))]
 [RequireComponent(typeof(MeshFilter))]
-public class RagePixelSprite : MonoBehaviour, IRagePixel
+public class RagePixelSprite : MonoBehaviour
 {
     public enum AnimationMode
     {
@@ -43,12 +43,6 @@ public class RagePixelSprite : MonoBehaviour, IRagePixel
         {
             playAnimation = false;
         }
-    }
-
-    // The name of the current sprite (its row in the sheet).
-    public string SpriteName
-    {
-        get { return currentRowIndex < spriteSheet.rows.Count ? spriteSheet.rows[currentRowIndex].name : ""; }
     }
 
     public void SetSprite(string name)
@@ -96,29 +90,9 @@ public class RagePixelSprite : MonoBehaviour, IRagePixel
         refreshMesh();
     }
 
-    public void PlayAnimation()
-    {
-        PlayAnimation(false);
-    }
-
-    // Plays the current animation in the current mode.
-    public void PlayAnimation(bool forceRestart)
-    {
-        if (forceRestart || !playAnimation)
-        {
-            animationEnd = Time.time + AnimationLength;
-        }
-        playAnimation = true;
-    }
-
     public void PlayNamedAnimation(string name)
     {
         PlayNamedAnimation(name, true, 0f);
-    }
-
-    public void PlayNamedAnimation(string name, bool forceRestart)
-    {
-        PlayNamedAnimation(name, forceRestart, 0f);
     }
 
     // The mode comes from the row's animation of that name; an animation the row does not list plays once.
@@ -150,11 +124,6 @@ public class RagePixelSprite : MonoBehaviour, IRagePixel
         pixelSizeX = width;
         pixelSizeY = height;
         refreshMesh();
-    }
-
-    public Rect GetRect()
-    {
-        return new Rect(transform.position.x, transform.position.y, pixelSizeX, pixelSizeY);
     }
 
     public void SetHorizontalFlip(bool value)

@@ -5,9 +5,8 @@ using System.Collections.Generic;
 [Serializable]
 public class RagePixelSpriteSheet
 {
-    // Every printable character of the font is this wide and high, in pixels.
+    // Every printable character of the font is this wide, in pixels.
     public const int CharWidth = 6;
-    public const int CharHeight = 8;
 
     public List<RagePixelRow> rows = new List<RagePixelRow>();
 

@@ -1,4 +1,4 @@
-// Stand-in for the RagePixel plug-in's text renderer (with the project's tag handlers): parses and lays out the text, keeps colours and click areas; draws nothing.
+// Stand-in for the RagePixel plug-in's text renderer (with the project's tag handlers): parses and lays out the text, keeps its tint and click areas; draws nothing.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -35,9 +35,6 @@ public class RagePixelText : MonoBehaviour
         new Tag("split", "Split", null, "CheckTagString"),
     };
 
-    // The controller light bar colour that <lightbar=r,g,b> sets and </lightbar> reverts.
-    public static Color lightbarColor = Color.white;
-
     public string text = "";
     public RagePixelSpriteSheet spriteSheet = new RagePixelSpriteSheet();
     public Color tintColor = Color.white;
@@ -56,14 +53,11 @@ public class RagePixelText : MonoBehaviour
     public List<TextCollider> textColliders = new List<TextCollider>();
     public Dictionary<string, TextCollider> TextColliderDictionary = new Dictionary<string, TextCollider>();
 
-    // What the last refresh shows: the characters without tags, the colour of each, and where the text is split.
+    // What the last refresh shows: the characters without tags.
     public string displayText = "";
-    public List<Color> displayColors = new List<Color>();
-    public List<int> splitIndices = new List<int>();
 
     StringBuilder shown;
     readonly List<int> shownKerning = new List<int>();
-    readonly List<Color> colors = new List<Color>();
     readonly List<int> kernings = new List<int>();
     readonly List<TextCollider> openColliders = new List<TextCollider>();
     List<TextCollider> oldColliders = new List<TextCollider>();
@@ -72,18 +66,6 @@ public class RagePixelText : MonoBehaviour
     {
         get { return text; }
         set { SetText(value); }
-    }
-
-    // The cursor character blinking now, or "" when there is none.
-    public string BlinkText
-    {
-        get { return blinkString.Length == 0 ? "" : blinkString[(int)(Time.time / blinkRate) % blinkString.Length].ToString(); }
-    }
-
-    // The text as seen, with the blinking cursor.
-    public string VisibleText
-    {
-        get { return BlinkText.Length == 0 ? displayText : displayText + (blinkOnNextLine ? "\n" : "") + BlinkText; }
     }
 
     void Awake()
@@ -116,9 +98,6 @@ public class RagePixelText : MonoBehaviour
         meshIsDirty = false;
         shown = new StringBuilder();
         shownKerning.Clear();
-        displayColors = new List<Color>();
-        splitIndices = new List<int>();
-        colors.Clear();
         kernings.Clear();
         openColliders.Clear();
         oldColliders = textColliders;
@@ -142,7 +121,6 @@ public class RagePixelText : MonoBehaviour
             }
             shown.Append(text[i]);
             shownKerning.Add(kernings.Count > 0 ? kernings[kernings.Count - 1] : textKerning);
-            displayColors.Add(colors.Count > 0 ? colors[colors.Count - 1] : Color.white);
         }
         while (openColliders.Count > 0)
         {
@@ -229,30 +207,13 @@ public class RagePixelText : MonoBehaviour
         return spriteSheet.GetWidthOfChar(displayText[index]) + shownKerning[index];
     }
 
-    // <color=r,g,b[,a]>: the colour of the text up to </color>.
+    // <color=r,g,b[,a]>: the colour of the text up to </color> (the stand-in draws nothing, so keeps no colour).
     public void AddColor(TagCheckResult result)
     {
-        colors.Add(ParseColor(result));
-    }
-
-    // The tag's r,g,b[,a] parameter, 0-255 each.
-    static Color ParseColor(TagCheckResult result)
-    {
-        string[] values = result.CheckedTag.GetSingleParameterFromTag(result.TagString);
-        float[] rgba = { 255f, 255f, 255f, 255f };
-        for (int i = 0; i < values.Length && i < 4; i++)
-        {
-            rgba[i] = float.Parse(values[i], CultureInfo.InvariantCulture);
-        }
-        return new Color(rgba[0] / 255f, rgba[1] / 255f, rgba[2] / 255f, rgba[3] / 255f);
     }
 
     public void PopColor()
     {
-        if (colors.Count > 0)
-        {
-            colors.RemoveAt(colors.Count - 1);
-        }
     }
 
     // <kerning=n>: n extra pixels after each character until </kerning>.
@@ -307,20 +268,17 @@ public class RagePixelText : MonoBehaviour
         }
     }
 
-    // <split>: the text's mesh starts a new part here.
+    // <split>: the text's mesh starts a new part here (the stand-in keeps the text whole).
     public void Split(TagCheckResult result)
     {
-        splitIndices.Add(shown.Length);
     }
 
-    // <lightbar=r,g,b>: the controller's light bar colour until </lightbar>.
+    // <lightbar=r,g,b>: the controller's light bar colour until </lightbar> (the stand-in has no light bar).
     public void SetLightbarColor(TagCheckResult result)
     {
-        lightbarColor = ParseColor(result);
     }
 
     public void RevertLightbarColor(TagCheckResult result)
     {
-        lightbarColor = Color.white;
     }
 }

@@ -12,7 +12,5 @@ namespace UnityEngine
         public float length { get; private set; }
 
         public int frequency { get { return 44100; } }
-
-        public int samples { get { return (int)(length * frequency); } }
     }
 }

@@ -25,8 +25,6 @@ namespace UnityEngine
 
         // Done from the frame after the request, as an asynchronous load in Unity takes at least a frame.
         public bool isDone { get { return Time.frameCount >= doneFrame; } }
-
-        public float progress { get { return isDone ? 1f : 0f; } }
     }
 
     // Resources.LoadAsync: loaded at once, reported done a frame later.

@@ -198,8 +198,6 @@ namespace UnityEngine
 
         public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options, false); }
 
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { SendMessage(methodName, value, options, true); }
-
         // Calls the method on every script of this object (private ones too); inactive objects get nothing.
         void SendMessage(string methodName, object value, SendMessageOptions options, bool hasValue)
         {

@@ -8,9 +8,7 @@ namespace UnityEngine
         // Mouse button n is kept as KeyCode.Mouse0 + n, as Unity's GetKey(KeyCode.Mouse0) reads it.
         static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> _down = new HashSet<KeyCode>();
-        static readonly HashSet<KeyCode> _up = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> _releaseAtEndFrame = new HashSet<KeyCode>();
-        static readonly Dictionary<string, float> _axes = new Dictionary<string, float>();
         static string _text = "";
 
         public static Vector3 mousePosition { get; private set; }
@@ -20,7 +18,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) { return _held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return _up.Contains(key); }
 
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
@@ -31,12 +28,9 @@ namespace UnityEngine
         public static int touchCount { get { return 0; } }
         public static Touch[] touches { get { return new Touch[0]; } }
 
-        // "Horizontal" and "Vertical" come from the arrow keys and WASD (-1, 0 or 1) unless the host set them.
+        // "Horizontal" and "Vertical" come from the arrow keys and WASD (-1, 0 or 1).
         public static float GetAxis(string axisName)
         {
-            float value;
-            if (_axes.TryGetValue(axisName, out value))
-                return value;
             if (axisName == "Horizontal")
                 return Direction(KeyCode.RightArrow, KeyCode.D) - Direction(KeyCode.LeftArrow, KeyCode.A);
             if (axisName == "Vertical")
@@ -59,13 +53,13 @@ namespace UnityEngine
             AddText(CharOf(key));
         }
 
-        // Held across frames until set to false; down on the first frame, up on the frame after release.
+        // Held across frames until set to false; down on the first frame.
         public static void SetKey(KeyCode key, bool held)
         {
             if (held && _held.Add(key))
                 _down.Add(key);
-            else if (!held && _held.Remove(key))
-                _up.Add(key);
+            else if (!held)
+                _held.Remove(key);
         }
 
         public static void SetMousePosition(Vector3 position) { mousePosition = position; }
@@ -79,15 +73,12 @@ namespace UnityEngine
             _releaseAtEndFrame.Add(KeyCode.Mouse0 + button);
         }
 
-        public static void SetAxis(string axisName, float value) { _axes[axisName] = value; }
-
         public static void AddText(string text) { _text += text; }
 
         // Called by Engine.Step at the end of every frame.
         public static void EndFrame()
         {
             _down.Clear();
-            _up.Clear();
             _text = "";
             foreach (KeyCode key in _releaseAtEndFrame)
                 SetKey(key, false);

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: MonoBehaviour, the base of the game's scripts (coroutines and delayed calls).
 using System.Collections;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -29,17 +28,6 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            MethodInfo method = Engine.FindMethod(GetType(), methodName, 0);
-            if (method == null)
-            {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-                return null;
-            }
-            return StartCoroutine((IEnumerator)method.Invoke(this, null));
-        }
-
         public void StopCoroutine(IEnumerator routine)
         {
             foreach (Coroutine c in Engine.coroutines.ToArray())
@@ -57,12 +45,6 @@ namespace UnityEngine
                 if (c.owner == this && c.method == methodName)
                     c.Stop();
             }
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.owner == this)
-                routine.Stop();
         }
 
         public void StopAllCoroutines()
@@ -83,16 +65,6 @@ namespace UnityEngine
         public void CancelInvoke()
         {
             Engine.invokes.RemoveAll(i => i.owner == this);
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return Engine.invokes.Exists(i => i.owner == this && i.method == methodName);
         }
     }
 }

@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         static System.Random _random = new System.Random();
 
-        public static void InitState(int seed) { _random = new System.Random(seed); }
-
         // From 0 to 1.
         public static float value { get { return _random.NextSingle(); } }
 

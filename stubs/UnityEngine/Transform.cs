@@ -37,8 +37,6 @@ namespace UnityEngine
 
         public Transform GetChild(int index) { return children[index]; }
 
-        public void SetParent(Transform parent) { SetParent(parent, true); }
-
         // Moves the object under parent (last child), or to the scene's roots for null; OnEnable/OnDisable run
         // if that changes whether it is active.
         public void SetParent(Transform parent, bool worldPositionStays)

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // J17: advanceAct to the EX act shows its own title card before the set (the next act's card: PlayTests).
 public class ActTests
@@ -9,8 +10,7 @@ public class ActTests
 	{
 		Launch.ToFirstSet(Launch.NewDataFolder());
 		Radio.Tune(3);
-		Engine.Run(3f);
-		Player.Command("Return");
+		Advance();
 		Assert.True(Launch.RunUntil(() => GameObject.Find("Endless") != null, 10f));
 		Assert.Equal(8, SceneManager.Act);
 		EXTitleCard card = GameObject.Find("Endless").GetComponent<EXTitleCard>();

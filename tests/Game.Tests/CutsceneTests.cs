@@ -1,5 +1,6 @@
 using UnityEngine;
 using Xunit;
+using static Play;
 
 // J16: runCutscene loads the reference and the cutscene GUI, plays and calls back; a second key press skips.
 public class CutsceneTests
@@ -11,8 +12,7 @@ public class CutsceneTests
 	{
 		Launch.ToFirstSet(Launch.NewDataFolder());
 		Radio.Tune(1);
-		Engine.Run(2f);
-		Player.Command("Return");
+		Advance();
 		Assert.True(Launch.RunUntil(() => Scene.PlayingCutscene, 10f));
 		Assert.NotNull(GameObject.Find("reference"));
 		Assert.NotNull(GameObject.Find("CutsceneGUI"));
@@ -30,8 +30,7 @@ public class CutsceneTests
 	{
 		Launch.ToFirstSet(Launch.NewDataFolder());
 		Radio.Tune(1);
-		Engine.Run(2f);
-		Player.Command("Return");
+		Advance();
 		Assert.True(Launch.RunUntil(() => Scene.PlayingCutscene, 10f));
 		Player.Command("Return");
 		Assert.NotNull(GameObject.Find("quitCutscene"));

@@ -21,8 +21,7 @@ public class PlayTests
 		Engine.Run(11f);
 		SceneManager.Act = 1;
 		Radio.Tune(2);
-		Engine.Run(3f);
-		Player.Command("Return");
+		Advance();
 		Assert.True(Launch.RunUntil(() => GameObject.Find("Chapter 2") != null, 10f));
 		Assert.Equal(2, SceneManager.Act);
 		Assert.True(Launch.RunUntil(() => GameObject.Find("SunsetApartment") != null && GameObject.Find("Chapter 2") == null, 20f));

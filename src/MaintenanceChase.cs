@@ -1048,14 +1048,14 @@ public class MaintenanceChase : SetMenu
 						dekkerToRight = true;
 						if (x >= 2 && eastState == Node.State.closed)
 						{
-							Memory.Set("EW_" + (x - 1) + "_" + y + "_State", Node.State.destroyed);
+							Memory.Set("EW_" + (x - 2) + "_" + y + "_State", Node.State.destroyed);
 						}
 						return true;
 					case "south":
 						dekkerToLeft = true;
 						if (x >= 2 && eastState == Node.State.closed)
 						{
-							Memory.Set("EW_" + (x - 1) + "_" + y + "_State", Node.State.destroyed);
+							Memory.Set("EW_" + (x - 2) + "_" + y + "_State", Node.State.destroyed);
 						}
 						return true;
 					case "east":

@@ -118,6 +118,17 @@ public class PuzzleTests
 		Assert.Equal(MaintenanceChase.Node.State.destroyed, Memory.Get("NS_2_3_State").ToState());
 		Advance();
 		Assert.True(Wait(() => Var("$maintenance") == "caught"));
+		Advance();
+		// From the east, at your side, it blows the door between you and the door beyond you to the west.
+		Open<MaintenanceChase>("Maint", false);
+		Memory.Set("DekkerPositionX", 3f);
+		Memory.Set("DekkerPositionY", 2f);
+		foreach (string door in new[] { "EW_1_2_State", "EW_2_2_State", "EW_3_2_State" })
+			Memory.Set(door, MaintenanceChase.Node.State.closed);
+		Keys("UpArrow", "Return", "RightArrow", "Return");
+		Assert.True(Wait(() => Var("currNode") == "mCaught", 15f));
+		Assert.Equal(MaintenanceChase.Node.State.destroyed, Memory.Get("EW_2_2_State").ToState());
+		Assert.Equal(MaintenanceChase.Node.State.destroyed, Memory.Get("EW_1_2_State").ToState());
 	}
 
 	// Moves the selection to glyph i (5 to a row) by arrow keys and toggles it.

@@ -19,14 +19,14 @@ public class SpriteHighlight : MonoBehaviour
 
 	private void Start()
 	{
-		if(standalone && !parent.name.Contains("__Highlight"))
-		{
-			Highlight(parent,color);
-		}
-
 		if(HIGHLIGHT_MATERIAL == null)
 		{
 			HIGHLIGHT_MATERIAL = ContainerObject.singleton.HighlightMaterial;
+		}
+
+		if(standalone && !parent.name.Contains("__Highlight"))
+		{
+			Highlight(parent,color);
 		}
 	}
 

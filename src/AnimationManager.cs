@@ -203,7 +203,7 @@ public class AnimationManager : Manager {
     {
         foreach (RagePixelSprite sprite in sprites)
         {
-            if (sprite.GetCurrentRow().GetAnimationByName(anim) != null)
+            if (sprite != null && sprite.GetCurrentRow().GetAnimationByName(anim) != null)
             {
                 sprite.PlayNamedAnimation(anim);
             }

@@ -40,7 +40,7 @@ public class LoadingTyper : MonoBehaviour
                 displayString += CharArray[charIdx];
             ++charIdx;
             pixelText.SetText(displayString);
-            nextUpdateTime = Time.time + .15f;
+            nextUpdateTime = System.Math.Max(nextUpdateTime, Time.time + .15f);
         }
     }
 }

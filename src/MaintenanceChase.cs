@@ -503,9 +503,9 @@ public class MaintenanceChase : SetMenu
 			}
 			Selected = null;
 			HighlightSelection(true);
+			float num = float.MaxValue;
 			foreach (var menuItem in menuItems)
 			{
-				float num = float.MaxValue;
 				if ((bool)menuItem.item.GetComponent<CursorCollider>() && menuItem.item.GetComponent<CursorCollider>().HasMouseOver() &&
 					num > menuItem.item.transform.localPosition.z)
 				{

@@ -195,9 +195,9 @@ public class StoplightControls : SetMenu
                         {
                             highlight.Clear();
                         }
+                        float lastZ = float.MaxValue;
                         foreach (SetMenuItem menuItem in menuItems)
                         {
-                            float lastZ = float.MaxValue;
                             if (menuItem.item.GetComponent<CursorCollider>() && menuItem.item.GetComponent<CursorCollider>().HasMouseOver())
                             {
                                 if (lastZ > menuItem.item.transform.localPosition.z)

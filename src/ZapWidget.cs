@@ -126,9 +126,9 @@ public class ZapWidget : SetMenu
 							highlight.Clear();
 						}
 
+						float highestZ = float.MaxValue;
 						foreach(SetMenuItem item in menuItems)
 						{
-							float highestZ = float.MaxValue;
 							if(item.item.GetComponent<CursorCollider>() && item.item.GetComponent<CursorCollider>().HasMouseOver())
 							{
 								if(highestZ > item.item.transform.localPosition.z)
@@ -339,7 +339,7 @@ public class ZapWidget : SetMenu
 
 				if(string.IsNullOrEmpty(healthVariable))
 				{
-					health.gameObject.transform.localPosition = Vector3.up * 7.0f;
+					charge.gameObject.transform.localPosition = Vector3.up * 7.0f;
 				}
 			}
 

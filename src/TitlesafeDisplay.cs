@@ -21,12 +21,13 @@ public class TitlesafeDisplay : MonoBehaviour
 		if( !_blank ) {
 			_blank = new Texture2D( 1, 1 );
 			_blank.SetPixel( 0, 0, Color.white );
+			_blank.Apply();
 			_blank.hideFlags = HideFlags.HideAndDontSave;
 		}
 		
 		// grab camera dimension and calc. the difference necessary
-		var width = Camera.main.pixelWidth;
-		var height = Camera.main.pixelHeight;
+		var width = GetComponent<Camera>().pixelWidth;
+		var height = GetComponent<Camera>().pixelHeight;
 		var totalDiff = ( 1f - PercentVisible ) / 2f;
 		var horizDiff = width * totalDiff;
 		var vertDiff = height * totalDiff;

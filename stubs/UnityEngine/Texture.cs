@@ -19,5 +19,8 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color color) { _pixels[y * width + x] = color; }
+
+        // Uploads the pixels to the graphics card in Unity; nothing is drawn here.
+        public void Apply() { }
     }
 }

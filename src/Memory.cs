@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using System;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 /// <summary>
@@ -719,6 +720,26 @@ public static class Memory
         RestoreConfigurationDesktop();
     }
 
+    /// <summary>
+    /// Lets the binary formatter build only the types that the game writes to its save, meta and configuration files.
+    /// </summary>
+    private sealed class SaveFileBinder : SerializationBinder
+    {
+        // A string dictionary is written with its comparer as GenericEqualityComparer<string>, a type that is not public to compile against.
+        private static readonly Type[] SaveFileTypes = { typeof(Dictionary<string, string>), typeof(KeyValuePair<string, string>),
+            Type.GetType("System.Collections.Generic.GenericEqualityComparer`1[[System.String]]"), typeof(SaveDisplayInfo), typeof(List<string>) };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + new System.Reflection.AssemblyName(assemblyName).Name);
+            if (Array.IndexOf(SaveFileTypes, type) < 0)
+            {
+                throw new SerializationException("Type not allowed in a save file: " + typeName);
+            }
+            return type;
+        }
+    }
+
     private static void SaveGameDesktop(string path)
     {
         Serialize();
@@ -731,7 +752,7 @@ public static class Memory
 
     private static void LoadGameDesktop(string path)
     {
-        var bFormat = new BinaryFormatter();
+        var bFormat = new BinaryFormatter { Binder = new SaveFileBinder() };
         FileStream file = File.Open(path, FileMode.Open);
         _gameIODictionary = (Dictionary<string, string>)bFormat.Deserialize(file);
         file.Close();
@@ -747,7 +768,7 @@ public static class Memory
 
     private static SaveDisplayInfo LoadDisplayInfoDesktop(string path)
     {
-        var bFormat = new BinaryFormatter();
+        var bFormat = new BinaryFormatter { Binder = new SaveFileBinder() };
         FileStream file = File.Open(path, FileMode.Open);
         var info = (SaveDisplayInfo)bFormat.Deserialize(file);
         file.Close();
@@ -765,7 +786,7 @@ public static class Memory
 
     public static void RestoreConfigurationDesktop()
     {
-        var bFormat = new BinaryFormatter();
+        var bFormat = new BinaryFormatter { Binder = new SaveFileBinder() };
         string path = Utils.PathCombine(Application.persistentDataPath, SaveFormat.CONFIGURATION_NAME);
         if (File.Exists(path))
         {

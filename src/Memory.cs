@@ -856,6 +856,10 @@ public static class Memory
         for (int i = 0; i < slots; i++)
         {
             SaveDisplayInfo data = SaveDisplayInfo.GetDisplayInfoForSlot(i);
+            if (data == null)
+            {
+                continue;
+            }
             slotData.Add(data);
             lookup.Add(data, i);
         }
@@ -865,7 +869,7 @@ public static class Memory
             return dataB.Date.CompareTo(dataA.Date);
         });
 
-        return lookup[slotData[0]];
+        return slotData.Count > 0 ? lookup[slotData[0]] : SLOT_MINIMUM;
     }
     #endregion
 }

@@ -118,6 +118,7 @@ public class SingleButton : Menu {
     }
 
     protected void ScrollSlot(int increment) {
+        Memory.SaveSlot += increment;
         GameObject.Find("SlotPanelMobile(Clone)").SendMessage("UpdateVariables");
     }
 

@@ -112,6 +112,35 @@ public class SaveTests
 	}
 
 	[Fact]
+	public void WithoutSavesTheMostRecentSlotIsTheFirstAndTheScrollButtonsMoveThroughTheSlots()
+	{
+		string data = Launch.NewDataFolder();
+		Launch.ToFirstSet(data);
+		Assert.Equal(Memory.SLOT_MINIMUM, Memory.GetMostRecentSaveSlot());
+		foreach (string save in new[] { "<save name=A slot=0>", "<save name=B slot=1>" })
+		{
+			SceneManager.Instance.ParseString(save);
+			Engine.Run(1f);
+		}
+
+		// The mobile save screen is this panel under its own name, with buttons that scroll the slots.
+		Launch.ToMainMenu(data);
+		Keys("DownArrow", "DownArrow", "Return");
+		Assert.True(Active("Top"));
+		LoadMenu panel = Screen();
+		panel.gameObject.name = "SlotPanelMobile(Clone)";
+		SingleButton up = new GameObject("Up").AddComponent<SingleButton>();
+		up.triggerScript = "<scrollSlotUp>";
+		SingleButton down = new GameObject("Down").AddComponent<SingleButton>();
+		down.triggerScript = "<scrollSlotDown>";
+		Engine.Run(0.1f);
+		up.HandleInput(new InputEvent((int)InputFlag.SELECT));
+		Assert.Equal("B", panel.slotDisplay.nameLabel.text);
+		down.HandleInput(new InputEvent((int)InputFlag.SELECT));
+		Assert.Equal("A", panel.slotDisplay.nameLabel.text);
+	}
+
+	[Fact]
 	public void LoadsWithoutASaveOrPastTheDemoKeepMemoryAndContinueWithoutSavesStartsANewGame()
 	{
 		string data = Launch.NewDataFolder();

@@ -48,7 +48,9 @@ public class ClippingWidget : MonoBehaviour
             if (child.GetComponent<Renderer>() != null && child.GetComponent<RagePixelSprite>() != null)
             {
                 child.GetComponent<RagePixelSprite>().useCustomMaterial = true;
-                child.GetComponent<Renderer>().material = UnityEngine.Object.Instantiate(child.GetComponent<Renderer>().material);
+                Material oldMaterial = child.GetComponent<Renderer>().material;
+                child.GetComponent<Renderer>().material = UnityEngine.Object.Instantiate(oldMaterial);
+                Destroy(oldMaterial);
                 child.GetComponent<Renderer>().material.shader = clipShader;
                 child.GetComponent<Renderer>().material.SetVector("_clipping", vec);
             }

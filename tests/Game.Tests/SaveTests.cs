@@ -112,7 +112,7 @@ public class SaveTests
 	}
 
 	[Fact]
-	public void WithoutSavesTheMostRecentSlotIsTheFirstAndTheScrollButtonsMoveThroughTheSlots()
+	public void WithoutSavesTheMostRecentSlotIsTheFirstAndTheSlotButtonsScrollTheSlotsAndTheirMovingPreview()
 	{
 		string data = Launch.NewDataFolder();
 		Launch.ToFirstSet(data);
@@ -138,6 +138,14 @@ public class SaveTests
 		Assert.Equal("B", panel.slotDisplay.nameLabel.text);
 		down.HandleInput(new InputEvent((int)InputFlag.SELECT));
 		Assert.Equal("A", panel.slotDisplay.nameLabel.text);
+
+		// Moving the set preview clips its sprites again, each material in place of the one before.
+		Engine.Run(0.1f);
+		Renderer preview = panel.slotDisplay.setDisplay.GetComponentInChildren<RagePixelSprite>().GetComponent<Renderer>();
+		Material clipped = preview.material;
+		panel.slotDisplay.setDisplay.transform.position += Vector3.right;
+		Engine.Run(0.1f);
+		Assert.True(clipped == null);
 	}
 
 	[Fact]

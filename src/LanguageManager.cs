@@ -42,7 +42,7 @@ public class LanguageManager
 		string[] data = datLanguage.text.Split(new char[] {'\n'});
 		for (int i = 0; i < data.Length; i++)
 		{
-			string[] cols = data[i].Split(new char[]{'\t'});
+			string[] cols = data[i].TrimEnd('\r').Split(new char[]{'\t'});
 			
 			if (cols[0].Equals("@LANGUAGE_ID@"))
 			{

@@ -204,15 +204,15 @@ public static class Memory
         {
             string trackedList = Configuration.Get("achPersist");
 
-            if (!trackedList.Contains(key) && encoded.Equals(BOOLEAN_TRUE))
+            if (!trackedList.Split(DELIMITER).Contains(key) && encoded.Equals(BOOLEAN_TRUE))
             {
                 string list = Configuration.Get("achPersist");
                 Configuration.UpdateVariable("achPersist", list + DELIMITER + key);
             }
-            else if (trackedList.Contains(key) && !encoded.Equals(BOOLEAN_TRUE))
+            else if (trackedList.Split(DELIMITER).Contains(key) && !encoded.Equals(BOOLEAN_TRUE))
             {
                 string list = Configuration.Get("achPersist");
-                Configuration.UpdateVariable("achPersist", list.Replace(DELIMITER + key, string.Empty));
+                Configuration.UpdateVariable("achPersist", string.Join(DELIMITER.ToString(), list.Split(DELIMITER).Where(item => item != key).ToArray()));
             }
         }
 
@@ -221,7 +221,7 @@ public static class Memory
         {
             string trackedList = Configuration.Get("musicUnlocks");
 
-            if (!trackedList.Contains(key))
+            if (!trackedList.Split(DELIMITER).Contains(key))
             {
                 string list = Configuration.Get("musicUnlocks");
                 Configuration.UpdateVariable("musicUnlocks", list + DELIMITER + key);
@@ -933,7 +933,7 @@ public class SaveDisplayInfo
 
     public StringBuilder ToBuilder()
     {
-        string objects = SceneManager.Instance.GetActiveObjectString();
+        string objects = ActiveObjects == null ? string.Empty : string.Join(DELIMITER, ActiveObjects.ToArray());
         var result = new StringBuilder(DescriptiveName + DELIMITER + Set + DELIMITER + Chapter + DELIMITER + Date + (string.IsNullOrEmpty(objects) ? string.Empty : DELIMITER + objects));
         return result;
     }

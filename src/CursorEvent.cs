@@ -51,7 +51,7 @@ public class CursorEvent : InputEvent
 		}
 		else if ((_lastPosition - _initPosition).sqrMagnitude > _tapSqdist)
 		{
-			Delta = InputManager.Instance.MouseInputPosition - _lastPosition;
+			Delta = _lastPosition - _initPosition;
 			Flags |= 4096;
 			Flags |= 32768;
 		}

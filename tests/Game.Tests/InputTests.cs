@@ -92,10 +92,11 @@ public class InputTests
 		Assert.True(Engine.QuitRequested);
 	}
 
-	// Records the flags of every input event it is handed.
+	// Records the flags of every input event it is handed, and a swipe's distance.
 	class Recorder : InputHandler
 	{
 		public readonly List<List<InputFlag>> Events = new List<List<InputFlag>>();
+		public Vector3 SwipeDelta;
 		protected override int InputFlags() { return (int)InputFlag.ALL; }
 
 		public override void HandleInput(InputEvent inputEvent)
@@ -105,6 +106,8 @@ public class InputTests
 				if (flag != InputFlag.NONE && flag != InputFlag.ALL && inputEvent.HasFlag(flag))
 					flags.Add(flag);
 			Events.Add(flags);
+			if (inputEvent.HasFlag(InputFlag.SWIPE))
+				SwipeDelta = ((CursorEvent)inputEvent).Delta;
 		}
 
 		public bool Saw(params InputFlag[] together)
@@ -157,6 +160,7 @@ public class InputTests
 		Recorder swipe = Gesture(start, 0.05f, start - new Vector3(400, 0, 0), 0.05f);
 		Assert.True(swipe.Saw(InputFlag.SWIPE, InputFlag.BACK));
 		Assert.False(swipe.Saw(InputFlag.TAP));
+		Assert.Equal(-400f, swipe.SwipeDelta.x);
 	}
 
 	[Fact]

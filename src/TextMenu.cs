@@ -737,6 +737,7 @@ public class TextMenu : Menu
         highlight = true;
 
         bool noMove = false;
+        int startIndex = highlightedIndex;
 
         if (inputEvent.HasFlag(horizontal ? InputFlag.LEFT : InputFlag.UP))
         {
@@ -863,7 +864,15 @@ public class TextMenu : Menu
             }
             if (highlightedIndex != -1 && menuItems[highlightedIndex] != null && menuItems[highlightedIndex].label)
             {
-                HandleInput(inputEvent);
+                if (wrap)
+                {
+                    HandleInput(inputEvent);
+                }
+                else
+                {
+                    // clamped onto a label at the edge: there is nothing further that way
+                    highlightedIndex = startIndex;
+                }
             }
         }
         else

@@ -61,6 +61,20 @@ public class PlayTests
 	}
 
 	[Fact]
+	public void UpOnTheFirstChoiceUnderALabelStaysThere()
+	{
+		Launch.ToFirstSet(Launch.NewDataFolder());
+		string chosen = null;
+		DialogManager.Instance.showMenu("<label>Where to?\nHome\nAway", selection => chosen = selection);
+		TextMenu menu = DialogManager.Instance.DialogMenu;
+		Assert.True(Launch.RunUntil(() => menu.HighlightedText() == "Home", 10f));
+		Keys("UpArrow");
+		Assert.Equal("Home", menu.HighlightedText());
+		Keys("Return");
+		Assert.Equal("Home", chosen);
+	}
+
+	[Fact]
 	public void AnUnknownTagIsTypedAsTextAndAMissingDialogLoadsNothing()
 	{
 		Launch.ToFirstSet(Launch.NewDataFolder());

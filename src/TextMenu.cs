@@ -37,6 +37,7 @@ public class TextMenu : Menu
     public bool reselectOnPush = false;
 
     public bool delayingSelection = false;
+    private IEnumerator delayRoutine;
 
     public bool noDelay;
 
@@ -104,7 +105,7 @@ public class TextMenu : Menu
                 {
                     if (!delayingSelection)
                     {
-                        StartCoroutine(DelaySelection(false));
+                        StartCoroutine(delayRoutine = DelaySelection(false));
                     }
                 }
             }
@@ -185,7 +186,7 @@ public class TextMenu : Menu
             if (tmi != null)
             {
                 tmi.line = tmi.line.ReplaceFirst(print.TagString, value);
-                tmi.plaintext = tmi.line;
+                tmi.plaintext = tmi.plaintext.ReplaceFirst(print.TagString, value);
             }
         }
     }
@@ -236,7 +237,10 @@ public class TextMenu : Menu
         {
             if (!delayingSelection)
             {
-                StopCoroutine("DelaySelection");
+                if (delayRoutine != null)
+                {
+                    StopCoroutine(delayRoutine);
+                }
                 StartCoroutine(DelaySelection(true));
             }
         }
@@ -262,7 +266,7 @@ public class TextMenu : Menu
             highlightedIndex = -1;
         }
         LastHighlighted = highlightedIndex;
-        if (highlightedIndex != -1 && menuItems.Length != 0)
+        if (highlightedIndex != -1 && menuItems.Any(item => !item.label))
         {
             while (menuItems[highlightedIndex].label == true)
             {
@@ -315,7 +319,6 @@ public class TextMenu : Menu
                     TagCheckResult tagCheckResult; // this is going to get populated by Tag.CheckTags, but requires nothing
                     if (Tag.CheckTags(preProcess, ref tagIndex, text, out tagCheckResult))
                     {
-                        menuItems[i].plaintext = menuItems[i].plaintext.Replace(tagCheckResult.TagString, string.Empty);
                         text = text.Replace(tagCheckResult.TagString, string.Empty); // we want to check for more tags afterwards, so we strip this tag out, you may want to do std::string::find and where it found a tag, strip from there to the closing tag
 
                         switch (tagCheckResult.Response) // Tag.CheckTags will let us know what kind of tag it found, a regular tag, an end tag, or an invalid (mislabeled, etc) tag
@@ -333,6 +336,7 @@ public class TextMenu : Menu
                                 }
                                 break;
                         }
+                        menuItems[i].plaintext = menuItems[i].plaintext.Replace(tagCheckResult.TagString, string.Empty);
                     }
                     else
                     {
@@ -349,7 +353,7 @@ public class TextMenu : Menu
 
         if (InputManager.Instance.DPad || !noHighlightForMouse)
         {
-            if (highlightedIndex != -1)
+            if (highlightedIndex != -1 && menuItems.Any(item => !item.label))
             {
                 while (menuItems[highlightedIndex].label == true)
                 {

@@ -46,6 +46,6 @@ public class DisplayHelperTests
 		Player.Command("Return");
 		Assert.False(popup.gameObject.activeSelf);
 		Assert.Equal("MainMenu", MenuManager.ActiveMenu().name);
-		Assert.Null(popup.GetComponent<Popup>());
+		Assert.True(popup.gameObject == null);
 	}
 }

@@ -219,6 +219,10 @@ public class CursorCollider : InputHandler
                             OnMouseOver(gameObject);
                         }
                     }
+                    else if (OnMouseOver != null)
+                    {
+                        OnMouseOver(gameObject);
+                    }
                     hasOverride = true;
                     return;
                 }

@@ -143,7 +143,7 @@ public class ROMBindings : PlayerActionSet
         newBindings.OpenMenu.AddDefaultBinding(InputControlType.Menu);
         newBindings.OpenMenu.AddDefaultBinding(Key.Escape);
 
-        newBindings.InputControlTypeLookup.Add(newBindings.OpenMenu, InputControlType.Action2);
+        newBindings.InputControlTypeLookup.Add(newBindings.OpenMenu, InputControlType.Start);
 
         // Up till now, is all buttons and keys based on controller, and keyboard defaults.
         newBindings.ListenOptions.IncludeUnknownControllers = true;

@@ -151,7 +151,8 @@ public class ConditionalScriptNode : IScriptNode
 
             if (tokens.Count < 3)
             {
-                return;
+                throw new ScriptParseException("Invalid Parse error. The condition " + conditions[i] +
+                                               " needs a value, a comparison operator and a value.");
             }
             l.Add(tokens[0]);
             op.Add(tokens[1]);
@@ -261,7 +262,7 @@ public class ConditionalScriptNode : IScriptNode
             {
                 case "AND":
                     finalEvaluation = finalEvaluation && thisBitEval;
-                    if (!finalEvaluation) if (i != 0) return false;
+                    if (!finalEvaluation) if (i != 0 && !_blockOperator.Skip(i + 1).Contains("OR")) return false;
                     break;
                 case "OR":
                     finalEvaluation = finalEvaluation || thisBitEval;

@@ -93,7 +93,7 @@ public abstract class VariableNode
                     workingOn = WorkingOn.CONSTANT;
                     inBlock = true;
                 }
-                if (bit == '"') inQuotes = true;
+                if (bit == '"' && block.Count(c => c == '"') % 2 == 0) inQuotes = false;
             }
             else
             {

@@ -32,4 +32,23 @@ public class StoryLanguageTests
     {
         Assert.Throws<ScriptParseException>(() => Tale.ParseTaleFile(":: Root\n<<if $a eq 1>>open\n"));
     }
+
+    [Fact]
+    public void IfClauseWithoutComparisonIsAParseError()
+    {
+        Assert.Throws<ScriptParseException>(() => Tale.ParseTaleFile(":: Root\n<<if $a eq 1 AND $b>>open<<endif>>\n"));
+    }
+
+    [Fact]
+    public void AConditionReadsItsLaterOrClauseAndAQuotedStringEndsAtItsQuote()
+    {
+        Memory.ClearAll(false);
+        Tale tale = Tale.ParseTaleFile(
+            ":: Root\n" +
+            "<<set $name = \"Ada\">><<set $greeting = \"Hi \" & $name>><<$greeting>>." +
+            "<<if $name eq \"Ada\" AND $name eq \"Bo\" OR $name eq \"Ada\">> Known.<<else>> Unknown.<<endif>>\n");
+
+        Assert.Equal("Hi Ada. Known.", tale.CreatePointer().GetCurrentPassage().RunLogic().Trim());
+        Assert.Equal("\"Hi Ada\"", (string)Memory.Get("$greeting"));
+    }
 }

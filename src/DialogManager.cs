@@ -262,6 +262,7 @@ public class DialogManager : Manager
 		while (num < num2)
 		{
 			int num3 = ((!Utils.FastSubstring(source, num, -1).Contains("profileBox")) ? 0 : 36);
+			int num6 = num;
 			while (num3 < lineWidth && num < num2)
 			{
 				switch (array[num])
@@ -310,6 +311,7 @@ public class DialogManager : Manager
 			{
 				continue;
 			}
+			int num7 = num;
 			while (num > 0 && array[num] != ' ' && array[num] != '\n')
 			{
 				if (array[num] == '>')
@@ -330,6 +332,13 @@ public class DialogManager : Manager
 					}
 				}
 				num--;
+			}
+			if (num <= num6)
+			{
+				// no break on this line (a word wider than the line, or text without spaces): break where it overflows
+				num = num7;
+				array = new string(array).Insert(num, " ").ToCharArray();
+				num2++;
 			}
 			array[num] = '\n';
 		}
@@ -367,7 +376,7 @@ public class DialogManager : Manager
 	public void ParseCycleString(ref string dialog)
 	{
 		string text = dialog;
-		Regex regex = new Regex("<cycle>([\\s\\w\\W]*)</cycle>");
+		Regex regex = new Regex("<cycle>([\\s\\w\\W]*?)</cycle>");
 		MatchCollection matchCollection = regex.Matches(text);
 		if (matchCollection.Count == 0)
 		{
@@ -418,7 +427,7 @@ public class DialogManager : Manager
 	public void ParseSequenceString(ref string dialog)
 	{
 		string text = dialog;
-		Regex regex = new Regex("<sequence>([\\s\\w\\W]*)</sequence>");
+		Regex regex = new Regex("<sequence>([\\s\\w\\W]*?)</sequence>");
 		MatchCollection matchCollection = regex.Matches(text);
 		if (matchCollection.Count == 0)
 		{

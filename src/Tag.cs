@@ -188,7 +188,7 @@ public class Tag
             //see if we're not dealing with a skipping tag
             string checkedTag = Utils.FastSubstring(result.TagString, 1, -1);
             int nextTag = checkedTag.IndexOf(Tag.TAG_POSTFIX, StringComparison.Ordinal);
-            if (nextTag > checkedTag.IndexOf(Tag.TAG_PREFIX, StringComparison.Ordinal))
+            if (nextTag > -1 && checkedTag.LastIndexOf(Tag.TAG_PREFIX, nextTag, StringComparison.Ordinal) < 0)
             {
                 result.TagString = result.TagString.Substring(0,
                     Mathf.Max(0, result.TagString.IndexOf(Tag.TAG_POSTFIX, StringComparison.Ordinal) + 1));

@@ -1,3 +1,5 @@
+using System;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 using static Play;
@@ -85,5 +87,42 @@ public class PlayTests
 		DialogManager.Instance.LoadDialog("SunsetApartment/missing", "look");
 		Assert.Equal(string.Empty, (string)Memory.Get("currDialog"));
 		Assert.Equal(string.Empty, (string)Memory.Get("currNode"));
+	}
+
+	[Fact]
+	public void CycleAndSequenceBlocksStayApartAndATagAfterAStrayBracketRuns()
+	{
+		Launch.ToFirstSet(Launch.NewDataFolder());
+		foreach (string expected in new[] { "a and c", "b and d", "a and c" })
+		{
+			string text = "<cycle>[a][b]</cycle> and <cycle>[c][d]</cycle>";
+			DialogManager.Instance.ParseCycleString(ref text);
+			Assert.Equal(expected, text);
+		}
+		foreach (string expected in new[] { "x then p", "y then q", "y then q" })
+		{
+			string text = "<sequence>[x][y]</sequence> then <sequence>[p][q]</sequence>";
+			DialogManager.Instance.ParseSequenceString(ref text);
+			Assert.Equal(expected, text);
+		}
+
+		DialogManager.Instance.PrintText("1 < 2<set $after=yes>");
+		Assert.True(Launch.RunUntil(() => (string)Memory.Get("$after") == "yes", 5f));
+		Assert.Equal("1 < 2", Writer.portraitTextObject.displayText);
+	}
+
+	[Fact]
+	public void WordWrapBreaksALineWithoutSpaces()
+	{
+		Launch.ToFirstSet(Launch.NewDataFolder(), "--jp");
+		SceneManager.Instance.WordwrapEnabled = true;
+		Writer.AutowrapText = true;
+		Memory.Set("$holiday", true);
+		// The set's description is one line of text without spaces; the wrap runs before it is shown, bounded here.
+		Task show = Task.Run(() => DialogManager.Instance.LoadDialog("SunsetApartment/setup", "Descriptive"));
+		Assert.True(show.Wait(TimeSpan.FromSeconds(20)));
+		Assert.True(Says("ている。"));
+		Assert.Contains("やっと家に帰ってきた。", Writer.portraitTextObject.displayText);
+		Assert.Contains("\n", Writer.portraitTextObject.displayText);
 	}
 }

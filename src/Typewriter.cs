@@ -796,7 +796,7 @@ public class Typewriter : InputHandler
         callbackDialogManagerOnFinish = false;
     }
 
-    public void ClearText(bool ignoreSetText = false)
+    public void ClearText(bool ignoreSetText = true)
     {
         StopAllCoroutines();
         typeQueue.Clear();
@@ -812,7 +812,7 @@ public class Typewriter : InputHandler
         }
         TimePerCharacter = DEFAULT_TIME_PER_CHARACTER;
         alwaysTalk = false;
-        ignoreNextSet = true;
+        ignoreNextSet = ignoreSetText;
     }
 
     public void EndMenu(TagCheckResult end)
@@ -1757,7 +1757,7 @@ public class Typewriter : InputHandler
                     }
                     if (fields.Evaluated.ContainsKey("animSpeed"))
                     {
-                        float.TryParse(fields.Evaluated["animSpeed"], out mover.animSpeedMod);
+                        float.TryParse(fields.Evaluated["animSpeed"], NumberStyles.Number, CultureInfo.InvariantCulture, out mover.animSpeedMod);
                     }
                     if (fields.Evaluated.ContainsKey("addPoint"))
                     {

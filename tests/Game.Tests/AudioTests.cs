@@ -100,4 +100,26 @@ public class AudioTests
 		Assert.True(again == first || again == second);
 		Assert.True(again.activeSelf);
 	}
+
+	[Fact]
+	public void APoolSetUpForRuntimeHandsOutItsGeneratedObjects()
+	{
+		Launch.ToMainMenu(Launch.NewDataFolder());
+		GameObject spark = new GameObject("spark");
+		spark.SetActive(false);
+		CeruleanSpawnPool pool = new GameObject("SparkPool").AddComponent<CeruleanSpawnPool>();
+		pool.poolId = "fx";
+		GameObject shipped = new GameObject("spark");
+		shipped.transform.parent = pool.transform;
+		pool.entryArray = new[] { new CeruleanSpawnPoolEntry { myPrefab = spark, prefabId = "spark", generationCount = 1, availableObjectArray = new[] { shipped } } };
+		pool.clearPrefabEntriesFromPool(spark);
+		pool.setupPoolForRuntime();
+
+		CeruleanSpawnPoolOverlord overlord = CeruleanSpawnPoolOverlord.singleton;
+		overlord.StartCoroutine(overlord.addSpawnPool(pool));
+		Engine.Run(0.5f);
+		GameObject first = overlord.getObjectFromPool("spark");
+		Assert.True(first != null);
+		Assert.Same(pool.transform, first.transform.parent);
+	}
 }

@@ -50,6 +50,7 @@ namespace Cerulean.SpawnSystem {
           newEntry.transform.parent = transform;
           newEntry.transform.localPosition = Vector3.zero;
           newEntry.transform.localScale = Vector3.one;
+          addObjectToEntry(thisEntry, newEntry);
         }
       }
 
@@ -118,6 +119,7 @@ namespace Cerulean.SpawnSystem {
         foreach(GameObject thisObj in thisEntry.availableObjectArray) {
           DestroyImmediate(thisObj);
         }
+        thisEntry.availableObjectArray = null;
       }
     }
 

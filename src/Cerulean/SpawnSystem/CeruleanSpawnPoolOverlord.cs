@@ -109,6 +109,9 @@ namespace Cerulean.SpawnSystem {
     public void removeSpawnPool(CeruleanSpawnPool inPool, bool keepSpawnPoolObject = false) {
       masterPoolList.Remove(inPool);
       inPool.clearGeneratedPoolEntries();
+      if (!keepSpawnPoolObject) {
+        Destroy(inPool.gameObject);
+      }
     }
 
     /// <summary>

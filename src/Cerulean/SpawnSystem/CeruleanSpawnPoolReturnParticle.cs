@@ -15,9 +15,10 @@ namespace Cerulean.SpawnSystem {
     }
 
     void Update () {
-      if (myParts != null && gameObject.activeSelf) {
+      if (myParts != null && gameObject.activeSelf && !returnFailed) {
         if (!myParts.IsAlive(true)) {
           CeruleanSpawnPoolOverlord.singleton.returnObjectToPool(gameObject);
+          returnFailed = gameObject.activeSelf;
         }
       }
     }

@@ -136,7 +136,7 @@ public class AudioManager : Manager
 	{
 		get
 		{
-			return (bool)Memory.Get("$voEnabled", 1.0f);
+			return (bool)Memory.Get("$voEnabled", true);
 		}
 
 		set
@@ -307,6 +307,13 @@ public class AudioManager : Manager
 			return -1;
 		}
 
+		// A delayed sound is requested again without its delay once the delay has passed.
+		if(delay > 0)
+		{
+			StartCoroutine(PlayAfterDelay(delay, () => PlaySound(soundName, volume, loop, duration, 0, random, randomMin, randomMax, target3D, doppler, duckVolume, persist)));
+			return -1;
+		}
+
 		// Random takes priority over duration: random true with duration 5 repeats at random
 		// intervals. Only the immediate path returns a real channel index.
 		if(random == false && duration <= 0)
@@ -339,6 +346,12 @@ public class AudioManager : Manager
 			return;
 		}
 
+		if(delay > 0)
+		{
+			StartCoroutine(PlayAfterDelay(delay, () => PlayVO(voName, volume, loop, 0, target3D, doppler, duckVolume, persist)));
+			return;
+		}
+
 		if(_voChannel == -1)
 		{
 			// voClip makes the volume scale by VOVolume rather than SFXVolume.
@@ -349,6 +362,12 @@ public class AudioManager : Manager
 		{
 			playClipOnChannel(theClip, _voChannel, loop, volume, target3D, doppler, duckVolume, true);
 		}
+	}
+
+	IEnumerator PlayAfterDelay(float delay, Action play)
+	{
+		yield return new WaitForSeconds(delay);
+		play();
 	}
 
 	/// <summary>
@@ -459,9 +478,11 @@ public class AudioManager : Manager
 		if(force == true)
 		{
 			// Cancels every coroutine on this manager, including fades, ducking, repeats and talk,
-			// and releases the fade lock.
+			// and releases their flags.
 			StopAllCoroutines();
+			_talk = false;
 			_inFade = false;
+			_stopFades = false;
 		}
 
 		if(theClip != null)
@@ -518,13 +539,13 @@ public class AudioManager : Manager
 
 	/// <summary>
 	/// Fades the music down to volume × MusicVolume, starts the waiting clip, and restores the
-	/// music at the MusicVolume taken when ducking began once the clip ends.
+	/// music at the track's own volume taken when ducking began once the clip ends.
 	/// </summary>
 	public IEnumerator DuckVolumeRoutine(int clipIndex, float volume)
 	{
-		float currMusicVolume = MusicVolume;
+		float currMusicVolume = _lastVolume;
 
-		AudioClip clip = audioChannels[_musicChannel].audio.clip;
+		AudioClip clip = _musicChannel == -1 ? null : audioChannels[_musicChannel].audio.clip;
 		if(clip != null)
 		{
 			playMusic(clip.name, volume, 5, false, false, false, false, false);
@@ -612,6 +633,7 @@ public class AudioManager : Manager
 
 		if(audioChannels.Length < _musicChannel || _musicChannel == -1)
 		{
+			_inFade = false;
 			yield break;
 		}
 
@@ -816,7 +838,9 @@ public class AudioManager : Manager
 			}
 			else
 			{
-				clipIndex = 0;
+				// No talk clips in this folder: nothing plays, and Talk can start again.
+				_talk = false;
+				yield break;
 			}
 
 			AudioClip currTalkClip = _talkClips[clipIndex];
@@ -843,12 +867,15 @@ public class AudioManager : Manager
 	}
 
 	/// <summary>
-	/// Stopping coroutines also ends fades, ducking, repeats and talk; every channel except the
-	/// music channel and persisted ones is then silenced.
+	/// Stopping coroutines also ends fades, ducking, repeats and talk, and releases their flags;
+	/// every channel except the music channel and persisted ones is then silenced.
 	/// </summary>
 	public void Clear()
 	{
 		StopAllCoroutines();
+		_talk = false;
+		_inFade = false;
+		_stopFades = false;
 
 		for(int e = 0; e < audioChannels.Length; ++e)
 		{
@@ -966,6 +993,8 @@ public class AudioManager : Manager
 	/// </summary>
 	public void StopSound(string clipName)
 	{
+		RepeatList.RemoveAll(name => name == clipName);
+
 		int index = FindClipForSound(clipName, true);
 		while(index != -1)
 		{
@@ -975,11 +1004,6 @@ public class AudioManager : Manager
 				if(PersistList.Contains(index) == true)
 				{
 					PersistList.Remove(index);
-				}
-
-				if(RepeatList.Contains(clipName) == true)
-				{
-					RepeatList.Remove(clipName);
 				}
 			}
 
@@ -995,7 +1019,7 @@ public class AudioManager : Manager
 	{
 		foreach(ClipObject cObj in audioChannels)
 		{
-			if(cObj.audio.isPlaying && cObj.audio.clip.name == name)
+			if(cObj != null && cObj.audio.isPlaying && cObj.audio.clip.name == name)
 			{
 				cObj.audio.Stop();
 			}

@@ -1,3 +1,4 @@
+using System;
 using Cerulean.SpawnSystem;
 using UnityEngine;
 using Xunit;
@@ -99,6 +100,97 @@ public class AudioTests
 		GameObject again = CeruleanSpawnPoolOverlord.singleton.getObjectFromPool("spark");
 		Assert.True(again == first || again == second);
 		Assert.True(again.activeSelf);
+	}
+
+	[Fact]
+	public void ADuckedSoundAndAStopBeforeAnyMusicLeaveTheMusicWorking()
+	{
+		Launch.Start(Launch.NewDataFolder());
+		Assert.True(Launch.RunUntil(() => CeruleanSpawnPoolOverlord.singleton != null, 10f));
+		AudioManager audio = AudioManager.Instance;
+		int ducked = audio.PlaySound("text", 1f, false, 0, 0, false, 0, 0, "", 0, 0.5f);
+		Engine.Step();
+		Assert.True(audio.clipIsPlaying(ducked));
+
+		audio.StopMusic();
+		audio.playMusic("2064");
+		audio.playMusic("TitleTheme");
+		Engine.Run(1.5f);
+		Assert.NotEqual(-1, audio.FindClipForSound("TitleTheme", true));
+	}
+
+	[Fact]
+	public void MusicComesBackAtItsOwnVolumeAfterADuckAndChangesAfterAClear()
+	{
+		Launch.ToMainMenu(Launch.NewDataFolder());
+		AudioManager audio = AudioManager.Instance;
+		SetVolumes(0.5f, 1f);
+		int music = audio.FindClipForSound("2064", true);
+		audio.PlaySound("text", 1f, false, 0, 0, false, 0, 0, "", 0, 0.25f);
+		Engine.Run(0.3f);
+		Assert.Equal(0.125f, Channel(music).volume, 3);
+		Engine.Run(1f);
+		Assert.Equal(0.4f, Channel(music).volume, 3);
+
+		audio.playMusic("TitleTheme");
+		Engine.Step();
+		audio.Clear();
+		audio.playMusic("TitleTheme");
+		Engine.Run(1.5f);
+		Assert.NotEqual(-1, audio.FindClipForSound("TitleTheme", true));
+	}
+
+	[Fact]
+	public void TalkStartsAgainAfterAnEmptyTalkFolderAndAfterAClear()
+	{
+		Launch.ToMainMenu(Launch.NewDataFolder());
+		AudioManager audio = AudioManager.Instance;
+		Func<bool> talking = () => audio.FindClipForSound("talk1", true) != -1 || audio.FindClipForSound("talk2", true) != -1;
+		// A voiced line leaves no talk clips to play.
+		audio.SetTalkFolder("none");
+		audio.Talk();
+		Engine.Step();
+		audio.SetTalkFolder("default");
+		audio.Talk();
+		Engine.Step();
+		Assert.True(talking());
+
+		audio.Clear();
+		Engine.Step();
+		Assert.False(talking());
+		audio.Talk();
+		Engine.Step();
+		Assert.True(talking());
+
+		// Music forced on stops every routine, talk among them.
+		audio.playMusic("TitleTheme", force: true);
+		Engine.Run(0.6f);
+		Assert.False(talking());
+		audio.Talk();
+		Engine.Step();
+		Assert.True(talking());
+	}
+
+	[Fact]
+	public void SoundsStopByNameAndKeepTheirDelay()
+	{
+		Launch.ToMainMenu(Launch.NewDataFolder());
+		AudioManager audio = AudioManager.Instance;
+		audio.PlaySound("text");
+		audio.stopClipWithName("text");
+		Assert.Equal(-1, audio.FindClipForSound("text", true));
+
+		// Stopped in the pause between two plays, a repeating sound plays no more.
+		audio.PlaySound("text", 1f, false, 0, 0, true, 1f, 1f);
+		Engine.Run(0.7f);
+		Assert.Equal(-1, audio.FindClipForSound("text", true));
+		audio.StopSound("text");
+		Assert.False(Launch.RunUntil(() => audio.FindClipForSound("text", true) != -1, 1.5f));
+
+		audio.PlaySound("text", 1f, false, 0, 1f);
+		Engine.Run(0.5f);
+		Assert.Equal(-1, audio.FindClipForSound("text", true));
+		Assert.True(Launch.RunUntil(() => audio.FindClipForSound("text", true) != -1, 1f));
 	}
 
 	[Fact]

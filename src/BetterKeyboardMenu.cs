@@ -201,6 +201,7 @@ public class BetterKeyboardMenu : MonoBehaviour {
 	
 	private void ChangeDisplayedKeyboard(KeyboardMenus inType)
 	{
+		ActiveKeyboardMenu = inType;
 		ClearKeyboardData();
 		RenderKeyboardType(inType);
 	}
@@ -711,7 +712,7 @@ public class BetterKeyboardMenu : MonoBehaviour {
 				CurrentlyTypedString += charInput[i];
 			}
 
-			previousTypedChar = charInput[charInput.Length - 1];
+			previousTypedChar = charInput[charInput.Length - 2];
             TypedCountDisplay.SetText("<color=128,128,128>" + TypedCharacterCount.ToString() + "/" + CurrentMaxLength.ToString() + "</color>");
             EnteredTextDisplay.SetText("<color=108,207,255>" + CurrentlyTypedString + "</color>");
 		    EnteredTextDisplay.refreshMesh(false);
@@ -742,7 +743,7 @@ public class BetterKeyboardMenu : MonoBehaviour {
 
 		case DataManagerTypes.JPUpperABC:
 
-			ChangeDisplayedKeyboard(KeyboardMenus.JPUpperABC);
+			ChangeDisplayedKeyboard(ActiveKeyboardMenu == KeyboardMenus.ENLowerABC ? KeyboardMenus.ENUpperABC : KeyboardMenus.JPUpperABC);
 			HighlightLetter(FindKeyByName("lower"));
 			break;
 
@@ -754,7 +755,7 @@ public class BetterKeyboardMenu : MonoBehaviour {
 
 		case DataManagerTypes.JPLowerABC:
 			
-			ChangeDisplayedKeyboard(KeyboardMenus.JPLowerABC);
+			ChangeDisplayedKeyboard(ActiveKeyboardMenu == KeyboardMenus.ENUpperABC ? KeyboardMenus.ENLowerABC : KeyboardMenus.JPLowerABC);
 			HighlightLetter(FindKeyByName("UPPER"));
 			break;
 

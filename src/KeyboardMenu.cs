@@ -302,6 +302,7 @@ public class KeyboardMenu : SetMenu {
             {
                 entry = string.Empty;
                 AddString("\n");
+                return;
             }
 
             // Not typing anything... consider this a 'cancel'
@@ -734,7 +735,7 @@ public class KeyboardMenu : SetMenu {
                 break;
             default:
                 AddString(Selected.item.name);
-                if (style == ShiftStyle.ALL && !_shift.GetText().Equals("lower"))
+                if (style == ShiftStyle.ALL && LanguageManager.Localization != LocalizationCode.JP && !_shift.GetText().Equals("lower"))
                 {
                     _shift.AlwaysCaps = true;
                     _shift.SetText("shift");
@@ -805,20 +806,23 @@ public class KeyboardMenu : SetMenu {
         }
         else
         {
-            if (_allowedCharacters.Contains(input))
+            foreach (char c in input)
             {
-                if (entry.Length < this.maxLength || this.maxLength == -1)
+                if (_allowedCharacters.Contains(c.ToString()))
                 {
-                    entry += input;
+                    if (entry.Length < this.maxLength || this.maxLength == -1)
+                    {
+                        entry += c;
+                    }
+                    else
+                    {
+                        AudioManager.Instance.PlaySound("Error", 0.5f, false, .2f);
+                    }
                 }
                 else
                 {
                     AudioManager.Instance.PlaySound("Error", 0.5f, false, .2f);
                 }
-            }
-            else
-            {
-                AudioManager.Instance.PlaySound("Error", 0.5f, false, .2f);
             }
         }
 

@@ -74,4 +74,67 @@ public class KeyboardTests
 		Keys("Return");
 		Assert.NotNull(GameObject.Find("あ"));
 	}
+
+	[Fact]
+	public void TheVoicingMarkVoicesTheKanaLeftAfterADelete()
+	{
+		Open("signjp");
+		// か under あ, then き; delete き, then up and left past あ and おわり to ゛.
+		Keys("DownArrow", "Return", "RightArrow", "Return", "Backspace", "UpArrow", "LeftArrow", "LeftArrow", "LeftArrow", "Return");
+		Assert.Equal("なまえ:が", Entered());
+		Keys("RightArrow", "Return");
+		Assert.True(Says("Signed: が."));
+	}
+
+	[Fact]
+	public void TheEnglishSavesKeyboardSwitchesCaseAndStaysEnglish()
+	{
+		Launch.ToFirstSet(Launch.NewDataFolder());
+		Keys("Return", "wait 1");
+		// As in a dialog: the dialog menu takes the keys the keyboard does not.
+		MenuManager.PushMenu(DialogManager.Instance.DialogMenu);
+		DialogManager.Instance.PrintText("<jpKeyboard savesEN output=$save_name maxLength=8 prompt=Name:>Saved as <$save_name>.");
+		Assert.True(Launch.RunUntil(() => GameObject.Find("Done") != null, 10f));
+		Engine.Run(1.1f);
+		// Left from A to Done, down past Delete to lower.
+		Keys("LeftArrow", "DownArrow", "DownArrow", "Return");
+		Assert.NotNull(GameObject.Find("z"));
+		Assert.NotNull(GameObject.Find("Done"));
+		Assert.Null(GameObject.Find("おわり"));
+		// UPPER is highlighted after the switch.
+		Keys("K", "Return");
+		Assert.Equal("Name:k", Entered());
+		Assert.NotNull(GameObject.Find("Z"));
+		Assert.NotNull(GameObject.Find("Done"));
+		Keys("UpArrow", "UpArrow", "Return");
+		Assert.True(Says("Saved as k."));
+	}
+
+	[Fact]
+	public void BackWhileTypingOnTheComputerKeyboardCancelsOnce()
+	{
+		Launch.ToFirstSet(Launch.NewDataFolder());
+		Keys("Return", "wait 1");
+		KeyboardMenu keyboard = SceneManager.Instance.keyboard;
+		int completed = 0;
+		keyboard.canCancel = true;
+		keyboard.onComplete = input => completed++;
+		keyboard.Create();
+		Keys("wait 1", "B", "E", "swipe 700 300 100 300", "wait 1");
+		Assert.Equal(1, completed);
+	}
+
+	[Fact]
+	public void TypingOnTheJapaneseKeyboardKeepsTheKanaKey()
+	{
+		Launch.ToFirstSet(Launch.NewDataFolder(), "--jp");
+		Keys("Return", "wait 1");
+		KeyboardMenu keyboard = SceneManager.Instance.keyboard;
+		keyboard.style = KeyboardMenu.ShiftStyle.ALL;
+		keyboard.Create();
+		Keys("wait 1", "Return");
+		Assert.Contains("あ", keyboard.textField.displayText);
+		Assert.NotNull(GameObject.Find("かな"));
+		Assert.Null(GameObject.Find("shift"));
+	}
 }

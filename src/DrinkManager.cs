@@ -31,7 +31,7 @@ public class DrinkManager : Manager
     private void LoadDrinks()
     {
         TextAsset data = (TextAsset)Resources.Load("Dialogs/" + LanguageManager.LocalizationString + "/data/drinks");
-        string[] lines = data.text.Split(new char[] { '\n' });
+        string[] lines = data.text.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
         for (int i = 0; i < lines.Length; ++i)
         {
             string[] split = lines[i].Split(new char[] { '\t' });
@@ -49,7 +49,7 @@ public class DrinkManager : Manager
     public void SetDrink(int index)
     {
         Drink target = drinkList[index];
-        Memory.Set("$drink_description", target.id, false, false);
+        Memory.Set("$drink_description", target.description, false, false);
         Memory.Set("$drink_sweet", target.sweet, false, false);
         Memory.Set("$drink_bitter", target.bitter, false, false);
         Memory.Set("$drink_sour", target.sour, false, false);

@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 using Xunit;
 using static Play;
@@ -115,5 +116,33 @@ public class InventoryTests
 		DialogManager.Instance.PrintText("<populateDrinks node=mixed>Menu.");
 		Assert.True(Says("Menu."));
 		Assert.Contains((string)Memory.Get("$drink_0_name"), new[] { "サンセットフィズ", "オールドアンカー", "レインチェック" });
+	}
+
+	[Fact]
+	public void DrinksLoadFromADataFileEndingInANewline()
+	{
+		// A copy of the game's data whose drink list ends in a newline, as an editor may save it.
+		string resources = Resources.RootPath;
+		string copy = Launch.NewDataFolder();
+		foreach (string file in Directory.GetFiles(resources, "*", SearchOption.AllDirectories))
+		{
+			string target = Path.Combine(copy, Path.GetRelativePath(resources, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			File.Copy(file, target);
+		}
+		File.AppendAllText(Path.Combine(copy, "Dialogs/en/data/drinks.txt"), "\n");
+		try
+		{
+			Resources.RootPath = copy;
+			Launch.ToFirstSet(Launch.NewDataFolder());
+			Keys("Return", "wait 1");
+			DialogManager.Instance.PrintText("<populateDrinks node=mixed>Menu.");
+			Assert.True(Says("Menu."));
+			Assert.Contains((string)Memory.Get("$drink_2_name"), new[] { "Sunset Fizz", "Old Anchor", "Rain Check" });
+		}
+		finally
+		{
+			Resources.RootPath = resources;
+		}
 	}
 }

@@ -378,7 +378,7 @@ public class InventoryMenu : SetMenu
 			return;
 		}
 		if (inputEvent.HasFlag (InputFlag.BACK) || inputEvent.HasFlag (InputFlag.BACK_NO_KB) || 
-		(inputEvent.HasFlag (InputFlag.TAP) && !inputEvent.HasFlag (InputFlag.SELECT) && !backing [activeItems.Count / 10].HasMouseOver ())) {
+		(inputEvent.HasFlag (InputFlag.TAP) && !inputEvent.HasFlag (InputFlag.SELECT) && !backing [activeItems.Count / 11].HasMouseOver ())) {
 			if (onExited != null) {
 				onExited ();
 				onExited = null;

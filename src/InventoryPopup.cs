@@ -63,7 +63,10 @@ public class InventoryPopup : Menu
         text.transform.localPosition = new Vector3(-text.GetComponent<Renderer>().bounds.size.x * 0.5f + (((int)text.GetComponent<Renderer>().bounds.size.x % 2 == 1) ? 2.5f : 2f), text.transform.localPosition.y, text.transform.localPosition.z);
         
         loadBox.PlayNamedAnimation("loadBoxAni");
-		SceneManager.Instance.inventoryMenu.Refresh();
+		if (SceneManager.Instance.inventoryMenu != null)
+		{
+			SceneManager.Instance.inventoryMenu.Refresh();
+		}
 		SceneManager.Instance.Paused = true;
 		MenuManager.PushMenuNextFrame(this);
 	}

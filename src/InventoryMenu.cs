@@ -82,7 +82,7 @@ public class InventoryMenu : SetMenu
 		inventoryByID = new Dictionary<string, InventoryItem> ();
 	
 		TextAsset asset = Resources.Load ("Dialogs/" + LanguageManager.LocalizationString + "/data/inventory") as TextAsset;
-		string[] lines = asset.text.Split (new char[]{'\n'});
+		string[] lines = asset.text.Split (new char[]{'\n'}, StringSplitOptions.RemoveEmptyEntries);
 		Regex rx = new Regex ("\\s");	
 		foreach (string line in lines) {
 			string[] data = line.Split (new char[]{'\t'});

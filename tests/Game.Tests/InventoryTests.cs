@@ -119,9 +119,9 @@ public class InventoryTests
 	}
 
 	[Fact]
-	public void DrinksLoadFromADataFileEndingInANewline()
+	public void DrinksAndItemsLoadFromDataFilesEndingInANewline()
 	{
-		// A copy of the game's data whose drink list ends in a newline, as an editor may save it.
+		// A copy of the game's data whose drink and item lists end in a newline, as an editor may save them.
 		string resources = Resources.RootPath;
 		string copy = Launch.NewDataFolder();
 		foreach (string file in Directory.GetFiles(resources, "*", SearchOption.AllDirectories))
@@ -131,18 +131,33 @@ public class InventoryTests
 			File.Copy(file, target);
 		}
 		File.AppendAllText(Path.Combine(copy, "Dialogs/en/data/drinks.txt"), "\n");
+		File.AppendAllText(Path.Combine(copy, "Dialogs/en/data/inventory.txt"), "\n");
 		try
 		{
 			Resources.RootPath = copy;
+			// A new process reads the item list afresh.
+			InventoryMenu.inventoryItems = null;
 			Launch.ToFirstSet(Launch.NewDataFolder());
 			Keys("Return", "wait 1");
 			DialogManager.Instance.PrintText("<populateDrinks node=mixed>Menu.");
 			Assert.True(Says("Menu."));
 			Assert.Contains((string)Memory.Get("$drink_2_name"), new[] { "Sunset Fizz", "Old Anchor", "Rain Check" });
+
+			DialogManager.Instance.PrintText("<addInventory id=$item_key>Got it.");
+			Notice("Brass key added to items");
+			Assert.True(Says("Got it."));
+			Assert.True(Launch.RunUntil(() => MenuManager.ActiveMenu() == SceneManager.Instance.setMenu, 5f));
+			// The items list lists it, and Escape closes it.
+			SceneManager.Instance.LoadInventory();
+			Assert.True(Launch.RunUntil(() => MenuManager.ActiveMenu() == SceneManager.Instance.inventoryMenu, 5f));
+			Assert.Equal(1, ItemsShown());
+			Keys("wait 1", "Escape");
+			Assert.True(Launch.RunUntil(() => MenuManager.ActiveMenu() == SceneManager.Instance.setMenu, 5f));
 		}
 		finally
 		{
 			Resources.RootPath = resources;
+			InventoryMenu.inventoryItems = null;
 		}
 	}
 }

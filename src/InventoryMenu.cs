@@ -227,8 +227,8 @@ public class InventoryMenu : SetMenu
 						foreach (SpriteHighlight highlight in highlights) {
 							highlight.Clear ();
 						}
+						float dist = float.MaxValue;
 						foreach (SetMenuItem test in menuItems) {
-							float dist = float.MaxValue;
 							if ((bool)(test.item.GetComponent<CursorCollider> ())) {
 								if (test.item.GetComponent<CursorCollider> ().HasMouseOver ()) {								
 									if (dist > test.item.transform.localPosition.z) {

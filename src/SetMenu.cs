@@ -931,7 +931,7 @@ public class SetMenu : Menu {
 				textMenu.LinkMenu(this, InputFlag.LEFT);
 				textMenu.LinkMenu(this, InputFlag.RIGHT);
 				textMenu.LinkMenu(this, InputFlag.UP);
-				textMenu.LinkMenu(this, InputFlag.RIGHT);
+				textMenu.LinkMenu(this, InputFlag.DOWN);
 
 				MenuManager.PushMenuNextFrame(textMenu);
 				Enabled = true;

@@ -25,11 +25,13 @@ public class SetTag : MonoBehaviour
 	///  assigned as either entry points for actions.
 	public string descriptiveName = string.Empty;
 	/// <summary>
-	/// Awake wraps this into a one-line script stored under the fixed key "highlight".
+	/// Awake wraps this into a one-line script stored under the fixed key "highlight", unless a
+	/// UserAction already holds that key.
 	/// </summary>
 	public string highlightScript;				
 	/// <summary>
-	/// Awake wraps this into a one-line script stored under the fixed key "unhighlight".
+	/// Awake wraps this into a one-line script stored under the fixed key "unhighlight", unless a
+	/// UserAction already holds that key.
 	/// </summary>
 	public string unhighlightScript;				
 	
@@ -166,11 +168,11 @@ public class SetTag : MonoBehaviour
 			}
 		}
 		// These are added after UserActions, so the two editor fields become ordinary scripts that
-		// Trigger can look up.
-		if (!string.IsNullOrEmpty(highlightScript)) {
+		// Trigger can look up; as for a later UserAction, a tag that already has an Action keeps it.
+		if (!string.IsNullOrEmpty(highlightScript) && !ActionList.ContainsKey("highlight")) {
 			ActionList.Add ("highlight", new string[] { highlightScript });
 		}
-		if (!string.IsNullOrEmpty(unhighlightScript)) {
+		if (!string.IsNullOrEmpty(unhighlightScript) && !ActionList.ContainsKey("unhighlight")) {
 			ActionList.Add ("unhighlight", new string[] { unhighlightScript });
 		}
 	}

@@ -46,6 +46,41 @@ public class PlayTests
 	}
 
 	[Fact]
+	public void AnObjectsHighlightScriptsAndATextMenuItLeadsBackDown()
+	{
+		Launch.ToFirstSet(Launch.NewDataFolder());
+		Keys("Return");
+		// A sign above the desk that hosts a text menu, with a highlight Action and both highlight script fields.
+		GameObject sign = new GameObject("Sign");
+		sign.SetActive(false);
+		sign.transform.parent = GameObject.Find("SunsetApartment").transform;
+		sign.transform.localPosition = new Vector3(110, 80, 0);
+		SetTag tag = sign.AddComponent<SetTag>();
+		tag.UserActions = new[] { new SetTag.Action { tag = "highlight", actions = new[] { "<set $lit=yes>" } } };
+		tag.highlightScript = "<set $lit=glow>";
+		tag.unhighlightScript = "<set $unlit=yes>";
+		BoxCollider2D box = sign.AddComponent<BoxCollider2D>();
+		box.size = new Vector2(16, 16);
+		sign.AddComponent<CursorCollider>().Colliders.Add(box);
+		sign.AddComponent<RagePixelText>();
+		sign.AddComponent<TextMenu>();
+		sign.SetActive(true);
+		sign.GetComponent<TextMenu>().SetMenuText("Read");
+		SceneManager.Instance.RefreshSetMenu();
+		Engine.Run(1f);
+
+		// Pointing at the sign runs its highlight Action and hands the input to its text menu; down leads to the desk,
+		// and the sign's unhighlight script runs.
+		Input.SetMousePosition(Camera.main.WorldToScreenPoint(sign.transform.position));
+		Assert.True(Active("Sign"));
+		Assert.Equal("yes", (string)Memory.Get("$lit"));
+		Keys("DownArrow");
+		Assert.True(Active("SetMenu"));
+		Assert.Equal("Desk", SceneManager.Instance.setMenu.Selected.item.name);
+		Assert.Equal("yes", (string)Memory.Get("$unlit"));
+	}
+
+	[Fact]
 	public void ADialogRunsItsTagsAndItsChoiceAsTyped()
 	{
 		Launch.ToFirstSet(Launch.NewDataFolder());

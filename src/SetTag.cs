@@ -233,8 +233,8 @@ public class SetTag : MonoBehaviour
 	/// Starts the game from where you last saved/quit.
 	/// </summary>
 	public void Continue() {
-		string currentSetName = (string)Memory.Get ("currentSet", "[Memory Value Not Defined]");
-		// An empty saved set name falls back to a fresh game; otherwise the saved set is reloaded.
+		string currentSetName = (string)Memory.Get ("currentSet", string.Empty);
+		// An empty or never saved set name falls back to a fresh game; otherwise the saved set is reloaded.
 		if (string.IsNullOrEmpty(currentSetName))
 		{
 			SceneManager.Instance.NewGame();

@@ -178,6 +178,16 @@ public class SaveTests
 	}
 
 	[Fact]
+	public void TheContinueTagWithNoSetEverSavedStartsANewGame()
+	{
+		Launch.ToMainMenu(Launch.NewDataFolder());
+		SetTag door = new GameObject("Door").AddComponent<SetTag>();
+		door.ActionList.Add("use", new[] { "<continue>" });
+		door.Trigger("use");
+		Assert.True(Launch.RunUntil(() => GameObject.Find("Prologue") != null, 40f));
+	}
+
+	[Fact]
 	public void DialogLocalsClearOnANewDialogAndSceneLocalsOnANewSet()
 	{
 		Launch.ToFirstSet(Launch.NewDataFolder());

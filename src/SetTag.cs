@@ -699,7 +699,7 @@ public class SetTag : MonoBehaviour
 			string audioclip = null;
 			
 			if (fields.Evaluated.ContainsKey("duration")) 
-				float.TryParse(fields.Evaluated["duration"], out duration);
+				float.TryParse(fields.Evaluated["duration"], NumberStyles.Float, CultureInfo.InvariantCulture, out duration);
 			
 			// random=a,b sets minDelay to a and maxPartingTime to b; a single value sets only
 			// maxPartingTime, so random=4 gives 0 and 4. The random flag turns on whenever the

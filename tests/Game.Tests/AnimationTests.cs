@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -46,6 +47,31 @@ public class AnimationTests
 		Engine.Run(2.5f);
 		Assert.False(lamp.isPlaying());
 		Assert.Empty(animations.FindSpritesWithName("Lamp"));
+	}
+
+	[Fact]
+	public void APlayAnimTagsFractionalDurationHoldsUnderADecimalCommaLocale()
+	{
+		Launch.ToFirstSet(Launch.NewDataFolder());
+		RagePixelSprite radio = GameObject.Find("Radio").GetComponent<RagePixelSprite>();
+		radio.spriteSheet.rows.Add(new RagePixelRow { animations = { new RagePixelAnimation { name = "hum", mode = RagePixelSprite.AnimationMode.Loop } } });
+		SetTag radioSwitch = new GameObject("Switch").AddComponent<SetTag>();
+		radioSwitch.ActionList.Add("use", new[] { "<playAnim target=Radio name=hum duration=1.5>" });
+
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		try
+		{
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			radioSwitch.Trigger("use");
+			Engine.Run(1f);
+			Assert.True(radio.isPlaying());
+			Engine.Run(1f);
+			Assert.False(radio.isPlaying());
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]

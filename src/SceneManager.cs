@@ -135,7 +135,7 @@ public class SceneManager : Manager
 		}
 	}
 
-	void OnApplicationPaused(bool pauseStatus)
+	void OnApplicationPause(bool pauseStatus)
 	{
 		Application.runInBackground = (bool)Memory.Get("runInBackground", "[Memory Value Not Defined]");
 

@@ -21,6 +21,17 @@ public class LaunchTests
 	}
 
 	[Fact]
+	public void APauseFromThePlatformFlushesMemoryToStorage()
+	{
+		string data = Launch.NewDataFolder();
+		Launch.ToFirstSet(data);
+		SceneManager.Instance.ParseString("<set $mood=calm>");
+		// The platform suspends the game: the engine sends OnApplicationPause(true); the process may then be ended unseen.
+		SceneManager.Instance.gameObject.SendMessage("OnApplicationPause", true);
+		Assert.Contains("calm", File.ReadAllText(Path.Combine(data, SaveFormat.MAIN_MEMORY_NAME)));
+	}
+
+	[Fact]
 	public void LaunchWithoutSetupScriptsStillReachesTheStartMenu()
 	{
 		string resources = Resources.RootPath;

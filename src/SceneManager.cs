@@ -232,22 +232,19 @@ public class SceneManager : Manager
 			SetObjectActive("quitCutscene", true);
 		}
 		
-		while (quitCutsceneTimer > 0 && !_killCutscene)
+		while (quitCutsceneTimer > 0 && !_killCutscene && PlayingCutscene)
 		{
 			quitCutsceneTimer -= Time.deltaTime;
 			yield return new WaitForEndOfFrame();
 		}
 
-		if (!_killCutscene)
+		quitCutsceneTimer = 3f;
+		
+		quitCutscene = false;
+		
+		if (objectList.ContainsKey("quitCutscene"))
 		{
-			quitCutsceneTimer = 3f;
-			
-			quitCutscene = false;
-			
-			if (objectList.ContainsKey("quitCutscene"))
-			{
-				SetObjectActive("quitCutscene", false);
-			}
+			SetObjectActive("quitCutscene", false);
 		}
 	}
 	

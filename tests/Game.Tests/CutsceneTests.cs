@@ -43,6 +43,24 @@ public class CutsceneTests
 	}
 
 	[Fact]
+	public void ACutsceneThatFollowsASkippedOneAlsoTakesTwoPresses()
+	{
+		Launch.ToFirstSet(Launch.NewDataFolder());
+		Memory.Set("$next", "<runCutscene name=broadcast>");
+		SceneManager.Instance.ParseString("<runCutscene name=broadcast macro=$next>");
+		Assert.True(Launch.RunUntil(() => Scene.PlayingCutscene, 10f));
+		Player.Command("Return");
+		Engine.Run(0.5f);
+		Player.Command("Return");
+		Assert.False(Scene.PlayingCutscene);
+
+		Assert.True(Launch.RunUntil(() => Scene.PlayingCutscene, 10f));
+		Player.Command("Return");
+		Assert.True(Scene.PlayingCutscene);
+		Assert.NotNull(GameObject.Find("quitCutscene"));
+	}
+
+	[Fact]
 	public void TheStartMenuLeftIdlePlaysTheOpeningAndComesBack()
 	{
 		Launch.Start(Launch.NewDataFolder());

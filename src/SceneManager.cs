@@ -1449,7 +1449,6 @@ public class SceneManager : Manager
 		while (Act < 6)
 		{
 			yield return StartCoroutine(AdvanceActRoutine());
-			Act++;
 		}
 		yield return StartCoroutine(LoadAndParse("Setup/default", "Endless"));
 		yield return StartCoroutine(LoadDate());

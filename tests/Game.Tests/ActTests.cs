@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 using static Play;
 
-// J17: advanceAct to the EX act shows its own title card before the set (the next act's card: PlayTests).
+// J17: advanceAct to the EX act shows its own title card before the set (the next act's card: PlayTests); the extra mode's start.
 public class ActTests
 {
 	[Fact]
@@ -21,5 +21,15 @@ public class ActTests
 		Assert.True(card.exDate.activeSelf);
 		Assert.Equal("close", card.banner.currentAnimation);
 		Assert.True(Launch.RunUntil(() => GameObject.Find("SunsetApartment") != null, 20f));
+	}
+
+	[Fact]
+	public void StartingTheExtraModeFromChapterOneGoesThroughEachActToTheSixth()
+	{
+		Launch.ToFirstSet(Launch.NewDataFolder());
+		SceneManager.Act = 1;
+		SceneManager.Instance.StartEX();
+		Assert.True(Launch.RunUntil(() => GameObject.Find("Endless") != null, 20f));
+		Assert.Equal(6, SceneManager.Act);
 	}
 }

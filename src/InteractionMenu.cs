@@ -236,10 +236,10 @@ public class InteractionMenu : SetMenu {
                 };
                 
                 // A click counts only on the selected icon, and only if it has not triggered yet
-                // or the dialog typewriter is idle with empty text.
+                // or the dialog typewriter is missing or idle with empty text.
                 col.OnMouseClick = delegate(GameObject clickedObject) {
                     if (selected != null && clickedObject == selected.item && this.Enabled) {
-                        if (!selected.triggered || (!DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim().Length == 0)) {
+                        if (!selected.triggered || null == DialogManager.Instance.dialogTypewriter || (!DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim().Length == 0)) {
                             TriggerSelected();
                             // turn off the ignore next set, so the queued section will advance
                             if (DialogManager.Instance.dialogTypewriter != null) {

@@ -357,7 +357,7 @@ public class SetMenu : Menu {
 				// item that is now selected.
 				if (null != Selected && null != Selected.item && clickedObject == Selected.item) {
 					if (Enabled || HasEnabledLink()) {
-						if (!Selected.triggered || (!DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim().Length == 0)) {
+						if (!Selected.triggered || null == DialogManager.Instance.dialogTypewriter || (!DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim().Length == 0)) {
 							TriggerSelected();
 							if (null != DialogManager.Instance.dialogTypewriter) {
 								DialogManager.Instance.dialogTypewriter.ignoreNextSet = false;

@@ -217,8 +217,8 @@ public class InteractionMenu : SetMenu {
                             }
                             
                             // go through the coll dictionary looking for the highest priority col and select it
+                            float nearestZ = float.MaxValue;
                             foreach (SetMenuItem i in this.menuItems) {        
-                                float nearestZ = float.MaxValue;
                                 if (i.item.GetComponent<CursorCollider>() && i.item.GetComponent<CursorCollider>().HasMouseOver()) {
                                     if (nearestZ > i.item.transform.localPosition.z) {
                                         nearestZ = i.item.transform.localPosition.z;

@@ -750,8 +750,13 @@ public class SceneManager : Manager
 
 	public void FadeOutAndInForMainMenu()
 	{
-		StartCoroutine(FadeOverlay(TransitionsFadeTime));
-		StartCoroutine(FadeOverlay(TransitionsFadeTime, true));
+		StartCoroutine(FadeOutAndIn());
+
+		IEnumerator FadeOutAndIn()
+		{
+			yield return StartCoroutine(FadeOverlay(TransitionsFadeTime));
+			yield return StartCoroutine(FadeOverlay(TransitionsFadeTime, true));
+		}
 	}
 
 	private IEnumerator FadeOverlay(float transitionTime, bool fadeIn = false)

@@ -48,6 +48,8 @@ public class StartMenu : Menu
 
     private bool _gotInput;
 
+    private IEnumerator _musicTimer;
+
     protected override int InputFlags()
     {
         return 65;
@@ -92,7 +94,7 @@ public class StartMenu : Menu
         else
         {
             AudioManager.Instance.playMusic(TitleMusic, 1, 1, false, false, true, true, false);
-            StartCoroutine(StartMusicTimer());
+            StartCoroutine(_musicTimer = StartMusicTimer());
             _titleSecondary.gameObject.SetActive(true);
             yield return new WaitForSeconds(5f);
             _title.gameObject.SetActive(true);
@@ -183,7 +185,7 @@ public class StartMenu : Menu
         }
         else
         {
-            StopCoroutine(StartMusicTimer());
+            StopCoroutine(_musicTimer);
             SceneManager.Instance.LaunchCutscene("opening", new System.Action(SceneManager.Instance.FadeToStartScreen));
         }
     }

@@ -258,7 +258,7 @@ public class ChaseWidget : SetMenu
             {
                 if (selected != null && clickedObject == selected.item && Enabled)
                 {
-                    if (!selected.triggered || (!DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim().Length == 0))
+                    if (!selected.triggered || null == DialogManager.Instance.dialogTypewriter || (!DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim().Length == 0))
                     {
                         TriggerSelected();
 
@@ -379,7 +379,7 @@ public class ChaseWidget : SetMenu
                 {
                     if (selected != null && clickedObject == selected.item && Enabled)
                     {
-                        if (!selected.triggered || (!DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim().Length == 0))
+                        if (!selected.triggered || null == DialogManager.Instance.dialogTypewriter || (!DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim().Length == 0))
                         {
                             TriggerSelected();
 

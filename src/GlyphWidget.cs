@@ -229,7 +229,7 @@ public class GlyphWidget : SetMenu {
             // has not triggered yet or the dialog typewriter is idle with empty text.
             col.OnMouseClick = delegate(GameObject clickedObject) {
                 if (this.selected != null && clickedObject == this.selected.item && this.Enabled && takeInput) {
-                    if (!selected.triggered || (!DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim().Length == 0)) {
+                    if (!selected.triggered || null == DialogManager.Instance.dialogTypewriter || (!DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim().Length == 0)) {
                         TriggerSelected();
                         // turn off the ignore next set, so the queued section will advance
                         if (DialogManager.Instance.dialogTypewriter != null) {

@@ -251,7 +251,7 @@ public class InventoryMenu : SetMenu
 				}
 				if (clickedObject == selected.item) {		
 					if (Enabled || HasEnabledLink ()) {
-						if (!selected.triggered || (!DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim ().Length == 0)) {
+						if (!selected.triggered || null == DialogManager.Instance.dialogTypewriter || (!DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim ().Length == 0)) {
 							TriggerSelected ();
 							if (DialogManager.Instance.dialogTypewriter != null) {
 								DialogManager.Instance.dialogTypewriter.ignoreNextSet = false;

@@ -499,7 +499,7 @@ public class KeyboardMenu : SetMenu {
             {
                 if (Enabled && clickedObject == Selected.item)
                 {
-                    if (!Selected.triggered || !DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim().Length == 0)
+                    if (!Selected.triggered || null == DialogManager.Instance.dialogTypewriter || !DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim().Length == 0)
                     {
                         TriggerSelected();
                         if (null != DialogManager.Instance.dialogTypewriter)

@@ -536,7 +536,7 @@ public class MaintenanceChase : SetMenu
 			{
 				if (Selected != null && Selected.item != null && clickedObject == Selected.item)
 				{
-					if ((Enabled || HasEnabledLink()) && (!Selected.triggered || (!DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim().Length == 0)))
+					if ((Enabled || HasEnabledLink()) && (!Selected.triggered || null == DialogManager.Instance.dialogTypewriter || (!DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim().Length == 0)))
 					{
 						TriggerSelected();
 						if (DialogManager.Instance.dialogTypewriter != null)

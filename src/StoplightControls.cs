@@ -220,7 +220,7 @@ public class StoplightControls : SetMenu
             {
                 if (clickedObject == selected.item && Enabled)
                 {
-                    if (!(selected.triggered && (DialogManager.Instance.dialogTypewriter.typing || DialogManager.Instance.dialogTypewriter.Text.Trim().Length != 0)))
+                    if (!(selected.triggered && null != DialogManager.Instance.dialogTypewriter && (DialogManager.Instance.dialogTypewriter.typing || DialogManager.Instance.dialogTypewriter.Text.Trim().Length != 0)))
                     {
                         TriggerSelected();
                         if (DialogManager.Instance.dialogTypewriter != null)

@@ -156,7 +156,7 @@ public class ZapWidget : SetMenu
 
 				if(clickedObject == selected.item && Enabled && takeInput)
 				{
-					if(!selected.triggered || (!DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim().Length == 0))
+					if(!selected.triggered || null == DialogManager.Instance.dialogTypewriter || (!DialogManager.Instance.dialogTypewriter.typing && DialogManager.Instance.dialogTypewriter.Text.Trim().Length == 0))
 					{
 						TriggerSelected();
 

@@ -1533,6 +1533,7 @@ public class SceneManager : Manager
 		
 		yield return StartCoroutine(FadeOverlay(TransitionsFadeTime, true));
 		
+		_killCutscene = false;
 		PlayingCutscene = true;
 		DialogManager.Instance.dialogTypewriter.onFinishCallback = new Action(() => { PlayingCutscene = false;});
 		DialogManager.Instance.LoadDialog("Cutscenes/" + cutscenePath, null, true, null, true, true);

@@ -33,7 +33,6 @@ public class Configuration {
 
     public void SetDefaults() {
         DateTime now = DateTime.Today;
-        Configuration y = this;
         Dictionary<string, string> dictionary = new Dictionary<string, string>();
         dictionary.Add("launch_count", 0.ToString());
         dictionary.Add("started_game", "false");
@@ -65,7 +64,7 @@ public class Configuration {
         dictionary.Add("virtualCursor", "true");
         dictionary.Add("runInBackground", "true");
         dictionary.Add("achPersist", string.Empty);
-        y._configurationDictionary = dictionary;
+        _configurationDictionary = dictionary;
     }
 
     internal static Dictionary<string, string> MemoryStructure {

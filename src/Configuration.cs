@@ -89,25 +89,23 @@ public class Configuration {
 
     internal static void UpdateManagers(string musicUnlocks, string achPersist) {
         Utils.SetUpPlatform();
-        string[] array = Configuration.Current._configurationDictionary["musicUnlocks"].Split(new char[]
+        string[] unlockedMusic = Configuration.Current._configurationDictionary["musicUnlocks"].Split(new char[]
         {
-            ','
+            DELIMITER
         });
 
-        string[] array2 = array;
-        for (int i = 0; i < array2.Length; i++) {
-            string vName = array2[i];
+        for (int i = 0; i < unlockedMusic.Length; i++) {
+            string vName = unlockedMusic[i];
             Memory.Set(vName, 1f, false, false);
         }
         AchievementManager.Instance.RestoreAchievementValues();
-        string[] array3 = Configuration.Current._configurationDictionary["achPersist"].Split(new char[]
+        string[] persistedAchievements = Configuration.Current._configurationDictionary["achPersist"].Split(new char[]
 		{
-			','
+			DELIMITER
 		});
 
-        string[] array4 = array3;
-        for (int j = 0; j < array4.Length; j++) {
-            string vName = array4[j];
+        for (int j = 0; j < persistedAchievements.Length; j++) {
+            string vName = persistedAchievements[j];
             Memory.Set(vName, true, false, false);
         }
         if (SceneManager.Instance.Demo)

@@ -55,10 +55,10 @@ public class LoadMenu : Panel
 			_currLoadingObject.SetActive(false);
 		}
 
-		GameObject thing = (GameObject)GameObject.Instantiate(_loadingErrorPopup);
+		GameObject errorPopup = (GameObject)GameObject.Instantiate(_loadingErrorPopup);
 
-		thing.transform.position = LoadMenu.lastPosition + new Vector3(46, 69, -10);
-		thing.transform.localPosition = thing.transform.localPosition.SnapToInt();
+		errorPopup.transform.position = LoadMenu.lastPosition + new Vector3(46, 69, -10);
+		errorPopup.transform.localPosition = errorPopup.transform.localPosition.SnapToInt();
 	};
 
     #endregion
@@ -147,24 +147,24 @@ public class LoadMenu : Panel
 					slotDisplay.dateLabel.transform.localPosition += (Vector3)(slotDisplay.dateLabel.GetComponent<Renderer>().bounds.extents.x * (Vector3.left * 2.0f));
 				}
 
-				int _tMemSlot = -1;
+				int saveAct = -1;
 				if (mem_slot.Chapter.Contains("Prologue"))
 				{
-					_tMemSlot = 0;
+					saveAct = 0;
 				}
 				else if (mem_slot.Chapter.Contains("Epilogue"))
 				{
-					_tMemSlot = 7;
+					saveAct = 7;
 				}
 				else if (mem_slot.Chapter.Contains("Endless"))
 				{
-					_tMemSlot = 8;
+					saveAct = 8;
 				}
 				else
 				{
-					_tMemSlot = Convert.ToInt32(Regex.Match(mem_slot.Chapter, @"\d+").Value);
+					saveAct = Convert.ToInt32(Regex.Match(mem_slot.Chapter, @"\d+").Value);
 				}
-				slotDisplay.chapterLabel.SetText(Utils.SaveFileActName(_tMemSlot));
+				slotDisplay.chapterLabel.SetText(Utils.SaveFileActName(saveAct));
 				if (slotDisplay.setDisplay != null)
 				{
 					Transform setMarker = markerRoot.transform.FindChild(mem_slot.Set);
@@ -181,7 +181,7 @@ public class LoadMenu : Panel
 							slotDisplay.setDisplay.GetComponent<ClippingWidget>().ApplyClipping();
 
 							int actTemp = SceneManager.Act;
-							SceneManager.Act = _tMemSlot;
+							SceneManager.Act = saveAct;
 							SceneManager.Instance.BuildSetLists(setDisplay, true, mem_slot.ActiveObjects);
 							SceneManager.Act = actTemp;
 						}

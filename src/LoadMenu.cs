@@ -55,7 +55,7 @@ public class LoadMenu : Panel
 			_currLoadingObject.SetActive(false);
 		}
 
-		GameObject errorPopup = (GameObject)GameObject.Instantiate(_loadingErrorPopup);
+		GameObject errorPopup = GameObject.Instantiate(_loadingErrorPopup);
 
 		errorPopup.transform.position = LoadMenu.lastPosition + new Vector3(46, 69, -10);
 		errorPopup.transform.localPosition = errorPopup.transform.localPosition.SnapToInt();
@@ -142,9 +142,9 @@ public class LoadMenu : Panel
 				if(slotDisplay.dateLabel != null)
 				{
 					dateText = mem_slot.Date.Month + "." + mem_slot.Date.Day + "." + mem_slot.Date.Year % 100 + " | " + mem_slot.Date.Hour + ":" + (mem_slot.Date.Minute < 10 ? "0" + mem_slot.Date.Minute : "" + mem_slot.Date.Minute);
-					slotDisplay.dateLabel.transform.localPosition += ((Vector3)(slotDisplay.dateLabel.GetComponent<Renderer>().bounds.extents.x * (Vector3.right * 2.0f)));
+					slotDisplay.dateLabel.transform.localPosition += slotDisplay.dateLabel.GetComponent<Renderer>().bounds.extents.x * (Vector3.right * 2.0f);
 					slotDisplay.dateLabel.SetText(dateText);
-					slotDisplay.dateLabel.transform.localPosition += (Vector3)(slotDisplay.dateLabel.GetComponent<Renderer>().bounds.extents.x * (Vector3.left * 2.0f));
+					slotDisplay.dateLabel.transform.localPosition += slotDisplay.dateLabel.GetComponent<Renderer>().bounds.extents.x * (Vector3.left * 2.0f);
 				}
 
 				int saveAct = -1;
@@ -175,7 +175,7 @@ public class LoadMenu : Panel
 
 						if(marker != null)
 						{
-							GameObject setDisplay = (GameObject)GameObject.Instantiate(marker.set);
+							GameObject setDisplay = GameObject.Instantiate(marker.set);
 							setDisplay.transform.parent = slotDisplay.setDisplay.transform;
                             setDisplay.transform.localPosition = displayOffset + marker.displayOffset - Vector3.forward * 40f;
 							slotDisplay.setDisplay.GetComponent<ClippingWidget>().ApplyClipping();
@@ -192,9 +192,9 @@ public class LoadMenu : Panel
 			{
 				if(slotDisplay.dateLabel != null)
 				{
-					slotDisplay.dateLabel.transform.localPosition += ((Vector3)(slotDisplay.dateLabel.GetComponent<Renderer>().bounds.extents.x * (Vector3.right * 2.0f)));
+					slotDisplay.dateLabel.transform.localPosition += slotDisplay.dateLabel.GetComponent<Renderer>().bounds.extents.x * (Vector3.right * 2.0f);
 					slotDisplay.dateLabel.SetText("Legacy");
-					slotDisplay.dateLabel.transform.localPosition += (Vector3)(slotDisplay.dateLabel.GetComponent<Renderer>().bounds.extents.x * (Vector3.left * 2.0f));
+					slotDisplay.dateLabel.transform.localPosition += slotDisplay.dateLabel.GetComponent<Renderer>().bounds.extents.x * (Vector3.left * 2.0f);
 					slotDisplay.chapterLabel.SetText(string.Empty);
 				}
 			}
@@ -205,7 +205,7 @@ public class LoadMenu : Panel
 			slotDisplay.chapterLabel.SetText("Slot Empty");
 			if(slotDisplay.dateLabel != null)
 			{
-				slotDisplay.dateLabel.transform.localPosition += ((Vector3)(slotDisplay.dateLabel.GetComponent<Renderer>().bounds.extents.x * (Vector3.right * 2.0f)));
+				slotDisplay.dateLabel.transform.localPosition += slotDisplay.dateLabel.GetComponent<Renderer>().bounds.extents.x * (Vector3.right * 2.0f);
 				slotDisplay.dateLabel.SetText("");
 				slotDisplay.nameLabel.SetText(string.Empty);
 			}

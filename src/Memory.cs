@@ -934,8 +934,7 @@ public class SaveDisplayInfo
     public StringBuilder ToBuilder()
     {
         string objects = ActiveObjects == null ? string.Empty : string.Join(DELIMITER, ActiveObjects.ToArray());
-        var result = new StringBuilder(DescriptiveName + DELIMITER + Set + DELIMITER + Chapter + DELIMITER + Date + (string.IsNullOrEmpty(objects) ? string.Empty : DELIMITER + objects));
-        return result;
+        return new StringBuilder(DescriptiveName + DELIMITER + Set + DELIMITER + Chapter + DELIMITER + Date + (string.IsNullOrEmpty(objects) ? string.Empty : DELIMITER + objects));
     }
 
     public new string ToString()
@@ -945,17 +944,16 @@ public class SaveDisplayInfo
 
     public static SaveDisplayInfo GetDisplayInfoFromString(string inString)
     {
-        string[] array = inString.Split(',');
-        if(array.Length == 5)
+        string[] fields = inString.Split(',');
+        if(fields.Length == 5)
         {
-            var displayInfo = new SaveDisplayInfo(array[DESCRIPTIVE_NAME_INDEX], array[SET_INDEX], array[CHAPTER_INDEX],
-                DateTime.Parse(array[DATE_INDEX]));
-            return displayInfo;
+            return new SaveDisplayInfo(fields[DESCRIPTIVE_NAME_INDEX], fields[SET_INDEX], fields[CHAPTER_INDEX],
+                DateTime.Parse(fields[DATE_INDEX]));
         }
 
-        var legacyDisplayInfo = new SaveDisplayInfo(array[DESCRIPTIVE_NAME_INDEX], array[SET_INDEX], array[CHAPTER_INDEX],
-            DateTime.Parse(array[DATE_INDEX]));
-        Debug.Log(array[DATE_INDEX]);
+        var legacyDisplayInfo = new SaveDisplayInfo(fields[DESCRIPTIVE_NAME_INDEX], fields[SET_INDEX], fields[CHAPTER_INDEX],
+            DateTime.Parse(fields[DATE_INDEX]));
+        Debug.Log(fields[DATE_INDEX]);
         return legacyDisplayInfo;
     }
 }

@@ -7,7 +7,7 @@ public class CursorEvent : InputEvent
 	private Vector3 _lastPosition;
 	private float _duration;
 	private bool _inDrag;
-	private readonly float _tapSqdist = Mathf.Pow((float)Screen.width * 0.2f, 2f);
+	private readonly float _tapSqdist = Mathf.Pow(Screen.width * 0.2f, 2f);
 
 	public Vector3 Delta
 	{
@@ -31,7 +31,7 @@ public class CursorEvent : InputEvent
 		}
 		if (_lastPosition != InputManager.Instance.MouseInputPosition)
 		{
-			Flags |= 8192;
+			Flags |= (int)InputFlag.MOVE;
 		}
 		_lastPosition = InputManager.Instance.MouseInputPosition;
 		Evaluate();
@@ -43,21 +43,21 @@ public class CursorEvent : InputEvent
 		Flags = newFlags;
 		if (_inDrag)
 		{
-			Flags |= 2048;
+			Flags |= (int)InputFlag.DRAG_END;
 		}
 		else if (_duration > TAP_TIME)
 		{
-			Flags |= 256;
+			Flags |= (int)InputFlag.RELEASE;
 		}
 		else if ((_lastPosition - _initPosition).sqrMagnitude > _tapSqdist)
 		{
 			Delta = _lastPosition - _initPosition;
-			Flags |= 4096;
-			Flags |= 32768;
+			Flags |= (int)InputFlag.SWIPE;
+			Flags |= (int)InputFlag.BACK;
 		}
 		else
 		{
-			Flags |= 64;
+			Flags |= (int)InputFlag.TAP;
 		}
 		return this;
 	}
@@ -66,18 +66,18 @@ public class CursorEvent : InputEvent
 	{
 		if (_inDrag)
 		{
-			Flags |= 1024;
+			Flags |= (int)InputFlag.DRAG_UPDATE;
 		}
 		else if (_duration > TAP_TIME)
 		{
 			if ((_lastPosition - _initPosition).sqrMagnitude > _tapSqdist * 0.02f)
 			{
-				Flags |= 512;
+				Flags |= (int)InputFlag.DRAG_BEGIN;
 				_inDrag = true;
 			}
 			else
 			{
-				Flags |= 128;
+				Flags |= (int)InputFlag.HOLD;
 			}
 		}
 	}

@@ -221,7 +221,7 @@ public class InputManager : Manager
 			{
 				if (input.HasFlag(InputFlag.MOVE))
 				{
-					input.Flags = 8192;
+					input.Flags = (int)InputFlag.MOVE;
 				}
 				else
 				{
@@ -268,35 +268,35 @@ public class InputManager : Manager
 
 	private InputEvent GetInput()
 	{
-		int num = 0;
+		int flags = 0;
 		InputEvent inputEvent = null;
 		if (moveLeftDown)
 		{
-			num |= 8;
+			flags |= (int)InputFlag.LEFT;
 		}
 		if (moveRightDown)
 		{
-			num |= 16;
+			flags |= (int)InputFlag.RIGHT;
 		}
 		if (moveUpDown)
 		{
-			num |= 2;
+			flags |= (int)InputFlag.UP;
 		}
 		if (moveDownDown)
 		{
-			num |= 4;
+			flags |= (int)InputFlag.DOWN;
 		}
 		if (backDown)
 		{
-			num |= 32768;
+			flags |= (int)InputFlag.BACK;
 		}
 		if (useDown)
 		{
-			num |= 1;
+			flags |= (int)InputFlag.SELECT;
 		}
 		if (openMenuDown)
 		{
-			num |= 32;
+			flags |= (int)InputFlag.PAUSE;
 		}
 		backDown = false;
 		moveDownDown = false;
@@ -305,8 +305,8 @@ public class InputManager : Manager
 		moveUpDown = false;
 		openMenuDown = false;
 		useDown = false;
-		Vector2 vector = joystickSample * 100f * _mouseAccelerator * Time.deltaTime;
-		if (vector.magnitude > 0.25f)
+		Vector2 stickMove = joystickSample * MOUSE_SPEED * _mouseAccelerator * Time.deltaTime;
+		if (stickMove.magnitude > STICK_DEADZONE)
 		{
 			UsingKeyboard = false;
 			Memory.Set("$computerKeyboard", false);
@@ -317,10 +317,10 @@ public class InputManager : Manager
 		{
 			_mouseAccelerator = Mathf.Lerp(_mouseAccelerator, 1f, Time.deltaTime * 100f);
 		}
-		inputEvent = GetCursorInput(ref num);
-		if (inputEvent == null && num != 0)
+		inputEvent = GetCursorInput(ref flags);
+		if (inputEvent == null && flags != 0)
 		{
-			inputEvent = new InputEvent(num);
+			inputEvent = new InputEvent(flags);
 		}
 		if (inputEvent != null)
 		{
@@ -339,7 +339,7 @@ public class InputManager : Manager
 			Memory.Set("$computerKeyboard", true);
 			if (Input.GetMouseButtonDown(0) || (TurboMouse && Input.GetMouseButton(1)) || (Input.touchCount != 0 && Input.touches[0].phase == TouchPhase.Began))
 			{
-				flag |= 0x4000;
+				flag |= (int)InputFlag.MOUSE_DOWN;
 			}
 			if (_cursorEvent == null)
 			{
@@ -362,9 +362,9 @@ public class InputManager : Manager
 		}
 		else if (_cursorEvent != null)
 		{
-			CursorEvent cursorEvent2 = _cursorEvent;
+			CursorEvent cursorEvent = _cursorEvent;
 			_cursorEvent = null;
-			inputEvent = cursorEvent2.End(flag);
+			inputEvent = cursorEvent.End(flag);
 		}
 		if (_lastActualMousePousition != Instance.MouseInputPosition)
 		{
@@ -372,12 +372,12 @@ public class InputManager : Manager
 			Memory.Set("$computerKeyboard", true);
 			VirtualMousePosition = Vector2.zero;
 		}
-		Vector3 vector = Camera.main.ScreenToWorldPoint(Instance.MouseInputPosition + new Vector3(VirtualMousePosition.y, VirtualMousePosition.x, 0f));
-		if (vector != _lastMousePosition)
+		Vector3 worldPosition = Camera.main.ScreenToWorldPoint(Instance.MouseInputPosition + new Vector3(VirtualMousePosition.y, VirtualMousePosition.x, 0f));
+		if (worldPosition != _lastMousePosition)
 		{
-			_lastMousePosition = vector;
+			_lastMousePosition = worldPosition;
 			_lastActualMousePousition = Instance.MouseInputPosition;
-			flag |= 8192;
+			flag |= (int)InputFlag.MOVE;
 			DPad = false;
 		}
 		return inputEvent;
@@ -385,8 +385,8 @@ public class InputManager : Manager
 
 	public void SetVirtualMousePosition(Vector3 position)
 	{
-		Vector3 vector = Camera.main.WorldToScreenPoint(position) - Instance.MouseInputPosition;
-		VirtualMousePosition = new Vector2(vector.y, vector.x);
+		Vector3 offset = Camera.main.WorldToScreenPoint(position) - Instance.MouseInputPosition;
+		VirtualMousePosition = new Vector2(offset.y, offset.x);
 		_lastMousePosition = Camera.main.ScreenToWorldPoint(Instance.MouseInputPosition + new Vector3(VirtualMousePosition.y, VirtualMousePosition.x, 0f));
 	}
 }

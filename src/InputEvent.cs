@@ -13,8 +13,7 @@ public class InputEvent
 
 	public bool HasFlag(InputFlag flagType)
 	{
-		int num = Flags & (int)flagType;
-		return num == (int)flagType;
+		return (Flags & (int)flagType) == (int)flagType;
 	}
 
 	internal void SetFlags(int newFlags)

@@ -88,7 +88,7 @@ public class KeyboardMenu : SetMenu {
 
     protected override int InputFlags()
     {
-        return base.InputFlags() | 32768;
+        return base.InputFlags() | (int)InputFlag.BACK;
     }
 
     public void UpdateCharactersRemaining()

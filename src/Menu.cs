@@ -170,7 +170,7 @@ public abstract class Menu : InputHandler {
 	}
 
 	protected override int InputFlags() {
-		return 196639;
+		return (int)(InputFlag.SELECT | InputFlag.UP | InputFlag.DOWN | InputFlag.LEFT | InputFlag.RIGHT | InputFlag.LEFT_SHOULDER | InputFlag.RIGHT_SHOULDER);
     }
 	
     public override void HandleInput(InputEvent inputEvent)

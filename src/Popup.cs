@@ -6,7 +6,7 @@ public class Popup : Menu {
 	
 	protected override int InputFlags()
 	{
-		return 4227137;
+		return (int)(InputFlag.SELECT | InputFlag.TAP | InputFlag.BACK | InputFlag.BACK_NO_KB);
     }
 		
 	public override void Awake() {

@@ -52,7 +52,7 @@ public class StartMenu : Menu
 
     protected override int InputFlags()
     {
-        return 65;
+        return (int)(InputFlag.SELECT | InputFlag.TAP);
     }
 
     public override void HandleInput(InputEvent inputEvent)

@@ -73,8 +73,8 @@ public abstract class Menu : InputHandler {
 			if (inputEvent.HasFlag(link.inputDirection) && (link.menu != null) && link.menu.CanPush()) {
 				
 				if (link.menu.GetType() == typeof(SetMenu)) {
-					SetMenu loadMenu = link.menu as SetMenu;
-					if (loadMenu.ContainsMenu(this) && !loadMenu.ReturnFromMenu(this, link.inputDirection)) {
+					SetMenu setMenu = link.menu as SetMenu;
+					if (setMenu.ContainsMenu(this) && !setMenu.ReturnFromMenu(this, link.inputDirection)) {
 						return false;
 					}
 				}

@@ -155,9 +155,9 @@ public class KeyboardMenu : SetMenu {
 
         if (LanguageManager.Localization == LocalizationCode.JP) // Add all the Japanese chars
         {
-            for (char c = 'あ'; c <= (char)'ん'; c++)
+            for (char c = 'あ'; c <= 'ん'; c++)
                 this._allowedCharacters += c + c.ToString().ToUpper();
-            for (char c = 'ア'; c <= (char)'ン'; c++)
+            for (char c = 'ア'; c <= 'ン'; c++)
                 this._allowedCharacters += c + c.ToString().ToUpper();
         }
 
@@ -860,10 +860,9 @@ public class KeyboardMenu : SetMenu {
 
         public bool AlwaysCaps = false;
 
-        public Letter(string newLetter, KeyboardMenu menuCallback)
+        public Letter(string newLetter, KeyboardMenu parentMenu)
         {
             this._letter = newLetter;
-            KeyboardMenu parentMenu = menuCallback;
             _text = new GameObject(newLetter).AddComponent<RagePixelText>();
             _text.spriteSheet = parentMenu.spriteSheet;
             _text.gameObject.AddComponent<SetTag>();

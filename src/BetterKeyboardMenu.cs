@@ -634,7 +634,7 @@ public class BetterKeyboardMenu : MonoBehaviour {
         {
             case KeyboardMenus.Hiragana:
             case KeyboardMenus.Katakana:
-                if ((int)inChar == 12443 || (int)inChar == 12444)
+                if (inChar == '゛' || inChar == '゜')
                 {
                     if (TypedCharacterCount == 0)
                     {
@@ -644,7 +644,7 @@ public class BetterKeyboardMenu : MonoBehaviour {
                 }
 
                 //Convert Dakuten if chosen
-                if ((int)inChar == 12443)
+                if (inChar == '゛')
                 {
                     inChar = ConvertCharToDakuten(previousTypedChar);
                     if (inChar == '*')
@@ -655,7 +655,7 @@ public class BetterKeyboardMenu : MonoBehaviour {
                     //Delete previous character
                     DataManagementTypeEntered(DataManagerTypes.Delete);
                 }
-                else if ((int)inChar == 12444)
+                else if (inChar == '゜')
                 {
                     inChar = ConvertCharToHandakuten(previousTypedChar);
                     if (inChar == '*')
@@ -667,7 +667,7 @@ public class BetterKeyboardMenu : MonoBehaviour {
                     DataManagementTypeEntered(DataManagerTypes.Delete);
                 }
 
-                if ((int)inChar == 248)
+                if (inChar == 'ø')
                 {
                     DataManagementTypeEntered(DataManagerTypes.Space);
                     return;
@@ -675,7 +675,7 @@ public class BetterKeyboardMenu : MonoBehaviour {
 
                 break;
             case KeyboardMenus.Romaji:
-                if ((int)inChar == 248)
+                if (inChar == 'ø')
                 {
                     DataManagementTypeEntered(DataManagerTypes.Space);
                     return;

@@ -229,7 +229,7 @@ public class InventoryMenu : SetMenu
 						}
 						float dist = float.MaxValue;
 						foreach (SetMenuItem test in menuItems) {
-							if ((bool)(test.item.GetComponent<CursorCollider> ())) {
+							if (test.item.GetComponent<CursorCollider> ()) {
 								if (test.item.GetComponent<CursorCollider> ().HasMouseOver ()) {								
 									if (dist > test.item.transform.localPosition.z) {
 										dist = test.item.transform.localPosition.z;

@@ -44,9 +44,9 @@ public class InventoryPopup : Menu
 		}
 		if (itemSprite.Contains(","))
 		{
-            string[] a = itemSprite.Split(',');
-            sprite.SetSprite(a[0]);
-            sprite.PlayNamedAnimation(a[1]);
+            string[] data = itemSprite.Split(',');
+            sprite.SetSprite(data[0]);
+            sprite.PlayNamedAnimation(data[1]);
 		}
 		else
 		{

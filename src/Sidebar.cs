@@ -80,9 +80,9 @@ public class Sidebar : MonoBehaviour
 		{
 			if(item.Contains("<")){
 				int startIndex = item.IndexOf("<");
-				string one = item.Substring(startIndex);
-				item = item.Replace(one,string.Empty);
-				item = one + "を" + item;
+				string tagPart = item.Substring(startIndex);
+				item = item.Replace(tagPart,string.Empty);
+				item = tagPart + "を" + item;
 			}
 		}
 		else if(item.StartsWith("<$"))

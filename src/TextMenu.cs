@@ -1410,9 +1410,7 @@ public class TextMenu : Menu
         public override string Print()
         {
             bool value = (bool)Memory.Get(variable, Memory.UNDEFINED);
-            string toReturn = string.Empty;
-            toReturn = "<click=" + variable + "_toggle,dict>" + (value ? "‡" : "†") + "</click>";
-            return toReturn;
+            return "<click=" + variable + "_toggle,dict>" + (value ? "‡" : "†") + "</click>";
         }
 
         public override void EnableTextColliders(RagePixelText textObject)

@@ -31,9 +31,9 @@ namespace InControl
             return action;
         }
 
-        protected PlayerTwoAxisAction CreateTwoAxisPlayerAction(PlayerAction negativeAction, PlayerAction positiveAction, PlayerAction negativeYAction, PlayerAction positiveYAction)
+        protected PlayerTwoAxisAction CreateTwoAxisPlayerAction(PlayerAction negativeXAction, PlayerAction positiveXAction, PlayerAction negativeYAction, PlayerAction positiveYAction)
         {
-            PlayerTwoAxisAction action = new PlayerTwoAxisAction(negativeAction, positiveAction, negativeYAction, positiveYAction);
+            PlayerTwoAxisAction action = new PlayerTwoAxisAction(negativeXAction, positiveXAction, negativeYAction, positiveYAction);
             twoAxisActions.Add(action);
             return action;
         }

@@ -46,10 +46,10 @@ public static class Utils {
 					break;
 				default:
 				{
-					MethodInfo method2 = target.GetType().GetMethod(methodName, binding);
-					if (method2 != null)
+					MethodInfo method = target.GetType().GetMethod(methodName, binding);
+					if (method != null)
 					{
-						return method2.Invoke(target, parameters);
+						return method.Invoke(target, parameters);
 					}
 					break;
 				}
@@ -115,10 +115,10 @@ public static class Utils {
 					break;
 				default:
 				{
-					MethodInfo method8 = target.GetType().GetMethod(methodName, binding);
-					if (method8 != null)
+					MethodInfo method = target.GetType().GetMethod(methodName, binding);
+					if (method != null)
 					{
-						return method8.Invoke(target, parameters);
+						return method.Invoke(target, parameters);
 					}
 					break;
 				}
@@ -370,10 +370,10 @@ public static class Utils {
 					break;
 				default:
 				{
-					MethodInfo method4 = target.GetType().GetMethod(methodName, binding);
-					if (method4 != null)
+					MethodInfo method = target.GetType().GetMethod(methodName, binding);
+					if (method != null)
 					{
-						return method4.Invoke(target, parameters);
+						return method.Invoke(target, parameters);
 					}
 					break;
 				}
@@ -436,10 +436,10 @@ public static class Utils {
 					break;
 				default:
 				{
-					MethodInfo method3 = target.GetType().GetMethod(methodName, binding);
-					if (method3 != null)
+					MethodInfo method = target.GetType().GetMethod(methodName, binding);
+					if (method != null)
 					{
-						return method3.Invoke(target, parameters);
+						return method.Invoke(target, parameters);
 					}
 					break;
 				}
@@ -466,18 +466,18 @@ public static class Utils {
 	}
 	
 	public static Color ParseColor(string red, string green, string blue, string alpha) {
-		int result = 255;
-		int result2 = 255;
-		int result3 = 255;
-		int result4 = 255;
-		bool flag = int.TryParse(red, out result);
-		flag = (flag && int.TryParse(green, out result2));
-		flag = (flag && int.TryParse(blue, out result3));
+		int redValue = 255;
+		int greenValue = 255;
+		int blueValue = 255;
+		int alphaValue = 255;
+		bool parsed = int.TryParse(red, out redValue);
+		parsed = (parsed && int.TryParse(green, out greenValue));
+		parsed = (parsed && int.TryParse(blue, out blueValue));
 		if (!string.IsNullOrEmpty(alpha)) {
-			flag = (flag && int.TryParse(alpha, out result4));
+			parsed = (parsed && int.TryParse(alpha, out alphaValue));
 		}
-		if (flag) {
-			return new Color((float)result / 255f, (float)result2 / 255f, (float)result3 / 255f, (float)result4 / 255f);
+		if (parsed) {
+			return new Color(redValue / 255f, greenValue / 255f, blueValue / 255f, alphaValue / 255f);
 		}
 		return Color.magenta;
 	}
@@ -568,11 +568,11 @@ public static class Utils {
 	}
 	
 	public static string ReplaceFirst(this string text, string search, string replace) {
-		int num = text.IndexOf(search, System.StringComparison.Ordinal);
-		if (num < 0) {
+		int index = text.IndexOf(search, System.StringComparison.Ordinal);
+		if (index < 0) {
 			return text;
 		}
-		return text.Substring(0, num) + replace + text.Substring(num + search.Length);
+		return text.Substring(0, index) + replace + text.Substring(index + search.Length);
 	}
 
 	public static Vector3 SnapToInt(this Vector3 pos) {

@@ -14,13 +14,13 @@ public class Movement : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
         //Get the input values
-        float y = Input.GetAxis(Hor);
-        float x = Input.GetAxis(Ver);
+        float x = Input.GetAxis(Hor);
+        float y = Input.GetAxis(Ver);
         //If we actually have any value do this
-        if (y > 0.1f || y < -0.1f || x > 0.1f || x < -0.1f)
+        if (x > 0.1f || x < -0.1f || y > 0.1f || y < -0.1f)
         {
             //Make a new vector with zero z
-            Vector3 translation = new Vector3(y, x, 0);
+            Vector3 translation = new Vector3(x, y, 0);
             //Multiply the vector by speed and DeltaTime, so we don't dash when the framerate falls
             translation *= this.speed * Time.deltaTime;
             //Translate our object by it's move vector

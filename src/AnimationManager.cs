@@ -80,10 +80,10 @@ public class AnimationManager : Manager {
 	public RagePixelSprite[] FindSpritesWithName(string name){
 		//Loop over the sprites and compile an array of which ones contain the name
 		List<RagePixelSprite> results = new List<RagePixelSprite> ();
-		foreach(RagePixelSprite gameObject in sprites){
-			if (gameObject != null) {
-				if (gameObject.gameObject.name.Equals (name)) {
-					results.Add (gameObject);
+		foreach(RagePixelSprite sprite in sprites){
+			if (sprite != null) {
+				if (sprite.gameObject.name.Equals (name)) {
+					results.Add (sprite);
 				}
 			}
 		}

@@ -102,7 +102,7 @@ public class MaintenanceChase : SetMenu
 			if (dekkerDestroyedServer)
 			{
 				dekkerDestroyedServer = false;
-				AudioManager.Instance.PlaySound("SingleServerClose", 0.6f, false, 0f, 0f, false, 0f, 0f, string.Empty, 0f, -1f, false);
+				AudioManager.Instance.PlaySound("SingleServerClose", 0.6f);
 			}
 			yield return new WaitForSeconds(_extraMoves == 0 ? 1f : 1f / _extraMoves);
 			DestroyChildren();
@@ -204,7 +204,7 @@ public class MaintenanceChase : SetMenu
 		var playerY = (int)Memory.Get("$PlayerPositionY");
 		UpdateEnemyPositionValues(playerX, playerY);
 
-		AudioManager.Instance.playMusic("DekkerChase3", 0.4f, 1f, true, true, false, false, false);
+		AudioManager.Instance.playMusic("DekkerChase3", 0.4f, 1f, true, true);
 	}
 
 	public override void HandleInput(InputEvent inputEvent)
@@ -361,14 +361,14 @@ public class MaintenanceChase : SetMenu
 					ewNodeRPS.transform.parent = background.transform;
 					ewNodeRPS.transform.localPosition = new Vector3(xSpacing * x, ySpacing * y + (chaseStarted ? 0 : 50), 0f) + ewNodeOffset - backgroundOffset;
 					ewNodeRPS.name = "EW Node [" + x + ", " + y + "]";
-					Node nNSVar = new Node();
-					nNSVar.sprite = ewNodeRPS.GetComponent<RagePixelSprite>();
-					nNSVar.SetStateString("EW_" + x + "_" + y + "_State");
-					nNSVar.pos = new Vector2(x, y);
+					Node nEWVar = new Node();
+					nEWVar.sprite = ewNodeRPS.GetComponent<RagePixelSprite>();
+					nEWVar.SetStateString("EW_" + x + "_" + y + "_State");
+					nEWVar.pos = new Vector2(x, y);
 					SetMenuItem ewSMI = null;
-					if (!nNSVar.GetState().ToString().Contains("blank"))
+					if (!nEWVar.GetState().ToString().Contains("blank"))
 					{
-						ewSMI = AddNodeToSetMenu(nNSVar);
+						ewSMI = AddNodeToSetMenu(nEWVar);
 					}
 
 					if (x == playerX || x == playerX - 1)
@@ -413,17 +413,17 @@ public class MaintenanceChase : SetMenu
 				ewNodeRPS.transform.parent = background.transform;
 				ewNodeRPS.transform.localPosition = new Vector3(xSpacing * (x - 1), ySpacing * y + (chaseStarted ? 0 : 50), 0f) + ewNodeOffset - backgroundOffset;
 				ewNodeRPS.name = "EW Node [" + x + ", " + y + "]";
-				Node nNSVar2 = new Node();
-				nNSVar2.sprite = ewNodeRPS.GetComponent<RagePixelSprite>();
-				nNSVar2.SetState(Node.State.blank_e);
+				Node nLeftEWVar = new Node();
+				nLeftEWVar.sprite = ewNodeRPS.GetComponent<RagePixelSprite>();
+				nLeftEWVar.SetState(Node.State.blank_e);
 
 				ewNodeRPS = Instantiate(ewNode);
 				ewNodeRPS.transform.parent = background.transform;
 				ewNodeRPS.transform.localPosition = new Vector3(xSpacing * x, ySpacing * y + (chaseStarted ? 0 : 50), 0f) + ewNodeOffset - backgroundOffset;
 				ewNodeRPS.name = "EW Node [" + x + ", " + y + "]";
-				Node nNSVar3 = new Node();
-				nNSVar3.sprite = ewNodeRPS.GetComponent<RagePixelSprite>();
-				nNSVar3.SetState(Node.State.blank_w);
+				Node nRightEWVar = new Node();
+				nRightEWVar.sprite = ewNodeRPS.GetComponent<RagePixelSprite>();
+				nRightEWVar.SetState(Node.State.blank_w);
 			}
 		}
 
@@ -435,16 +435,16 @@ public class MaintenanceChase : SetMenu
 
 	private SetMenuItem AddNodeToSetMenu(Node node)
 	{
-		GameObject gameObject = node.sprite.gameObject;
+		GameObject nodeObject = node.sprite.gameObject;
 		SetMenuItem item = new SetMenuItem();
-		item.item = gameObject;
+		item.item = nodeObject;
 		nodeDict.Add(item, node);
 		smiDict.Add(node, item);
-		var cursorCollider = gameObject.GetComponent<CursorCollider>();
+		var cursorCollider = nodeObject.GetComponent<CursorCollider>();
 		if (cursorCollider == null)
 		{
-			var oldCollider = gameObject.GetComponent<BoxCollider2D>();
-			cursorCollider = gameObject.AddComponent<CursorCollider>();
+			var oldCollider = nodeObject.GetComponent<BoxCollider2D>();
+			cursorCollider = nodeObject.AddComponent<CursorCollider>();
 			cursorCollider.Colliders.Add(oldCollider);
 		}
 		cursorCollider.TriggerOnHold = true;
@@ -503,13 +503,13 @@ public class MaintenanceChase : SetMenu
 			}
 			Selected = null;
 			HighlightSelection(true);
-			float num = float.MaxValue;
+			float nearestZ = float.MaxValue;
 			foreach (var menuItem in menuItems)
 			{
-				if ((bool)menuItem.item.GetComponent<CursorCollider>() && menuItem.item.GetComponent<CursorCollider>().HasMouseOver() &&
-					num > menuItem.item.transform.localPosition.z)
+				if (menuItem.item.GetComponent<CursorCollider>() && menuItem.item.GetComponent<CursorCollider>().HasMouseOver() &&
+					nearestZ > menuItem.item.transform.localPosition.z)
 				{
-					num = menuItem.item.transform.localPosition.z;
+					nearestZ = menuItem.item.transform.localPosition.z;
 					Selected = menuItem;
 				}
 			}
@@ -634,11 +634,11 @@ public class MaintenanceChase : SetMenu
 		}
 		if (Selected != null)
 		{
-			GameObject gameObject = Selected.item;
+			GameObject selItem = Selected.item;
 			Selected = null;
 			foreach (SetMenuItem menuItem in menuItems)
 			{
-				if (menuItem.item == gameObject)
+				if (menuItem.item == selItem)
 				{
 					Selected = menuItem;
 					break;
@@ -649,9 +649,9 @@ public class MaintenanceChase : SetMenu
 
 	protected void DestroyChildren()
 	{
-		foreach (Transform transform in background.transform)
+		foreach (Transform child in background.transform)
 		{
-			Destroy(transform.gameObject);
+			Destroy(child.gameObject);
 		}
 	}
 
@@ -669,7 +669,7 @@ public class MaintenanceChase : SetMenu
 		Node node = nodeDict[selected];
 		if (node.GetState() == Node.State.destroyed)
 		{
-			AudioManager.Instance.PlaySound("Error", 1f, false, 0f, 0f, false, 0f, 0f, string.Empty, 0f, -1f, false);
+			AudioManager.Instance.PlaySound("Error", 1f);
 		}
 		else
 		{
@@ -756,7 +756,7 @@ public class MaintenanceChase : SetMenu
 		var y = (int)Memory.Get(enemyString + "Y");
 		var px = (int)Memory.Get("$PlayerPositionX");
 		var py = (int)Memory.Get("$PlayerPositionY");
-		int num = Mathf.Abs(x - px) + Mathf.Abs(y - py);
+		int distance = Mathf.Abs(x - px) + Mathf.Abs(y - py);
 		dekkerPositions.Add(new Vector2(x, y));
 		List<Vector2> neighborOpenPositions = new List<Vector2>();
 		List<Vector2> neighborClosedPositions = new List<Vector2>();
@@ -768,7 +768,7 @@ public class MaintenanceChase : SetMenu
 			var newPos = new Vector2(x + 1, y);
 			nodeStateDict.Add(newPos, eastState);
 
-			if (!beeline || Mathf.Abs(newPos.x - px) + Mathf.Abs(newPos.y - py) < num)
+			if (!beeline || Mathf.Abs(newPos.x - px) + Mathf.Abs(newPos.y - py) < distance)
 			{
 				switch (eastState)
 				{
@@ -788,7 +788,7 @@ public class MaintenanceChase : SetMenu
 			westState = Memory.Get("EW_" + (x - 1) + "_" + y + "_State").ToState();
 			var newPos = new Vector2(x - 1, y);
 			nodeStateDict.Add(newPos, westState);
-			if (!beeline || Mathf.Abs(newPos.x - px) + Mathf.Abs(newPos.y - py) < num)
+			if (!beeline || Mathf.Abs(newPos.x - px) + Mathf.Abs(newPos.y - py) < distance)
 			{
 				switch (westState)
 				{
@@ -808,7 +808,7 @@ public class MaintenanceChase : SetMenu
 			northState = Memory.Get("NS_" + x + "_" + y + "_State").ToState();
 			var newPos = new Vector2(x, y + 1);
 			nodeStateDict.Add(newPos, northState);
-			if (!beeline || Mathf.Abs(newPos.x - px) + Mathf.Abs(newPos.y - py) < num)
+			if (!beeline || Mathf.Abs(newPos.x - px) + Mathf.Abs(newPos.y - py) < distance)
 			{
 				switch (northState)
 				{
@@ -828,7 +828,7 @@ public class MaintenanceChase : SetMenu
 			southState = Memory.Get("NS_" + x + "_" + (y - 1) + "_State").ToState();
 			var newPos = new Vector2(x, y - 1);
 			nodeStateDict.Add(newPos, southState);
-			if (!beeline || Mathf.Abs(newPos.x - px) + Mathf.Abs(newPos.y - py) < num)
+			if (!beeline || Mathf.Abs(newPos.x - px) + Mathf.Abs(newPos.y - py) < distance)
 			{
 				switch (southState)
 				{
@@ -928,14 +928,14 @@ public class MaintenanceChase : SetMenu
 		var playerX = (int)Memory.Get("$PlayerPositionX");
 		var playerY = (int)Memory.Get("$PlayerPositionY");
 		var playerO = (string)Memory.Get("$PlayerOrientation");
-		int num = Mathf.Abs(x - playerX) + Mathf.Abs(y - playerY);
-		if (num <= 3)
+		int distance = Mathf.Abs(x - playerX) + Mathf.Abs(y - playerY);
+		if (distance <= 3)
 		{
-			AudioManager.Instance.playMusic("DekkerChase2", 0.4f, 1f, true, true, false, false, false);
+			AudioManager.Instance.playMusic("DekkerChase2", 0.4f, 1f, true, true);
 		}
 		else
 		{
-			AudioManager.Instance.playMusic("DekkerChase1", 0.5f, 1f, true, true, false, false, false);
+			AudioManager.Instance.playMusic("DekkerChase1", 0.5f, 1f, true, true);
 		}
 		if (playerX == x)
 		{

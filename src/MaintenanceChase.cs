@@ -669,7 +669,7 @@ public class MaintenanceChase : SetMenu
 		Node node = nodeDict[selected];
 		if (node.GetState() == Node.State.destroyed)
 		{
-			AudioManager.Instance.PlaySound("Error", 1f);
+			AudioManager.Instance.PlaySound("Error");
 		}
 		else
 		{

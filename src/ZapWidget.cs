@@ -328,7 +328,7 @@ public class ZapWidget : SetMenu
 				}
 			}
 
-			health.PlayNamedAnimation((string)Memory.Get(healthVariable,"[Memory Value Not Defined]"));
+			health.PlayNamedAnimation((string)Memory.Get(healthVariable,Memory.UNDEFINED_STRING));
 		}
 
 		if(!string.IsNullOrEmpty(chargeVariable))
@@ -343,7 +343,7 @@ public class ZapWidget : SetMenu
 				}
 			}
 
-			charge.PlayNamedAnimation((string)Memory.Get(chargeVariable,"[Memory Value Not Defined]"));
+			charge.PlayNamedAnimation((string)Memory.Get(chargeVariable,Memory.UNDEFINED_STRING));
 		}
 	}
 
@@ -430,7 +430,7 @@ public class ZapWidget : SetMenu
 	{
 		if(!string.IsNullOrEmpty(healthVariable))
 		{
-			int h = (int)Memory.Get(healthVariable,"[Memory Value Not Defined]");
+			int h = (int)Memory.Get(healthVariable,Memory.UNDEFINED_STRING);
 			h = Mathf.Clamp(h + boost,0,10);
 			Memory.Set(healthVariable,(float)h);
 		}
@@ -440,7 +440,7 @@ public class ZapWidget : SetMenu
 	{
 		if(!string.IsNullOrEmpty(chargeVariable))
 		{
-			int c = (int)Memory.Get(chargeVariable,"[Memory Value Not Defined]");
+			int c = (int)Memory.Get(chargeVariable,Memory.UNDEFINED_STRING);
 			c = Mathf.Clamp(c + boost,0,10);
 			Memory.Set(chargeVariable,(float)c);
 		}
@@ -476,7 +476,7 @@ public class ZapWidget : SetMenu
 
 		if(!string.IsNullOrEmpty(chargeVariable))
 		{
-			int curCharge = (int)Memory.Get(chargeVariable,"[Memory Value Not Defined]");
+			int curCharge = (int)Memory.Get(chargeVariable,Memory.UNDEFINED_STRING);
 			if(curCharge <= 0)
 			{
 				AudioManager.Instance.PlaySound("Operating System Click",0.4f);
@@ -496,8 +496,8 @@ public class ZapWidget : SetMenu
 		CursorCollider selection = selected.item.GetComponent<CursorCollider>();
 
 		int hitGrade = 0;
-		bool ZapperHitFalse = true;
-		bool ZapperHitTrue = true;
+		bool hitNothing = true;
+		bool hitOnlyFreeTargets = true;
 
 		List<Target> hitTargets = new List<Target>();
 
@@ -523,10 +523,10 @@ public class ZapWidget : SetMenu
 				{
 					hitGrade = Mathf.Max(hitGrade,(int)t.CurrentHitType());
 					hitTargets.Add(t);
-					ZapperHitFalse = false;
+					hitNothing = false;
 					if (!t.freeHit)
 					{
-						ZapperHitTrue = false;
+						hitOnlyFreeTargets = false;
 					}
 				}
 			}
@@ -534,10 +534,10 @@ public class ZapWidget : SetMenu
 			{
 				hitGrade = Mathf.Max(hitGrade,(int)t.CurrentHitType());
 				hitTargets.Add(t);
-				ZapperHitFalse = false;
+				hitNothing = false;
 				if (!t.freeHit)
 				{
-					ZapperHitTrue = false;
+					hitOnlyFreeTargets = false;
 				}
 			}
 		}
@@ -548,7 +548,7 @@ public class ZapWidget : SetMenu
         if (TargetManager.Instance.onFire != null && !TargetManager.Instance.waitingForWave)
         {
 	        //Invoke the fire event if we didn't hit anything or hit at least one target that is not a free hit
-            if(ZapperHitFalse || !ZapperHitTrue)
+            if(hitNothing || !hitOnlyFreeTargets)
             {
 	            TargetManager.Instance.onFire.Invoke();
             }

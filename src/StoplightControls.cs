@@ -47,7 +47,7 @@ public class StoplightControls : SetMenu
                 break;
             }
         }
-        SceneManager.Instance.LoadDialog(dialogue, node1, null, true, true, false);
+        SceneManager.Instance.LoadDialog(dialogue, node1, null, true, true);
         yield return new WaitForEndOfFrame();
         while (DialogManager.Instance.Showing)
             yield return new WaitForEndOfFrame();
@@ -57,11 +57,11 @@ public class StoplightControls : SetMenu
         {
             yield return new WaitForEndOfFrame();
         }
-        SceneManager.Instance.LoadDialog(dialogue, node2, null, true, true, false);
+        SceneManager.Instance.LoadDialog(dialogue, node2, null, true, true);
         yield return new WaitForEndOfFrame();
         while (DialogManager.Instance.Showing)
             yield return new WaitForEndOfFrame();
-        string dir2 = (string)Memory.Get("$chaseTut2Choice", "[Memory Value Not Defined]");
+        string dir2 = (string)Memory.Get("$chaseTut2Choice", Memory.UNDEFINED_STRING);
         foreach (SetMenuItem smi in menuItems)
         {
             if (smi.item.name == dir2)
@@ -79,7 +79,7 @@ public class StoplightControls : SetMenu
         {
             yield return new WaitForEndOfFrame();
         }
-        SceneManager.Instance.LoadDialog(dialogue, node3, null, true, true, false);
+        SceneManager.Instance.LoadDialog(dialogue, node3, null, true, true);
     }
 
     public override int GetInputFlags()
@@ -153,14 +153,13 @@ public class StoplightControls : SetMenu
                 obj.SetActive(false);
                 continue;
             }
-            GameObject newObj = obj;
-            if (newObj == null)
+            if (obj == null)
                 continue;
-            if (!InActiveRegion(newObj))
+            if (!InActiveRegion(obj))
                 continue;
             SetMenuItem smi = new SetMenuItem();
-            smi.item = newObj;
-            CursorCollider cc = newObj.GetComponent<CursorCollider>();
+            smi.item = obj;
+            CursorCollider cc = obj.GetComponent<CursorCollider>();
             cc.OnMouseEnter = delegate (GameObject enteredObject)
             {
                 if (Enabled)
@@ -349,7 +348,7 @@ public class StoplightControls : SetMenu
     public override void TriggerSelected()
     {
         targetLight.ToggleDirection(selected.item.name);
-        AudioManager.Instance.PlaySound(confirmSound, 1, false, 0, 0, false, 0, 0, string.Empty, 0, -1, false);
+        AudioManager.Instance.PlaySound(confirmSound);
         InputManager.Blocked = true;
         StartCoroutine(SelectItem());
         UpdateToggleSettings();

@@ -178,7 +178,7 @@ public class Stoplight : MonoBehaviour
         if (direction.nextLight == null)
         {
             state = DestinationState.ESCAPE;
-            return currPos + ((Vector2)direction.direction) * 50f;
+            return currPos + direction.direction * 50f;
         }
         nextLight = direction.nextLight;
         state = DestinationState.STANDARD;

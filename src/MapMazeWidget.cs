@@ -95,11 +95,11 @@ public class MapMazeWidget : Menu
 				cells[i,j].transform.parent = transform;
                 cells[i, j].transform.localPosition = spawnLocation + new Vector3(i * cellSize, j * cellSize);
 				
-				cells[i,j].north.gameObject.SetActive(!((bool)Memory.Get("$" + mazeName + "_" + i + "_" + j + "_NORTH", "[Memory Value Not Defined]")));
-				cells[i,j].south.gameObject.SetActive(!((bool)Memory.Get("$" + mazeName + "_" + i + "_" + j + "_SOUTH", "[Memory Value Not Defined]")));
-				cells[i,j].east.gameObject.SetActive(!((bool)Memory.Get("$" + mazeName + "_" + i + "_" + j + "_EAST", "[Memory Value Not Defined]")));
-				cells[i,j].west.gameObject.SetActive(!((bool)Memory.Get("$" + mazeName + "_" + i + "_" + j + "_WEST", "[Memory Value Not Defined]")));
-				cells[i,j].exit.gameObject.SetActive((bool)Memory.Get("$" + mazeName + "_" + i + "_" + j + "_FINISH", "[Memory Value Not Defined]"));
+				cells[i,j].north.gameObject.SetActive(!((bool)Memory.Get("$" + mazeName + "_" + i + "_" + j + "_NORTH", Memory.UNDEFINED_STRING)));
+				cells[i,j].south.gameObject.SetActive(!((bool)Memory.Get("$" + mazeName + "_" + i + "_" + j + "_SOUTH", Memory.UNDEFINED_STRING)));
+				cells[i,j].east.gameObject.SetActive(!((bool)Memory.Get("$" + mazeName + "_" + i + "_" + j + "_EAST", Memory.UNDEFINED_STRING)));
+				cells[i,j].west.gameObject.SetActive(!((bool)Memory.Get("$" + mazeName + "_" + i + "_" + j + "_WEST", Memory.UNDEFINED_STRING)));
+				cells[i,j].exit.gameObject.SetActive((bool)Memory.Get("$" + mazeName + "_" + i + "_" + j + "_FINISH", Memory.UNDEFINED_STRING));
 			}
 		}
 		setup = true;

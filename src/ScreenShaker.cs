@@ -4,7 +4,7 @@
  * beside it stays still), or the root object while no set is loaded.
  * Each shake swings the root back and forth through its rest position, speed times a second, up to
  * distance pixels out, for time seconds; the easing fades the swing in, out, or in and then out.
- * The tag's axis choices arrive as (startReset, startVertical): shake (true, false) swings along x,
+ * The tag's axis choices arrive as (horizontal, vertical): shake (true, false) swings along x,
  * shakeY (false, true) along y, shakeXY (true, true) along both. A blended shake adds to the
  * shakes running, a "set" one replaces them. The swing is scaled by the screen shake option
  * (Typewriter.screenShake) and kept to whole pixels. The offset is put on top of the root's own
@@ -84,7 +84,7 @@ public class ScreenShaker : MonoBehaviour
         target = newTarget;
     }
 
-    public void AddScreenShake(float speed, float distance, float time, bool startReset, bool startVertical, bool blend, ScreenShake.ShakeEasing easing)
+    public void AddScreenShake(float speed, float distance, float time, bool horizontal, bool vertical, bool blend, ScreenShake.ShakeEasing easing)
     {
         if (!blend)
         {
@@ -95,8 +95,8 @@ public class ScreenShaker : MonoBehaviour
         shake.speed = speed;
         shake.distance = distance;
         shake.time = time;
-        shake.horizontal = startReset;
-        shake.vertical = startVertical;
+        shake.horizontal = horizontal;
+        shake.vertical = vertical;
         shake.easing = easing;
         shakes.Add(shake);
     }

@@ -181,22 +181,22 @@ public class DialogManager : Manager
 
 	public int PrintableTextPixels(string source, int kerning = 1)
 	{
-		int num = 0;
-		int num2 = 0;
+		int pixels = 0;
+		int tagDepth = 0;
 		for (int i = 0; i < source.Length; i++)
 		{
 			switch (source[i])
 			{
 			case '<':
-				num2++;
+				tagDepth++;
 				break;
 			case '>':
-				num2--;
+				tagDepth--;
 				break;
 			default:
-				if (num2 < 1)
+				if (tagDepth < 1)
 				{
-					num += dialogTypewriter.portraitTextObject.spriteSheet.GetWidthOfChar(source[i]) + kerning;
+					pixels += dialogTypewriter.portraitTextObject.spriteSheet.GetWidthOfChar(source[i]) + kerning;
 				}
 				break;
 			case '\n':
@@ -208,27 +208,27 @@ public class DialogManager : Manager
 				break;
 			}
 		}
-		return num;
+		return pixels;
 	}
 
 	public static int PrintableTextLength(string source)
 	{
-		int num = 0;
-		int num2 = 0;
+		int length = 0;
+		int tagDepth = 0;
 		for (int i = 0; i < source.Length; i++)
 		{
 			switch (source[i])
 			{
 			case '<':
-				num2++;
+				tagDepth++;
 				break;
 			case '>':
-				num2--;
+				tagDepth--;
 				break;
 			default:
-				if (num2 < 1)
+				if (tagDepth < 1)
 				{
-					num++;
+					length++;
 				}
 				break;
 			case '\n':
@@ -240,7 +240,7 @@ public class DialogManager : Manager
 				break;
 			}
 		}
-		return num;
+		return length;
 	}
 
 	private string FormatTextForWrap(string source, int lineWidth = 0, int kerning = 1)
@@ -253,96 +253,96 @@ public class DialogManager : Manager
 		{
 			lineWidth = 240;
 		}
-		char[] array = source.Replace("\r\n", "\n").Replace("\r", "\n").Replace("\n", " ")
+		char[] chars = source.Replace("\r\n", "\n").Replace("\r", "\n").Replace("\n", " ")
 			.Replace("  ", " ")
 			.Replace("<setText", "\n<setText")
 			.ToCharArray();
-		int num = 0;
-		int num2 = array.Length;
-		while (num < num2)
+		int index = 0;
+		int length = chars.Length;
+		while (index < length)
 		{
-			int num3 = ((!Utils.FastSubstring(source, num, -1).Contains("profileBox")) ? 0 : 36);
-			int num6 = num;
-			while (num3 < lineWidth && num < num2)
+			int linePixels = ((!Utils.FastSubstring(source, index, -1).Contains("profileBox")) ? 0 : 36);
+			int lineStart = index;
+			while (linePixels < lineWidth && index < length)
 			{
-				switch (array[num])
+				switch (chars[index])
 				{
 				case '<':
 				{
-					if (array[num + 1] == 'm' && array[num + 2] == 'e' && array[num + 3] == 'n' && array[num + 4] == 'u')
+					if (chars[index + 1] == 'm' && chars[index + 2] == 'e' && chars[index + 3] == 'n' && chars[index + 4] == 'u')
 					{
-						while (num < num2)
+						while (index < length)
 						{
-							if (array[num] == '<' && array[num + 1] == '/' && array[num + 2] == 'm' && array[num + 3] == 'e' && array[num + 4] == 'n' && array[num + 5] == 'u')
+							if (chars[index] == '<' && chars[index + 1] == '/' && chars[index + 2] == 'm' && chars[index + 3] == 'e' && chars[index + 4] == 'n' && chars[index + 5] == 'u')
 							{
-								num += 7;
+								index += 7;
 								break;
 							}
-							num++;
+							index++;
 						}
 						break;
 					}
-					int num4 = 1;
-					while (num4 > 0)
+					int tagDepth = 1;
+					while (tagDepth > 0)
 					{
-						num++;
-						switch (array[num])
+						index++;
+						switch (chars[index])
 						{
 						case '<':
-							num4++;
+							tagDepth++;
 							break;
 						case '>':
-							num4--;
+							tagDepth--;
 							break;
 						}
 					}
 					break;
 				}
 				case '\n':
-					num3 = 0;
+					linePixels = 0;
 					break;
 				default:
-					num3 += dialogTypewriter.portraitTextObject.spriteSheet.GetWidthOfChar(array[num]) + kerning;
+					linePixels += dialogTypewriter.portraitTextObject.spriteSheet.GetWidthOfChar(chars[index]) + kerning;
 					break;
 				}
-				num++;
+				index++;
 			}
-			if (num >= num2)
+			if (index >= length)
 			{
 				continue;
 			}
-			int num7 = num;
-			while (num > 0 && array[num] != ' ' && array[num] != '\n')
+			int overflowIndex = index;
+			while (index > 0 && chars[index] != ' ' && chars[index] != '\n')
 			{
-				if (array[num] == '>')
+				if (chars[index] == '>')
 				{
-					int num5 = 1;
-					while (num5 > 0 && num > 1)
+					int tagDepth = 1;
+					while (tagDepth > 0 && index > 1)
 					{
-						num--;
-						switch (array[num])
+						index--;
+						switch (chars[index])
 						{
 						case '<':
-							num5--;
+							tagDepth--;
 							break;
 						case '>':
-							num5++;
+							tagDepth++;
 							break;
 						}
 					}
 				}
-				num--;
+				index--;
 			}
-			if (num <= num6)
+			if (index <= lineStart)
 			{
 				// no break on this line (a word wider than the line, or text without spaces): break where it overflows
-				num = num7;
-				array = new string(array).Insert(num, " ").ToCharArray();
-				num2++;
+				index = overflowIndex;
+				chars = new string(chars).Insert(index, " ").ToCharArray();
+				length++;
 			}
-			array[num] = '\n';
+			chars[index] = '\n';
 		}
-		return new string(array);
+		return new string(chars);
 	}
 
 	public void showCurrentDialog(string prepend = null, bool rollover = false, bool pushMenu = true)
@@ -368,7 +368,7 @@ public class DialogManager : Manager
 			MenuManager.PushMenuNextFrame(DialogMenu);
 		}
 		dialogTypewriter.holding = false;
-		dialogTypewriter.TimePerCharacter = 0.05f;
+		dialogTypewriter.TimePerCharacter = Typewriter.DEFAULT_TIME_PER_CHARACTER;
 		dialogTypewriter.SetText(prepend + text, 0f, false, false, rollover);
 		_showingDialog = true;
 	}
@@ -386,41 +386,41 @@ public class DialogManager : Manager
 		{
 			text = matchCollection[i].Groups[0].Value;
 			regex = new Regex("\\[([\\s\\w\\W]*?)\\]");
-			MatchCollection matchCollection2 = regex.Matches(text);
-			string text2 = string.Empty;
-			if (matchCollection2.Count != 0)
+			MatchCollection options = regex.Matches(text);
+			string choice = string.Empty;
+			if (options.Count != 0)
 			{
-				bool flag = false;
-				bool flag2 = false;
-				string[] array = text.Split('\n');
-				foreach (string text3 in array)
+				bool sceneLocal = false;
+				bool dialogLocal = false;
+				string[] lines = text.Split('\n');
+				foreach (string line in lines)
 				{
-					if (text3.Equals("scene"))
+					if (line.Equals("scene"))
 					{
-						flag = true;
+						sceneLocal = true;
 						break;
 					}
 				}
-				array = text.Split('\n');
-				foreach (string text4 in array)
+				lines = text.Split('\n');
+				foreach (string line in lines)
 				{
-					if (text4.Equals("dialog"))
+					if (line.Equals("dialog"))
 					{
-						flag2 = true;
+						dialogLocal = true;
 						break;
 					}
 				}
-				string key = (flag ? '%'.ToString() : string.Empty) + (flag2 ? '#'.ToString() : string.Empty) + "CYC_" + matchCollection2[0].Groups[1].Value.Split(' ')[0] + _currDialog + _currNode;
-				int num = -1;
+				string key = (sceneLocal ? Memory.SCENE_LOCAL_PREFIX.ToString() : string.Empty) + (dialogLocal ? Memory.DIALOG_LOCAL_PREFIX.ToString() : string.Empty) + "CYC_" + options[0].Groups[1].Value.Split(' ')[0] + _currDialog + _currNode;
+				int index = -1;
 				do
 				{
-					num = (int)Memory.Get(key, "[Memory Value Not Defined]");
-					Memory.Set(key, (float)(((int)Memory.Get(key, "[Memory Value Not Defined]") + 1) % matchCollection2.Count));
+					index = (int)Memory.Get(key, Memory.UNDEFINED_STRING);
+					Memory.Set(key, (float)(((int)Memory.Get(key, Memory.UNDEFINED_STRING) + 1) % options.Count));
 				}
-				while (num < 0 || num >= matchCollection2.Count);
-				text2 = matchCollection2[num].Groups[1].Value;
+				while (index < 0 || index >= options.Count);
+				choice = options[index].Groups[1].Value;
 			}
-			dialog = dialog.Replace(text, text2);
+			dialog = dialog.Replace(text, choice);
 		}
 	}
 
@@ -437,36 +437,36 @@ public class DialogManager : Manager
 		{
 			text = matchCollection[i].Value;
 			regex = new Regex("\\[([\\s\\w\\W]*?)\\]");
-			MatchCollection matchCollection2 = regex.Matches(text);
-			string text2 = string.Empty;
-			if (matchCollection2.Count != 0)
+			MatchCollection options = regex.Matches(text);
+			string choice = string.Empty;
+			if (options.Count != 0)
 			{
-				bool flag = false;
-				bool flag2 = false;
-				string[] array = text.Split('\n');
-				foreach (string text3 in array)
+				bool sceneLocal = false;
+				bool dialogLocal = false;
+				string[] lines = text.Split('\n');
+				foreach (string line in lines)
 				{
-					if (text3.Equals("scene"))
+					if (line.Equals("scene"))
 					{
-						flag = true;
+						sceneLocal = true;
 						break;
 					}
 				}
-				array = text.Split('\n');
-				foreach (string text4 in array)
+				lines = text.Split('\n');
+				foreach (string line in lines)
 				{
-					if (text4.Equals("dialog"))
+					if (line.Equals("dialog"))
 					{
-						flag2 = true;
+						dialogLocal = true;
 						break;
 					}
 				}
-				string key = (flag ? '%'.ToString() : string.Empty) + (flag2 ? '#'.ToString() : string.Empty) + "SEQ_" + matchCollection2[0].Groups[1].Value.Split(' ')[0] + _currDialog + _currNode;
-				int num = (int)Memory.Get(key, "[Memory Value Not Defined]");
-				Memory.Set(key, (float)Mathf.Clamp((int)Memory.Get(key, "[Memory Value Not Defined]") + 1, 0, matchCollection2.Count - 1));
-				text2 = matchCollection2[num].Groups[1].Value;
+				string key = (sceneLocal ? Memory.SCENE_LOCAL_PREFIX.ToString() : string.Empty) + (dialogLocal ? Memory.DIALOG_LOCAL_PREFIX.ToString() : string.Empty) + "SEQ_" + options[0].Groups[1].Value.Split(' ')[0] + _currDialog + _currNode;
+				int index = (int)Memory.Get(key, Memory.UNDEFINED_STRING);
+				Memory.Set(key, (float)Mathf.Clamp((int)Memory.Get(key, Memory.UNDEFINED_STRING) + 1, 0, options.Count - 1));
+				choice = options[index].Groups[1].Value;
 			}
-			dialog = dialog.Replace(text, text2);
+			dialog = dialog.Replace(text, choice);
 		}
 	}
 
@@ -483,13 +483,13 @@ public class DialogManager : Manager
 		{
 			text = matchCollection[i].Groups[0].Value;
 			regex = new Regex("\\[([\\s\\w\\W]*?)\\]");
-			MatchCollection matchCollection2 = regex.Matches(text);
-			string text2 = string.Empty;
-			if (matchCollection2.Count != 0)
+			MatchCollection options = regex.Matches(text);
+			string choice = string.Empty;
+			if (options.Count != 0)
 			{
-				text2 = matchCollection2[(int)(UnityEngine.Random.value * 1000f % (float)matchCollection2.Count)].Groups[1].Value;
+				choice = options[(int)(UnityEngine.Random.value * 1000f % options.Count)].Groups[1].Value;
 			}
-			dialog = dialog.Replace(text, text2);
+			dialog = dialog.Replace(text, choice);
 		}
 	}
 

@@ -145,7 +145,7 @@ public class SetMenu : Menu {
 		// happens only when a typewriter exists, the scene is not paused, the typewriter accepts
 		// rollovers and no inventory is visible.
 		if (item.StartsWith("<$")) {
-			item = ((string)Memory.Get(item.Replace("<", string.Empty).Replace(">", string.Empty).Trim(), "[Memory Value Not Defined]")).Replace("\"", string.Empty);
+			item = ((string)Memory.Get(item.Replace("<", string.Empty).Replace(">", string.Empty).Trim(), Memory.UNDEFINED_STRING)).Replace("\"", string.Empty);
 		}
 		if (DialogManager.Instance.dialogTypewriter != null && 
 		    !SceneManager.Instance.Paused && DialogManager.Instance.dialogTypewriter.CanDisplayRollover()) {
@@ -459,11 +459,11 @@ public class SetMenu : Menu {
 			// order, and the first entry that is in this menu wins: with [absent A, present B] the
 			// link is B. With noLinkIfBlank set, each absent entry writes null before the walk
 			// moves on, so a list whose entries are all absent leaves no link at all.
-			SetTag tag2 = setMenuItem.item.GetComponent<SetTag>();
-			foreach (SetTag upNeighbor in tag2.manualMenu.up) {
-				if (MenuItemFromTag(upNeighbor) != null || tag2.manualMenu.noLinkIfBlank) {
+			SetTag itemTag = setMenuItem.item.GetComponent<SetTag>();
+			foreach (SetTag upNeighbor in itemTag.manualMenu.up) {
+				if (MenuItemFromTag(upNeighbor) != null || itemTag.manualMenu.noLinkIfBlank) {
 					SetMenu.SetMenuItem itemFromTag = MenuItemFromTag(upNeighbor);
-					if (itemFromTag != null || tag2.manualMenu.noLinkIfBlank) {
+					if (itemFromTag != null || itemTag.manualMenu.noLinkIfBlank) {
 						setMenuItem.up = itemFromTag;
 						if (itemFromTag != null) {
 							break;
@@ -471,36 +471,36 @@ public class SetMenu : Menu {
 					}
 				}
 			}
-			foreach (SetTag downNeighbor in tag2.manualMenu.down) {
-				if (MenuItemFromTag(downNeighbor) != null || tag2.manualMenu.noLinkIfBlank) {
-					SetMenu.SetMenuItem itemFromTag2 = MenuItemFromTag(downNeighbor);
-					if (itemFromTag2 != null || tag2.manualMenu.noLinkIfBlank)
+			foreach (SetTag downNeighbor in itemTag.manualMenu.down) {
+				if (MenuItemFromTag(downNeighbor) != null || itemTag.manualMenu.noLinkIfBlank) {
+					SetMenu.SetMenuItem itemFromTag = MenuItemFromTag(downNeighbor);
+					if (itemFromTag != null || itemTag.manualMenu.noLinkIfBlank)
 					{
-						setMenuItem.down = itemFromTag2;
-						if (itemFromTag2 != null)
+						setMenuItem.down = itemFromTag;
+						if (itemFromTag != null)
 						{
 							break;
 						}
 					}
 				}
 			}
-			foreach (SetTag leftNeighbor in tag2.manualMenu.left) {
-				if (MenuItemFromTag(leftNeighbor) != null || tag2.manualMenu.noLinkIfBlank) {
-					SetMenu.SetMenuItem itemFromTag3 = MenuItemFromTag(leftNeighbor);
-					if (itemFromTag3 != null || tag2.manualMenu.noLinkIfBlank) {
-						setMenuItem.left = itemFromTag3;
-						if (itemFromTag3 != null) {
+			foreach (SetTag leftNeighbor in itemTag.manualMenu.left) {
+				if (MenuItemFromTag(leftNeighbor) != null || itemTag.manualMenu.noLinkIfBlank) {
+					SetMenu.SetMenuItem itemFromTag = MenuItemFromTag(leftNeighbor);
+					if (itemFromTag != null || itemTag.manualMenu.noLinkIfBlank) {
+						setMenuItem.left = itemFromTag;
+						if (itemFromTag != null) {
 							break;
 						}
 					}
 				}
 			}
-			foreach (SetTag rightNeighbor in tag2.manualMenu.right) {
-				if (MenuItemFromTag(rightNeighbor) != null || tag2.manualMenu.noLinkIfBlank) {
-					SetMenu.SetMenuItem itemFromTag4 = MenuItemFromTag(rightNeighbor);
-					if (itemFromTag4 != null || tag2.manualMenu.noLinkIfBlank) {
-						setMenuItem.right = itemFromTag4;
-						if (itemFromTag4 != null) {
+			foreach (SetTag rightNeighbor in itemTag.manualMenu.right) {
+				if (MenuItemFromTag(rightNeighbor) != null || itemTag.manualMenu.noLinkIfBlank) {
+					SetMenu.SetMenuItem itemFromTag = MenuItemFromTag(rightNeighbor);
+					if (itemFromTag != null || itemTag.manualMenu.noLinkIfBlank) {
+						setMenuItem.right = itemFromTag;
+						if (itemFromTag != null) {
 							break;
 						}
 					}
@@ -509,17 +509,17 @@ public class SetMenu : Menu {
 			// The fallback to the scene's navigation controls applies only when a manual list
 			// named something but no link resulted; an empty list never triggers it, and a
 			// navigation control outside this menu still gives null.
-			if (tag2.manualMenu.linkNavigationIfBlank) {
-				if (setMenuItem.right == null && tag2.manualMenu.right.Length != 0) {
+			if (itemTag.manualMenu.linkNavigationIfBlank) {
+				if (setMenuItem.right == null && itemTag.manualMenu.right.Length != 0) {
 					setMenuItem.right = MenuItemFromTag(SceneManager.Instance.guiObjects.navigation.right);
 				}
-				if (setMenuItem.left == null && tag2.manualMenu.left.Length != 0) {
+				if (setMenuItem.left == null && itemTag.manualMenu.left.Length != 0) {
 					setMenuItem.left = MenuItemFromTag(SceneManager.Instance.guiObjects.navigation.left);
 				}
-				if (setMenuItem.up == null && tag2.manualMenu.up.Length != 0) {
+				if (setMenuItem.up == null && itemTag.manualMenu.up.Length != 0) {
 					setMenuItem.up = MenuItemFromTag(SceneManager.Instance.guiObjects.navigation.up);
 				}
-				if (setMenuItem.down == null && tag2.manualMenu.down.Length != 0) {
+				if (setMenuItem.down == null && itemTag.manualMenu.down.Length != 0) {
 					setMenuItem.down = MenuItemFromTag(SceneManager.Instance.guiObjects.navigation.down);
 				}
 			}
@@ -630,8 +630,9 @@ public class SetMenu : Menu {
 		return InputFlags();
 	}
 	protected override int InputFlags() {
-		int flags = 7045151;
-		return flags;
+		return (int)(InputFlag.SELECT | InputFlag.UP | InputFlag.DOWN | InputFlag.LEFT | InputFlag.RIGHT
+			| InputFlag.BACK | InputFlag.LEFT_SHOULDER | InputFlag.RIGHT_SHOULDER
+			| InputFlag.LEFT_TRIGGER_HOLD | InputFlag.RIGHT_TRIGGER_HOLD | InputFlag.BACK_NO_KB);
 	}
 
 	// Check if a game object is in the active region
@@ -1042,9 +1043,9 @@ public class SetMenu : Menu {
 				// Set up select
 				interactionMenu.onSelect = delegate(string tag) {
 					// Unhighlight current item
-					SetTag setTag2 = selected.item.GetComponent<SetTag>();
-					if (setTag2.ActionList.ContainsKey("unhighlight")) {
-						setTag2.Trigger("unhighlight");
+					SetTag selectedTag = selected.item.GetComponent<SetTag>();
+					if (selectedTag.ActionList.ContainsKey("unhighlight")) {
+						selectedTag.Trigger("unhighlight");
 					}
 
 					// Choosing "item" closes the interaction menu and opens the inventory for this
@@ -1064,10 +1065,10 @@ public class SetMenu : Menu {
 								// increments a counter stored back as a float. In this branch the
 								// counter is the one for "item", while the key names the inventory
 								// entry.
-								string achieverKey = "$achPersist_" + (string)Memory.Get("currentSet", "[Memory Value Not Defined]") + "_" + setTag2.descriptiveName + "_" + inventoryItem; 
-								if (!(bool) Memory.Get(achieverKey, "[Memory Value Not Defined]")) {
+								string achieverKey = "$achPersist_" + (string)Memory.Get("currentSet", Memory.UNDEFINED_STRING) + "_" + selectedTag.descriptiveName + "_" + inventoryItem; 
+								if (!(bool) Memory.Get(achieverKey, Memory.UNDEFINED_STRING)) {
 									Memory.Set(achieverKey, true);
-									int count = (int)Memory.Get("$ach_" + tag + "_count", "[Memory Value Not Defined]");
+									int count = (int)Memory.Get("$ach_" + tag + "_count", Memory.UNDEFINED_STRING);
 									count++;
 									Memory.Set("$ach_" + tag + "_count", (float) count);
 								}
@@ -1084,10 +1085,10 @@ public class SetMenu : Menu {
 					} else {
 						// The same once-only counting applies to direct actions, with both the key
 						// and the counter named after the chosen action.
-						string achieverKey = "$achPersist_" + (string)Memory.Get("currentSet", "[Memory Value Not Defined]") + "_" + setTag2.descriptiveName + "_" + tag; 
-						if (!(bool) Memory.Get(achieverKey, "[Memory Value Not Defined]")) {
+						string achieverKey = "$achPersist_" + (string)Memory.Get("currentSet", Memory.UNDEFINED_STRING) + "_" + selectedTag.descriptiveName + "_" + tag; 
+						if (!(bool) Memory.Get(achieverKey, Memory.UNDEFINED_STRING)) {
 							Memory.Set(achieverKey, true);
-							int count = (int)Memory.Get("$ach_" + tag + "_count", "[Memory Value Not Defined]");
+							int count = (int)Memory.Get("$ach_" + tag + "_count", Memory.UNDEFINED_STRING);
 							count++;
 							Memory.Set("$ach_" + tag + "_count", (float) count);
 						}							

@@ -106,10 +106,10 @@ public class InteractionMenu : SetMenu {
 		// D-pad mode uses the centre of the target's collider plus interactionMenuOffset. Both
 		// cast to int to land on whole units.
 		if (!dpad) {
-            var mouseCoords2 = Camera.main.ScreenToWorldPoint (InputManager.Instance.MouseInputPosition + new Vector3 (InputManager.Instance.VirtualMousePosition.y, 
+            var mouseCoords = Camera.main.ScreenToWorldPoint (InputManager.Instance.MouseInputPosition + new Vector3 (InputManager.Instance.VirtualMousePosition.y, 
                 InputManager.Instance.VirtualMousePosition.x));
-            this.transform.position = new Vector3 ((int)(mouseCoords2.x + targetObject.interactionMenuMouseOffset.x), 
-                (int)(mouseCoords2.y + targetObject.interactionMenuMouseOffset.y), this.transform.position.z);
+            this.transform.position = new Vector3 ((int)(mouseCoords.x + targetObject.interactionMenuMouseOffset.x), 
+                (int)(mouseCoords.y + targetObject.interactionMenuMouseOffset.y), this.transform.position.z);
         }
         else {
             var objectCoords = _target.GetComponent<CursorCollider>().Center;
@@ -255,57 +255,57 @@ public class InteractionMenu : SetMenu {
         
         // set up the menu items
         foreach (SetMenuItem item in this.menuItems) {
-            var newMenuItem = item.item.GetComponent<SetTag>();
+            var itemTag = item.item.GetComponent<SetTag>();
             
             // The first listed tag that resolves to an open icon becomes the link. With
             // noLinkIfBlank set, tags that don't resolve set the link to null while the search
             // goes on.
-            foreach (var tag in newMenuItem.manualMenu.up) {
+            foreach (var tag in itemTag.manualMenu.up) {
                 var linkItem = MenuItemFromTag(tag);
                 
-                if (linkItem != null || newMenuItem.manualMenu.noLinkIfBlank) {
+                if (linkItem != null || itemTag.manualMenu.noLinkIfBlank) {
                     var setMenuItem = MenuItemFromTag(tag);
                     
-                    if (setMenuItem != null || newMenuItem.manualMenu.noLinkIfBlank) {
+                    if (setMenuItem != null || itemTag.manualMenu.noLinkIfBlank) {
                         item.up = setMenuItem;
                         if (setMenuItem != null) break;
                     }
                 }
             }
             
-            foreach (var tag in newMenuItem.manualMenu.down) {
+            foreach (var tag in itemTag.manualMenu.down) {
                 var linkItem = MenuItemFromTag(tag);
                 
-                if (linkItem != null || newMenuItem.manualMenu.noLinkIfBlank) {                    
+                if (linkItem != null || itemTag.manualMenu.noLinkIfBlank) {                    
                     var setMenuItem = MenuItemFromTag(tag);
                     
-                    if (setMenuItem != null || newMenuItem.manualMenu.noLinkIfBlank) {
+                    if (setMenuItem != null || itemTag.manualMenu.noLinkIfBlank) {
                         item.down = setMenuItem;
                         if (setMenuItem != null) break;
                     }
                 }
             }
             
-            foreach (var tag in newMenuItem.manualMenu.left) {
+            foreach (var tag in itemTag.manualMenu.left) {
                 var linkItem = MenuItemFromTag(tag);
                 
-                if (linkItem != null || newMenuItem.manualMenu.noLinkIfBlank) {                                        
+                if (linkItem != null || itemTag.manualMenu.noLinkIfBlank) {                                        
                     var setMenuItem = MenuItemFromTag(tag);
                     
-                    if (setMenuItem != null || newMenuItem.manualMenu.noLinkIfBlank) {
+                    if (setMenuItem != null || itemTag.manualMenu.noLinkIfBlank) {
                         item.left = setMenuItem;
                         if (setMenuItem != null) break;
                     }
                 }
             }
             
-            foreach (var tag in newMenuItem.manualMenu.right) {
+            foreach (var tag in itemTag.manualMenu.right) {
                 var linkItem = MenuItemFromTag(tag);
                 
-                if (linkItem != null || newMenuItem.manualMenu.noLinkIfBlank) {                    
+                if (linkItem != null || itemTag.manualMenu.noLinkIfBlank) {                    
                     var setMenuItem = MenuItemFromTag(tag);
                     
-                    if (setMenuItem != null || newMenuItem.manualMenu.noLinkIfBlank) {
+                    if (setMenuItem != null || itemTag.manualMenu.noLinkIfBlank) {
                         item.right = setMenuItem;
                         if (setMenuItem != null) break;
                     }
@@ -388,23 +388,23 @@ public class InteractionMenu : SetMenu {
         // handle highlighting the current selection
         if (selected != null && this.tagIconForObject.ContainsKey(selected.item)) {
             selected.item.GetComponent<RagePixelSprite>().PlayNamedAnimation(this.tagIconForObject[selected.item].activeAnim);
-            var objStates = this.targetObject;
+            var target = this.targetObject;
             
             string verb = string.Empty;
             // A verb from the target's RolloverText overrides the default, e.g. "look" with no
             // override and descriptive name "door" gives "Look at door".
             var tag = this.tagIconForObject[selected.item].tag;
-            if (objStates.RolloverText.ContainsKey(tag)) {
-                verb = objStates.RolloverText[tag];
+            if (target.RolloverText.ContainsKey(tag)) {
+                verb = target.RolloverText[tag];
             } else {
                 verb = tagStrings[tag];
             }
             
             // The name falls back to the target's GameObject name when descriptiveName is empty.
             if ( LanguageManager.Localization == LocalizationCode.JP ) {
-                SetRollover((!string.IsNullOrEmpty(objStates.descriptiveName) ? objStates.descriptiveName : this.targetObject.gameObject.name) + string.Empty + verb);
+                SetRollover((!string.IsNullOrEmpty(target.descriptiveName) ? target.descriptiveName : this.targetObject.gameObject.name) + string.Empty + verb);
             } else {
-                SetRollover(verb + " " + (!string.IsNullOrEmpty(objStates.descriptiveName) ? objStates.descriptiveName : this.targetObject.gameObject.name));
+                SetRollover(verb + " " + (!string.IsNullOrEmpty(target.descriptiveName) ? target.descriptiveName : this.targetObject.gameObject.name));
             }
         }
         

@@ -191,7 +191,7 @@ public class SetTag : MonoBehaviour
 		// storing the text "$b".
 		foreach(string key in fields.Evaluated.Keys) {
 			if (fields.Evaluated[key].Length > 0 && fields.Evaluated[key][0] == '$') {
-				Memory.Set (key, (string)Memory.Get (fields.Evaluated[key], "[Memory Value Not Defined]"), false, false);
+				Memory.Set (key, (string)Memory.Get (fields.Evaluated[key], Memory.UNDEFINED_STRING), false, false);
 			} else {
 				Memory.Set (key, fields.Evaluated[key], false, false);
 			}
@@ -397,7 +397,7 @@ public class SetTag : MonoBehaviour
 				// that variable's value.
 				additionalSetup = fields.Evaluated["additionalSetup"].Replace("[","<").Replace("]",">").Replace("|","=");
             	if (additionalSetup.StartsWith("$"))
-            	    additionalSetup = (string)Memory.Get(additionalSetup, "[Memory Value Not Defined]"); 
+            	    additionalSetup = (string)Memory.Get(additionalSetup, Memory.UNDEFINED_STRING); 
 			}
 
 			// continuePath and continueNode default to empty strings when their fields are absent.
@@ -428,7 +428,7 @@ public class SetTag : MonoBehaviour
         	// of "<hide target=door>" in quotes runs hide.
         	if (print.Fields.Components[0].Length <= 0)
         	    return;
-        	string varString = (string)Memory.Get(print.Fields.Components[0], "[Memory Value Not Defined]");
+        	string varString = (string)Memory.Get(print.Fields.Components[0], Memory.UNDEFINED_STRING);
             if (varString.Length <= 0)
                 return;
             else {
@@ -505,7 +505,7 @@ public class SetTag : MonoBehaviour
 			string name = fields.Evaluated["name"];
            	// A '$' name is looked up in memory and has its quotes stripped before it is shown.
            	if (name.StartsWith("$")) {
-           	    name = (string)Memory.Get(name, "[Memory Value Not Defined]");
+           	    name = (string)Memory.Get(name, Memory.UNDEFINED_STRING);
 				name = Utils.StripQuotes(name);
 			}
 			SceneManager.Instance.profileBox.Show(name);
@@ -543,14 +543,14 @@ public class SetTag : MonoBehaviour
 				float.TryParse (fields.Evaluated["colorTime"],NumberStyles.Float, CultureInfo.InvariantCulture,out colorTime);
 			string color = fields.Evaluated["color"];
            	if (color.StartsWith("$")) {
-           	    color = (string)Memory.Get(color, "[Memory Value Not Defined]");
+           	    color = (string)Memory.Get(color, Memory.UNDEFINED_STRING);
 				color = Utils.StripQuotes(color);
 			}
 			Color c1 = Utils.ParseColor(color.Split(new char[] {','}));
 			if (fields.Evaluated.ContainsKey ("highlight")) {
 				string highlight = fields.Evaluated["highlight"];
            		if (highlight.StartsWith("$")) {
-           		    highlight = (string)Memory.Get(highlight, "[Memory Value Not Defined]");
+           		    highlight = (string)Memory.Get(highlight, Memory.UNDEFINED_STRING);
 					highlight = Utils.StripQuotes(highlight);
 				}
 				Color c2 = Utils.ParseColor(highlight.Split(new char[] {','}));

@@ -29,7 +29,7 @@ public class Typewriter : InputHandler
 
     public static bool textAdvance
     {
-        get { return (bool)Memory.Get("textAdvance", "[Memory Value Not Defined]"); }
+        get { return (bool)Memory.Get("textAdvance", Memory.UNDEFINED_STRING); }
         set {Memory.Set("textAdvance", value, false, false); }
     }
 
@@ -2568,7 +2568,7 @@ public class Typewriter : InputHandler
 
     protected override int InputFlags()
     {
-        return 97;
+        return (int)(InputFlag.SELECT | InputFlag.PAUSE | InputFlag.TAP);
     }
 
     public void AdvanceAct(TagCheckResult result)

@@ -6,15 +6,13 @@ public class Parser3
 {
     public static List<IScriptNode> ParsePassageBlock(string fullText)
     {
-        string workString = fullText;
-        List<string> firstPassList = RunFirstPass(workString);
+        List<string> firstPassList = RunFirstPass(fullText);
         List<Tuple<string, string>> typedList = ConvertToTypes(firstPassList);
         bool success = CheckIfBalance(typedList);
 
         if (success)
         {
-            List<IScriptNode> nodeChain = ConvertToNodes(typedList);
-            return nodeChain;
+            return ConvertToNodes(typedList);
         }
 
         return null;

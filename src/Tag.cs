@@ -80,9 +80,7 @@ public class Tag
 
     static TagResponse CheckTagToken(string tagString, string token)
     {
-        TagResponse response = tagString.StartsWith(TAG_PREFIX + token) && tagString.Contains(TAG_POSTFIX) ? TagResponse.VALID : TagResponse.INVALID;
-
-        return response;
+        return tagString.StartsWith(TAG_PREFIX + token) && tagString.Contains(TAG_POSTFIX) ? TagResponse.VALID : TagResponse.INVALID;
     }
 
     static TagResponse CheckTagStringWithParameters(string tagString, string tagName)
@@ -104,9 +102,7 @@ public class Tag
     static public bool CheckToSkipTag(ref int index, string text)
     {
         TagCheckResult result;
-        bool response = CheckTags(new List<Tag>(), ref index, text, out result);
-
-        return response;
+        return CheckTags(new List<Tag>(), ref index, text, out result);
     }
 
     static public int CompareTagIdentifier(Tag one, Tag two)

@@ -11,8 +11,7 @@ public class TalePointer
     public TalePointer(Tale tl, string node = "Root")
     {
         _theTale = tl;
-        var p = _theTale.GetPassageNamed(node);
-        _currentPassage = p;
+        _currentPassage = _theTale.GetPassageNamed(node);
     }
 
     public Passage GetCurrentPassage()
